@@ -1,0 +1,387 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Threading;
+using System.Threading.Tasks;
+using System.Windows;
+using System.Windows.Controls;
+using System.Windows.Media;
+using System.Windows.Threading;
+
+using X.PagedList;
+
+using DotNetBrowser.Browser;
+using DotNetBrowser.Browser.Events;
+using DotNetBrowser.Browser.Handlers;
+using DotNetBrowser.Handlers;
+using DotNetBrowser.Navigation.Handlers;
+using DotNetBrowser.Zoom;
+
+using ExamImport;
+using ImageResources;
+using QuestionRendering;
+
+namespace CaldaBex
+{
+    public partial class ExamWindow : Window
+    {
+        #region Classed declarations  
+        private static string ApplicationDataRoot;
+        private static string ProductFolderName;
+
+        MainModel ExamModel = new MainModel();
+        EmbeddedImageProvider HtmlBuilder = new EmbeddedImageProvider();
+
+        long SessionExamId;
+        ExamXmlParser ExamParser = new ExamXmlParser();
+        List<Questions> QuestionList = new List<Questions>();
+
+        OptionsViewModel Options = new OptionsViewModel();
+        #endregion
+
+        #region Declarations
+        public static long total_session_seconds;
+        public static long ten_prec_time;
+        public static long review_mode;
+
+        public DispatcherTimer timer_session = new DispatcherTimer();
+        public bool exam_began = false;
+
+        QuestionHtmlRenderer SessionClock = new QuestionHtmlRenderer();
+        System.Drawing.Color PanelColor;
+        System.Drawing.Color NoteColor;
+        internal DatalayerClass DataLayer = new DatalayerClass();
+
+        public int default_font_size = 11;
+
+        private int current_question_index = 1;
+        private int PageIndex;
+        private static IPagedList<XMLQuestionsListViewModel> PagedQuestions;
+
+        public static ExamWindow _ExamForm;
+
+        IBrowser QuestionBrowser;
+        IBrowser CaseStudyBrowser;
+        #endregion
+
+        #region Constructor
+        public ExamWindow()
+        {
+            PanelColor = System.Drawing.ColorTranslator.FromHtml("#f0f5f9");
+            NoteColor = System.Drawing.ColorTranslator.FromHtml("#fff0d9");
+            _ExamForm = this;
+
+            //maximize application
+            if(GlobalVar.GlobalBoolean == true) WindowState = WindowState.Maximized;
+            else WindowState = WindowState.Normal;
+
+            QuestionBrowser = MainWindow.engine.CreateBrowser();
+            CaseStudyBrowser = MainWindow.engine.CreateBrowser();
+
+            InitializeComponent();
+
+            Options = ExamModel.GetAllOptions();
+            Level level = DataLayer.GetLevel((int)Options.option_text_size);
+
+            //setup the browser
+            webView.InitializeFrom(QuestionBrowser);
+            QuestionBrowser.Settings.DefaultEncoding = "UTF-8";
+            QuestionBrowser.ShowContextMenuHandler = null;
+            QuestionBrowser.MainFrame?.LoadHtml("<html><body></body></html>");
+            //inject js which prevents the navigation
+            QuestionBrowser.InjectJsHandler = new Handler<FrameParameters>(parameters =>
+            {
+                if (parameters.Url.StartsWith(GlobalVar.pic_url) == false)
+                {
+                    parameters.JsCode = "function f() { return \"onBeforeUnload\"; } window.onbeforeunload = f;";
+                }
+            });
+            QuestionBrowser.Navigation.StartNavigationHandler = new Handler<StartNavigationParameters, StartNavigationResponse>(parameters =>
+            {
+                return parameters.Url.Equals(GlobalVar.pic_url) ? new StartNavigationResponse(true) : StartNavigationResponse.Disallow();
+            });
+            //fix zoom level of question display
+            QuestionBrowser.Zoom.Reset();
+            QuestionBrowser.Zoom.Level = level;
+
+            //setup the browser
+            webViewCS.InitializeFrom(CaseStudyBrowser);
+            CaseStudyBrowser.Settings.DefaultEncoding = "UTF-8";
+            CaseStudyBrowser.ShowContextMenuHandler = null;
+            CaseStudyBrowser.MainFrame?.LoadHtml("<html><body></body></html>");
+            //inject js which prevents the navigation
+            CaseStudyBrowser.InjectJsHandler = new Handler<FrameParameters>(parameters =>
+            {
+                if (parameters.Url.StartsWith(GlobalVar.pic_url) == false)
+                {
+                    parameters.JsCode = "function f() { return \"onBeforeUnload\"; } window.onbeforeunload = f;";
+                }
+            });
+            CaseStudyBrowser.Navigation.StartNavigationHandler = new Handler<StartNavigationParameters, StartNavigationResponse>(parameters =>
+            {
+                return parameters.Url.Equals(GlobalVar.pic_url) ? new StartNavigationResponse(true) : StartNavigationResponse.Disallow();
+            });
+            //fix zoom level of question display
+            CaseStudyBrowser.Zoom.Reset();
+            CaseStudyBrowser.Zoom.Level = level;
+
+            //Set session id
+            SessionExamId = GlobalVar.session_detail.session_exam_id;
+
+            //get the selected file details
+            GlobalVar.exam_file_detail = ExamModel.GetSingleFileDetail(GlobalVar.session_detail.file_id);
+
+            //Hide course selection
+            mmarkQuestionBtn.Visibility = Visibility.Hidden;
+            buttonPrev.Visibility = Visibility.Hidden;
+            buttonNext.Visibility = Visibility.Hidden;
+            PictureBox_font_plus.Visibility = Visibility.Hidden;
+            PictureBox_font_normal.Visibility = Visibility.Hidden;
+            PictureBox_font_minus.Visibility = Visibility.Hidden;
+            comment_btn.Visibility = Visibility.Hidden;
+            ButtonShowAnswer.Visibility = Visibility.Hidden;
+            ButtonReview.Visibility = Visibility.Hidden;
+            ButtonShowList.Visibility = Visibility.Hidden;
+            save_session_btn.Visibility = Visibility.Hidden;
+            end_exam_btn.Visibility = Visibility.Hidden;
+            QuestionTabControl.Visibility = Visibility.Hidden;
+            CaseStudyTabControl.Visibility = Visibility.Hidden;
+            questions_list_col.Width = new GridLength(0.0);
+            timer_control_col.Width = new GridLength(0.0);
+            questionsNumbers.Visibility = Visibility.Hidden;
+
+            InitBrowser();
+        }
+        #endregion
+
+        #region FormWindowState
+        private void OnWindowStateChanged(object sender, RoutedEventArgs e)
+        {
+            if (WindowState == WindowState.Normal)
+                GlobalVar.GlobalBoolean = false;
+            else
+                GlobalVar.GlobalBoolean = true;
+        }
+        #endregion
+
+        #region Timer
+        private void OnSessionTick(object sender, EventArgs e)
+        {
+            //count down the time
+            if (total_session_seconds > 0)
+            {
+                total_session_seconds--;
+
+                if (total_session_seconds <= ten_prec_time)
+                {
+                    timer_label.Foreground = Brushes.Red;
+                    ButtonPauseExamClock.Foreground = Brushes.Red;
+                }
+                TimeSpan ts = TimeSpan.FromSeconds(total_session_seconds);
+                timer_label.Text = ts.ToString(@"hh\:mm\:ss");
+            }
+            else //show the popup for end exam
+            {
+                timer_session.Stop();
+
+                if(Xceed.Wpf.Toolkit.MessageBox.Show("Your time has expired. Press OK to end the exam.",
+                    "Time Expired",
+                    MessageBoxButton.OK) == MessageBoxResult.OK)
+                {
+                    FinishExam();
+                }
+            }
+        }
+        #endregion
+
+        #region Pause Exam/Session
+        private void OnPauseButtonClick(object sender, RoutedEventArgs e)
+        {
+            if (timer_session.IsEnabled)
+            {
+                //It is running  
+                timer_session.Stop();
+
+                ButtonPauseExamIcon.Icon = FontAwesome5.EFontAwesomeIcon.Solid_PlayCircle;
+                ButtonPauseExamText.Text = "Resume";
+
+                if (Xceed.Wpf.Toolkit.MessageBox.Show("Exam paused. Click OK to resume.",
+                    "Exam Paused", MessageBoxButton.OK) == MessageBoxResult.OK)
+                {
+                    timer_session.Start();
+                    ButtonPauseExamIcon.Icon = FontAwesome5.EFontAwesomeIcon.Solid_PauseCircle;
+                    ButtonPauseExamText.Text = "Pause";
+                }
+
+            }
+        }
+        #endregion
+
+        #region InitBrowser
+        public async void InitBrowser()
+        {
+            bool result = false;
+            loading_panel.Visibility = Visibility.Visible;
+            Begin_stackpanel.Visibility = Visibility.Hidden;
+
+            if (GlobalVar.start_detail.from_window_global == 0)
+            {
+                result = await Task.Run(() => LoadXmlAsync()); //use the defined background task loader
+            }
+            else
+            {
+                result = true;
+            }
+
+            if (result == true) //if loaded correctly - display layout
+            {
+                string html = "<!DOCTYPE html><html><head><meta charset=\"utf-8\">" +
+                       HtmlBuilder.GetStyleTag() +
+                       HtmlBuilder.GetScriptTag() +
+                       "</head><body style=\"font-family:Arial;font-size:11pt; padding:0 15px 0 15px\">";
+                
+                string endhtml = "</body></html>";
+                string bodyStart = "";
+
+                bodyStart += "<center><p></p><img src='" + HtmlBuilder.GetPngDataUri() + "' /><p><b>" +
+                             System.Net.WebUtility.HtmlEncode(GlobalVar.exam_detail.exam_vendor + " " + GlobalVar.exam_detail.exam_code) + 
+                             "</b></p><p><b>" + System.Net.WebUtility.HtmlEncode(GlobalVar.exam_detail.exam_desc) +
+                             "</b></p><p><b>Version " + System.Net.WebUtility.HtmlEncode(Convert.ToString(GlobalVar.exam_file_detail.file_version)) + "</b></p></center>";
+
+                string courseOverview = null;
+
+                if (GlobalVar.Topics_List.Count > 0)
+                {
+                    courseOverview += "<center><p style='margin-top:50px'><b>Sections:</b></p></center>";
+                    courseOverview += "<section class=\"ac-container\">";
+
+                    foreach (var item in GlobalVar.Topics_List.Select((val, i) => new { val, i = i + 1 }))
+                    {
+                        if (item.i == 1)
+                        {
+                            //select the first one
+                            courseOverview += "<div>";
+                            if (item.val.section_overview != "") //only add checkbox if the overview has text
+                            {
+                                courseOverview += "<input id=\"ac-" + item.i + "\" name=\"accordion-1\" type=\"checkbox\" checked/>";
+                                courseOverview += "<label for=\"ac-" + item.i + "\">" + System.Net.WebUtility.HtmlEncode(item.val.section_text) + "</label>";
+                                courseOverview += "<article class=\"ac-large\">";
+                                courseOverview += item.val.section_overview;
+                                courseOverview += "</article>";
+                            }
+                            else
+                            {
+                                courseOverview += "<input id=\"ac-" + item.i + "\" name=\"accordion-1\" type=\"checkbox\"/>";
+                                courseOverview += "<label for=\"ac-" + item.i + "\">" + System.Net.WebUtility.HtmlEncode(item.val.section_text) + "</label>";
+                            }
+                            courseOverview += "</div>";
+                        }
+                        else
+                        {
+                            courseOverview += "<div>";
+                            courseOverview += "<input id=\"ac-" + item.i + "\" name=\"accordion-1\" type=\"checkbox\"/>";
+                            courseOverview += "<label for=\"ac-" + item.i + "\">" + System.Net.WebUtility.HtmlEncode(item.val.section_text) + "</label>";
+                            if (item.val.section_overview != "")
+                            {
+                                courseOverview += "<article class=\"ac-large\">";
+                                courseOverview += item.val.section_overview;
+                                courseOverview += "</article>";
+                            }
+                            courseOverview += "</div>";
+                        }
+                    }
+                    courseOverview += "</section>";
+                }
+
+                try
+                {
+                    if (QuestionBrowser != null)
+                    {
+                        webView.Visibility = Visibility.Visible;
+                        loading_panel.Visibility = Visibility.Hidden;
+                        QuestionBrowser.MainFrame?.LoadHtml(html + bodyStart + courseOverview + endhtml);
+                        Begin_stackpanel.Visibility = Visibility.Visible;
+                    }
+                }
+                catch (Exception ex)
+                {
+                    string err = ex.Message;
+                    //show begin button
+                    Begin_stackpanel.Visibility = Visibility.Visible;
+                }
+
+                //set some display (title, buttons and others)
+                string certType = null;
+                string exam_type = null;
+
+                if (GlobalVar.session_detail.session_type == 1)
+                {
+                    certType = "Training Mode";
+                }
+                else if (GlobalVar.session_detail.session_type == 2)
+                {
+                    certType = "Test Mode";
+                }
+                else if (GlobalVar.session_detail.session_type == 3)
+                {
+                    certType = "Rapid Mode";
+                }
+
+                if(GlobalVar.exam_file_detail.file_type == 2)
+                {
+                    exam_type = " - Demo";
+                }
+                
+                this.Title = GlobalVar.exam_detail.exam_vendor + " " + GlobalVar.exam_detail.exam_code + " (" + GlobalVar.exam_detail.exam_desc + ") - " + certType + " - " + GlobalVar.Questions_List.Count().ToString() + " Questions" + exam_type;
+            }
+        }
+        #endregion
+
+        #region Load XML file - (async task load xml using Task.Run)
+        public async Task<bool> LoadXmlAsync()
+        {
+            bool copyresult = false;
+            string filepath = null;
+            string contents = null;
+
+            //build the full path
+            filepath = System.IO.Path.Combine(ApplicationDataRoot, ProductFolderName + "\\files\\" + GlobalVar.exam_file_detail.file_folder_name);
+
+            //check if file exists
+            if (File.Exists(filepath)){
+                contents = await Task.Run(() => load_xml_using_linq_raw_contents(filepath)); //use the defined background task loader
+
+                //load from raw
+                if (contents.StartsWith("Error:") == false)
+                {   
+                    var result = await ExamParser.LoadExamFileAsync(contents, GlobalVar.session_detail, GlobalVar.exam_file_detail);
+                    
+                    if (result.Item4 == null)
+                    {
+
+                        GlobalVar.Questions_List = result.Item1;
+                        GlobalVar.Topics_List = result.Item2;
+                        GlobalVar.exam_detail = result.Item3;
+                        copyresult = true;
+                    }
+                    else
+                    {
+                        copyresult = false;
+                    }
+                }
+                else
+                {
+                    copyresult = false;
+                }
+            }
+            else
+            {
+                copyresult = false;
+            }
+
+            return copyresult;
+        }
+        #endregion
+    }
+}

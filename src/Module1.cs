@@ -1,0 +1,12 @@
+#pragma warning disable
+
+internal sealed class Module1
+{
+	private Module1()
+	{
+	}
+
+	internal static void InitializeStartup()
+	{
+	}
+}
