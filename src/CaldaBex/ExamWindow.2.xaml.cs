@@ -1,7 +1,7 @@
 /*
  * Supplies the exam window's question navigation and end-of-exam handling, all reading the shared
- * GlobalVar.Questions_List. Five paging methods each filter that list by one test: blank
- * user_choice, marked, reviewed, correctStatus "incorrect" or correctStatus "correct". Each
+ * GlobalVar.Questions_List. Five paging methods each filter that list by one test: not
+ * answered, marked, noted, answered incorrectly or answered correctly. Each
  * returns a one-question page, or null when nothing matches. GoToPreviousQuestion uses review_mode
  * to pick among the same five tests, then selects the found question's row in the list view. Mark
  * and note changes write a glyph into QuestionList and redraw the list, while answer changes are
@@ -20,25 +20,25 @@ namespace CaldaBex
 	public partial class ExamWindow : Window
 	{
 		/// <summary>
-		/// Returns the page of unanswered questions (user_choice blank) at pageNumber, one question
+		/// Returns the page of unanswered questions (!question_answered) at pageNumber, one question
 		/// per page by default, or null when every question has an answer.
 		/// </summary>
 		public IPagedList<XMLQuestionsListViewModel> getQuestionsListIncomplete(int pageNumber = 1, int pageSize = 1)
 		{
 			//get all incomplete questions
-			int result = (from x in GlobalVar.Questions_List where x.user_choice == "" select x).Count();
+			int result = (from x in GlobalVar.Questions_List where !x.question_answered select x).Count();
 			if (result > 0)
 			{
 					var incompleteQuestionsIDList = new List<int>();
 					if (pageNumber == 1) {
 						// Page 1 is returned directly, without any question id lookup.
-						return (from x in GlobalVar.Questions_List where x.user_choice == "" select x).ToPagedList<XMLQuestionsListViewModel>(pageNumber, pageSize);
+						return (from x in GlobalVar.Questions_List where !x.question_answered select x).ToPagedList<XMLQuestionsListViewModel>(pageNumber, pageSize);
 					} else {
 						// For any other value, pageNumber is read as a question_id and turned into
 						// its 1-based position among the unanswered ids sorted ascending; for
 						// example unanswered ids 3, 7 and 12 with pageNumber 7 give index 1 and
 						// page 2.
-						var incompleteQuestions = (from x in GlobalVar.Questions_List where x.user_choice == "" select x).OrderBy(x => x.question_id);
+						var incompleteQuestions = (from x in GlobalVar.Questions_List where !x.question_answered select x).OrderBy(x => x.question_id);
 						foreach (var i in incompleteQuestions)
 						{
 							incompleteQuestionsIDList.Add((int) i.question_id);
@@ -47,7 +47,7 @@ namespace CaldaBex
 						// pageNumber 0.
 						var current_index = incompleteQuestionsIDList.FindIndex(item => item == (int) pageNumber);
 						pageNumber = current_index + 1;
-						return (from x in GlobalVar.Questions_List where x.user_choice == "" select x).ToPagedList<XMLQuestionsListViewModel>(pageNumber, pageSize);
+						return (from x in GlobalVar.Questions_List where !x.question_answered select x).ToPagedList<XMLQuestionsListViewModel>(pageNumber, pageSize);
 					}
 			}
 			else
@@ -57,21 +57,21 @@ namespace CaldaBex
 		}
 
 		/// <summary>
-		/// Same lookup as the unanswered case but filtering on marked == true; returns null when no
+		/// Same lookup as the unanswered case but filtering on question_marked; returns null when no
 		/// question is flagged.
 		/// </summary>
 		public IPagedList<XMLQuestionsListViewModel> getQuestionsListMarked(int pageNumber = 1, int pageSize = 1)
 		{
 			
-			int result = (from x in GlobalVar.Questions_List where x.marked == true select x).Count();
+			int result = (from x in GlobalVar.Questions_List where x.question_marked == true select x).Count();
 
 			if (result > 0)
 			{
 				var markedQuestionsIDList = new List<int>();
 				if (pageNumber == 1) {
-					return (from x in GlobalVar.Questions_List where x.marked == true select x).ToPagedList<XMLQuestionsListViewModel>(pageNumber, pageSize);
+					return (from x in GlobalVar.Questions_List where x.question_marked == true select x).ToPagedList<XMLQuestionsListViewModel>(pageNumber, pageSize);
 				} else {
-					var markedQuestions = (from x in GlobalVar.Questions_List where x.marked == true select x).OrderBy(x => x.question_id);
+					var markedQuestions = (from x in GlobalVar.Questions_List where x.question_marked == true select x).OrderBy(x => x.question_id);
 					foreach (var i in markedQuestions)
 					{
 						markedQuestionsIDList.Add((int) i.question_id);
@@ -81,7 +81,7 @@ namespace CaldaBex
 					var current_index = markedQuestionsIDList.FindIndex(item => item == (int) pageNumber);
 					pageNumber = current_index + 1;
           
-					return (from x in GlobalVar.Questions_List where x.marked == true select x).ToPagedList<XMLQuestionsListViewModel>(pageNumber, pageSize);
+					return (from x in GlobalVar.Questions_List where x.question_marked == true select x).ToPagedList<XMLQuestionsListViewModel>(pageNumber, pageSize);
 				}
 			}
 			else
@@ -91,20 +91,20 @@ namespace CaldaBex
 		}
 
 		/// <summary>
-		/// Same lookup filtering on reviewed == true; returns null when nothing has been reviewed.
+		/// Same lookup filtering on question_noted == true; returns null when nothing has been noted.
 		/// </summary>
 		public IPagedList<XMLQuestionsListViewModel> getQuestionsListReviewed(int pageNumber = 1, int pageSize = 1)
 		{
 			
-			int result = (from x in GlobalVar.Questions_List where x.reviewed == true select x).Count();
+			int result = (from x in GlobalVar.Questions_List where x.question_noted == true select x).Count();
 
 			if (result > 0)
 			{
 				var reviewedQuestionsIDList = new List<int>();
 				if (pageNumber == 1) {
-					return (from x in GlobalVar.Questions_List where x.reviewed == true select x).ToPagedList<XMLQuestionsListViewModel>(pageNumber, pageSize);
+					return (from x in GlobalVar.Questions_List where x.question_noted == true select x).ToPagedList<XMLQuestionsListViewModel>(pageNumber, pageSize);
 				} else {
-					var reviewedQuestions = (from x in GlobalVar.Questions_List where x.reviewed == true select x).OrderBy(x => x.question_id);
+					var reviewedQuestions = (from x in GlobalVar.Questions_List where x.question_noted == true select x).OrderBy(x => x.question_id);
 					foreach (var i in reviewedQuestions)
 					{
 						reviewedQuestionsIDList.Add((int) i.question_id);
@@ -112,7 +112,7 @@ namespace CaldaBex
 					var current_index = reviewedQuestionsIDList.FindIndex(item => item == (int) pageNumber);
 					pageNumber = current_index + 1;
           
-					return (from x in GlobalVar.Questions_List where x.reviewed == true select x).ToPagedList<XMLQuestionsListViewModel>(pageNumber, pageSize);
+					return (from x in GlobalVar.Questions_List where x.question_noted == true select x).ToPagedList<XMLQuestionsListViewModel>(pageNumber, pageSize);
 				}
 			}
 			else
@@ -122,21 +122,21 @@ namespace CaldaBex
 		}
 
 		/// <summary>
-		/// Same lookup filtering on the correctStatus string "incorrect"; returns null when no
-		/// question has that status.
+		/// Same lookup filtering on question_user_answer_correct false; returns null when no
+		/// question has that state.
 		/// </summary>
 		public IPagedList<XMLQuestionsListViewModel> getQuestionsListIncorrect(int pageNumber = 1, int pageSize = 1)
 		{
 			
-			int result = (from x in GlobalVar.Questions_List where x.correctStatus == "incorrect" select x).Count();
+			int result = (from x in GlobalVar.Questions_List where !x.question_user_answer_correct select x).Count();
 
 			if (result > 0)
 			{
 				var incorrectQuestionsIDList = new List<int>();
 				if (pageNumber == 1) {
-					return (from x in GlobalVar.Questions_List where x.correctStatus == "incorrect" select x).ToPagedList<XMLQuestionsListViewModel>(pageNumber, pageSize);
+					return (from x in GlobalVar.Questions_List where !x.question_user_answer_correct select x).ToPagedList<XMLQuestionsListViewModel>(pageNumber, pageSize);
 				} else {
-					var incorrectQuestions = (from x in GlobalVar.Questions_List where x.correctStatus == "incorrect" select x).OrderBy(x => x.question_id);
+					var incorrectQuestions = (from x in GlobalVar.Questions_List where !x.question_user_answer_correct select x).OrderBy(x => x.question_id);
 					foreach (var i in incorrectQuestions)
 					{
 						incorrectQuestionsIDList.Add((int) i.question_id);
@@ -144,7 +144,7 @@ namespace CaldaBex
 					var current_index = incorrectQuestionsIDList.FindIndex(item => item == (int) pageNumber);
 					pageNumber = current_index + 1;
           
-					return (from x in GlobalVar.Questions_List where x.correctStatus == "incorrect" select x).ToPagedList<XMLQuestionsListViewModel>(pageNumber, pageSize);
+					return (from x in GlobalVar.Questions_List where !x.question_user_answer_correct select x).ToPagedList<XMLQuestionsListViewModel>(pageNumber, pageSize);
 				}
 			}
 			else
@@ -154,21 +154,21 @@ namespace CaldaBex
 		}
 
 		/// <summary>
-		/// Same lookup filtering on the correctStatus string "correct"; returns null when no
-		/// question has that status.
+		/// Same lookup filtering on question_user_answer_correct true; returns null when no
+		/// question has that state.
 		/// </summary>
 		public IPagedList<XMLQuestionsListViewModel> getQuestionsListCorrect(int pageNumber = 1, int pageSize = 1)
 		{
 			
-			int result = (from x in GlobalVar.Questions_List where x.correctStatus == "correct" select x).Count();
+			int result = (from x in GlobalVar.Questions_List where x.question_user_answer_correct select x).Count();
 
 			if (result > 0)
 			{
 				var correctQuestionsIDList = new List<int>();
 				if (pageNumber == 1) {
-					return (from x in GlobalVar.Questions_List where x.correctStatus == "correct" select x).ToPagedList<XMLQuestionsListViewModel>(pageNumber, pageSize);
+					return (from x in GlobalVar.Questions_List where x.question_user_answer_correct select x).ToPagedList<XMLQuestionsListViewModel>(pageNumber, pageSize);
 				} else {
-					var correctQuestions = (from x in GlobalVar.Questions_List where x.correctStatus == "correct" select x).OrderBy(x => x.question_id);
+					var correctQuestions = (from x in GlobalVar.Questions_List where x.question_user_answer_correct select x).OrderBy(x => x.question_id);
 					foreach (var i in correctQuestions)
 					{
 						correctQuestionsIDList.Add((int) i.question_id);
@@ -176,7 +176,7 @@ namespace CaldaBex
 					var current_index = correctQuestionsIDList.FindIndex(item => item == (int) pageNumber);
 					pageNumber = current_index + 1;
           
-					return (from x in GlobalVar.Questions_List where x.correctStatus == "correct" select x).ToPagedList<XMLQuestionsListViewModel>(pageNumber, pageSize);
+					return (from x in GlobalVar.Questions_List where x.question_user_answer_correct select x).ToPagedList<XMLQuestionsListViewModel>(pageNumber, pageSize);
 				}
 			}
 			else
@@ -196,7 +196,7 @@ namespace CaldaBex
 			// prompt.
 			if (GlobalVar.session_detail.session_type != 3)
 			{
-				int int_incomplete = (from x in GlobalVar.Questions_List where x.user_choice == "" select x).Count();
+				int int_incomplete = (from x in GlobalVar.Questions_List where !x.question_answered select x).Count();
  
 				if (int_incomplete > 0) {
  
@@ -226,6 +226,26 @@ namespace CaldaBex
 					FinishExam();
 				}
 			}
+		}
+
+		/// <summary>
+		/// Stops the clock, puts the score (percent answered correctly, as ResultWindow shows it),
+		/// the elapsed seconds and the current row into session_detail, frees both browsers and
+		/// opens the result window, whose Exit writes the session row.
+		/// </summary>
+		private void FinishExam()
+		{
+			timer_session.Stop();
+			GlobalVar.session_detail.session_obtained_score = (long)Math.Round(100.0 * GlobalVar.Questions_List.Count(x => x.question_user_answer_correct) / GlobalVar.Questions_List.Count);
+			if (GlobalVar.session_detail.session_timer_on == 1)
+			{
+				GlobalVar.session_detail.session_timer_elapsed_min = GlobalVar.session_detail.session_timer_min * 60 - total_session_seconds;
+			}
+			GlobalVar.session_detail.session_index = questionsfastObjectListView1.SelectedIndex;
+			QuestionBrowser.Dispose();
+			CaseStudyBrowser.Dispose();
+			new ResultWindow(0).Show();
+			Hide();
 		}
 
 		/// <summary>
@@ -316,37 +336,37 @@ namespace CaldaBex
 					}
 					else if (review_mode == 1)
 					{
-						// Takes the nearest lower question_id with a blank user_choice; for
+						// Takes the nearest lower question_id not yet answered; for
 						// unanswered ids 2, 6 and 9 with current question 9, this picks 6.
-						var result_2 = GlobalVar.Questions_List.Where(x => x.user_choice == "" && x.question_id < qid).OrderByDescending(x => x.question_id).Take(1).SingleOrDefault();
+						var result_2 = GlobalVar.Questions_List.Where(x => !x.question_answered && x.question_id < qid).OrderByDescending(x => x.question_id).Take(1).SingleOrDefault();
 
 						VLMGyIOner = result_2.question_id.Value;
 					}
 					else if (review_mode == 2)
 					{
 						// Same search among marked questions.
-						var result_2 = GlobalVar.Questions_List.Where(x => x.marked == true && x.question_id < qid).OrderByDescending(x => x.question_id).Take(1).SingleOrDefault();
+						var result_2 = GlobalVar.Questions_List.Where(x => x.question_marked == true && x.question_id < qid).OrderByDescending(x => x.question_id).Take(1).SingleOrDefault();
 
 						VLMGyIOner = result_2.question_id.Value;
 					}
 					else if (review_mode == 3)
 					{
-						// Same search among reviewed questions.
-						var result_2 = GlobalVar.Questions_List.Where(x => x.reviewed == true && x.question_id < qid).OrderByDescending(x => x.question_id).Take(1).SingleOrDefault();
+						// Same search among noted questions.
+						var result_2 = GlobalVar.Questions_List.Where(x => x.question_noted == true && x.question_id < qid).OrderByDescending(x => x.question_id).Take(1).SingleOrDefault();
 
 						VLMGyIOner = result_2.question_id.Value;
 					}
 					else if (review_mode == 4)
 					{
-						// Same search among questions whose correctStatus is "incorrect".
-						var result_2 = GlobalVar.Questions_List.Where(x => x.correctStatus == "incorrect" && x.question_id < qid).OrderByDescending(x => x.question_id).Take(1).SingleOrDefault();
+						// Same search among questions answered incorrectly.
+						var result_2 = GlobalVar.Questions_List.Where(x => !x.question_user_answer_correct && x.question_id < qid).OrderByDescending(x => x.question_id).Take(1).SingleOrDefault();
 
 						VLMGyIOner = result_2.question_id.Value;
 					}
 					else if (review_mode == 5)
 					{
-						// Same search among questions whose correctStatus is "correct".
-						var result_2 = GlobalVar.Questions_List.Where(x => x.correctStatus == "correct" && x.question_id < qid).OrderByDescending(x => x.question_id).Take(1).SingleOrDefault();
+						// Same search among questions answered correctly.
+						var result_2 = GlobalVar.Questions_List.Where(x => x.question_user_answer_correct && x.question_id < qid).OrderByDescending(x => x.question_id).Take(1).SingleOrDefault();
 
 						VLMGyIOner = result_2.question_id.Value;
 					}
@@ -367,12 +387,12 @@ namespace CaldaBex
 		}
 
 		/// <summary>
-		/// Hands off to NextButtonClick, just as PreviousQuestionClick hands off to
+		/// Hands off to GoToNextQuestion, just as PreviousQuestionClick hands off to
 		/// GoToPreviousQuestion.
 		/// </summary>
 		private void NextQuestionClick(object sender, EventArgs e)
 		{
-			NextButtonClick();
+			GoToNextQuestion();
 		}
 	}
 }

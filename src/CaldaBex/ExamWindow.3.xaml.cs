@@ -164,8 +164,8 @@ namespace CaldaBex
                 if (GlobalVar.Topics_List.Count > 0)
                 {
                     // Take(1) before SingleOrDefault returns the first match, so a repeated
-                    // section_id does not throw.
-                    var section_ = GlobalVar.Topics_List.Where(s => s.section_id == XMLQuestions.section).Take(1).SingleOrDefault();
+                    // section_unique_id does not throw.
+                    var section_ = GlobalVar.Topics_List.Where(s => s.section_unique_id == XMLQuestions.question_topic_unique_id).Take(1).SingleOrDefault();
                     if (section_.section_text.StartsWith("Case Study"))
                     {
                         QuestionTabControl.Visibility = Visibility.Visible;
@@ -240,9 +240,9 @@ namespace CaldaBex
                     mmarkQuestionBtnIcon.Icon = FontAwesome5.EFontAwesomeIcon.Regular_StarHalf;
                 }
 
-                // When the show-answer button's content is "Hide Answer", its label is set back to
+                // When the show-answer button's caption is "Hide Answer", it is set back to
                 // "Show Answer" for the new question.
-                if (ButtonShowAnswer.Content as string == "Hide Answer")
+                if (ButtonShowAnswerText.Text == "Hide Answer")
                 {
                     ButtonShowAnswerText.Text = "Show Answer";
                 }
@@ -263,8 +263,8 @@ namespace CaldaBex
                     {
                         // The filtered modes look up the lowest question_id that matches the
                         // filter and select row question_id - 1, e.g. question_id 7 selects index
-                        // 6. Modes 1 and 4 use the same test, question_answered_correctly false.
-                        var vvw = GlobalVar.Questions_List.Where(q => q.question_answered_correctly == false).OrderBy(q => q.question_id).Take(1).SingleOrDefault();
+                        // 6. Mode 1 takes the unanswered, mode 4 the incorrectly answered.
+                        var vvw = GlobalVar.Questions_List.Where(q => !q.question_answered).OrderBy(q => q.question_id).Take(1).SingleOrDefault();
                         QuestionId = vvw.question_id.Value;
                         questionsfastObjectListView1.SelectedIndex = (QuestionId - 1);
                         questionsfastObjectListView1.ScrollIntoView(questionsfastObjectListView1.SelectedItem);
@@ -278,21 +278,21 @@ namespace CaldaBex
                     }
                     else if (review_mode == 3)
                     {
-                        var vvw = GlobalVar.Questions_List.Where(q => q.question_reviewed == true).OrderBy(q => q.question_id).Take(1).SingleOrDefault();
+                        var vvw = GlobalVar.Questions_List.Where(q => q.question_noted == true).OrderBy(q => q.question_id).Take(1).SingleOrDefault();
                         QuestionId = vvw.question_id.Value;
                         questionsfastObjectListView1.SelectedIndex = (QuestionId - 1);
                         questionsfastObjectListView1.ScrollIntoView(questionsfastObjectListView1.SelectedItem);
                     }
                     else if (review_mode == 4)
                     {
-                        var vvw = GlobalVar.Questions_List.Where(q => q.question_answered_correctly == false).OrderBy(q => q.question_id).Take(1).SingleOrDefault();
+                        var vvw = GlobalVar.Questions_List.Where(q => !q.question_user_answer_correct).OrderBy(q => q.question_id).Take(1).SingleOrDefault();
                         QuestionId = vvw.question_id.Value;
                         questionsfastObjectListView1.SelectedIndex = (QuestionId - 1);
                         questionsfastObjectListView1.ScrollIntoView(questionsfastObjectListView1.SelectedItem);
                     }
                     else if (review_mode == 5)
                     {
-                        var vvw = GlobalVar.Questions_List.Where(q => q.question_answered_correctly == true).OrderBy(q => q.question_id).Take(1).SingleOrDefault();
+                        var vvw = GlobalVar.Questions_List.Where(q => q.question_user_answer_correct).OrderBy(q => q.question_id).Take(1).SingleOrDefault();
                         QuestionId = vvw.question_id.Value;
                         questionsfastObjectListView1.SelectedIndex = (QuestionId - 1);
                         questionsfastObjectListView1.ScrollIntoView(questionsfastObjectListView1.SelectedItem);
@@ -338,13 +338,13 @@ namespace CaldaBex
         }
         /// <summary>
         /// Incomplete mode is entered only when at least one question has
-        /// question_answered_correctly false; otherwise the click changes nothing. This guard
+        /// question_answered false; otherwise the click changes nothing. This guard
         /// ensures the FirstOrDefault lookup below finds a question.
         /// </summary>
         private void OnShowIncompleteClicked(object sender, EventArgs e)
         {
 
-            if (GlobalVar.Questions_List.Count(s => s.question_answered_correctly == false) > 0)
+            if (GlobalVar.Questions_List.Count(s => !s.question_answered) > 0)
             {
                 review_mode = 1;
                 PagedQuestions = null;
@@ -362,9 +362,9 @@ namespace CaldaBex
                     foreach (var qs in questionsfastObjectListView1.Items)
                     {
                         Questions q = qs as Questions;
-                        // A row stays enabled when its question number appears in gg and is
-                        // disabled when it does not.
-                        var cnt = gg.Count(w => w.question_id == q.question);
+                        // A row stays enabled when its question is in gg and incomplete and is
+                        // disabled otherwise.
+                        var cnt = gg.Count(w => w.question_id == q.question && !w.question_answered);
                         if (cnt == 0)
                         {
                             q.IsEnabled = false;
@@ -378,7 +378,7 @@ namespace CaldaBex
 
                 // The lowest-numbered incomplete question is selected by position, e.g.
                 // question_id 3 becomes index 2.
-                QuestionId = gg.FirstOrDefault(s => s.question_answered_correctly == false).question_id.Value;
+                QuestionId = gg.FirstOrDefault(s => !s.question_answered).question_id.Value;
                 questionsfastObjectListView1.SelectedIndex = (QuestionId - 1);
                 questionsfastObjectListView1.ScrollIntoView(questionsfastObjectListView1.SelectedItem);
                 questionsfastObjectListView1.Items.Refresh();
@@ -406,7 +406,7 @@ namespace CaldaBex
                     foreach (var qs in questionsfastObjectListView1.Items)
                     {
                         Questions q = qs as Questions;
-                        var cnt = gg.Count(w => w.question_id == q.question);
+                        var cnt = gg.Count(w => w.question_id == q.question && w.question_marked == true);
                         if (cnt == 0)
                         {
                             q.IsEnabled = false;
@@ -429,11 +429,11 @@ namespace CaldaBex
         }
         /// <summary>
         /// Reviewed mode follows the same steps, guarded by at least one question with
-        /// question_reviewed true.
+        /// question_noted true.
         /// </summary>
         private void OnShowReviewedClicked(object sender, EventArgs e)
         {
-            if (GlobalVar.Questions_List.Count(s => s.question_reviewed == true) > 0)
+            if (GlobalVar.Questions_List.Count(s => s.question_noted == true) > 0)
             {
                 review_mode = 3;
                 PagedQuestions = null;
@@ -449,7 +449,7 @@ namespace CaldaBex
                     foreach (var qs in questionsfastObjectListView1.Items)
                     {
                         Questions q = qs as Questions;
-                        var cnt = gg.Count(w => w.question_id == q.question);
+                        var cnt = gg.Count(w => w.question_id == q.question && w.question_noted == true);
                         if (cnt == 0)
                         {
                             q.IsEnabled = false;
@@ -461,7 +461,7 @@ namespace CaldaBex
                     }
                 }
 
-                QuestionId = gg.FirstOrDefault(s => s.question_reviewed == true).question_id.Value;
+                QuestionId = gg.FirstOrDefault(s => s.question_noted == true).question_id.Value;
                 questionsfastObjectListView1.SelectedIndex = (QuestionId - 1);
                 questionsfastObjectListView1.ScrollIntoView(questionsfastObjectListView1.SelectedItem);
 

@@ -25,7 +25,6 @@ using System.Linq;
 using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Media.Animation;
-using WPF_Message2.Models;
 
 namespace CaldaBex
 {
@@ -69,8 +68,8 @@ namespace CaldaBex
             // and sec_name and the filter's predicates run during the counts below.
             filter.section = section;
             // sec_total_q counts with IsInSection. The value passed to calculate_topic_prec comes
-            // from two other counts, IsSameSection and IsCorrectInSection, passed in that order as
-            // its arguments. Properties appear in the JObject in array order.
+            // from that count and IsCorrectInSection, passed in that order as its arguments.
+            // Properties appear in the JObject in array order.
             return new JObject(new object[]
             {
                 new JProperty ("sec_id",  filter.section.section_unique_id),
@@ -78,7 +77,7 @@ namespace CaldaBex
                 new JProperty ("sec_total_q", GlobalVar.Questions_List.Count(
             filter.IsInSection)),
                 new JProperty ("sec_prec_correct", DataLayer.calculate_topic_prec(GlobalVar.Questions_List.Count(
-            filter.IsSameSection), GlobalVar.Questions_List.Count(
+            filter.IsInSection), GlobalVar.Questions_List.Count(
             filter.IsCorrectInSection)))
             });
         }
@@ -893,6 +892,72 @@ namespace CaldaBex
             internal bool IsWrongForId(XMLQuestionsListViewModel p)
             {
                 return p.question_id == QuestionId && !p.question_user_answer_correct;
+            }
+        }
+
+        /// <summary>
+        /// Matches the questions of one section (question_topic_unique_id equal to the section's
+        /// section_unique_id, as ResultWindow counts them), and of those the ones answered correctly.
+        /// </summary>
+        private sealed class SectionQuestionFilter
+        {
+            public XMLSectionViewModel section;
+
+            internal bool IsInSection(XMLQuestionsListViewModel p) { return p.question_topic_unique_id == section.section_unique_id; }
+            internal bool IsCorrectInSection(XMLQuestionsListViewModel p) { return IsInSection(p) && p.question_user_answer_correct; }
+        }
+
+        /// <summary>
+        /// The next-question tests of GoToNextQuestion's three paths (this class and the two below):
+        /// a question after boundary (the current question number) that is unanswered, marked,
+        /// noted, answered incorrectly or answered correctly.
+        /// </summary>
+        private sealed class IncompleteQuestionState
+        {
+            public int boundary;
+
+            internal bool IsUnansweredAfter(XMLQuestionsListViewModel p) { return p.question_id > boundary && !p.question_answered; }
+            internal bool IsMarkedAfter(XMLQuestionsListViewModel p) { return p.question_id > boundary && p.question_marked == true; }
+            internal bool IsNotedAfter(XMLQuestionsListViewModel p) { return p.question_id > boundary && p.question_noted == true; }
+            internal bool IsIncorrectAfter(XMLQuestionsListViewModel p) { return p.question_id > boundary && !p.question_user_answer_correct; }
+            internal bool IsCorrectAfter(XMLQuestionsListViewModel p) { return p.question_id > boundary && p.question_user_answer_correct; }
+        }
+
+        private sealed class AnsweredQuestionState
+        {
+            public int boundary;
+
+            internal bool Ivom1TRXJZ(XMLQuestionsListViewModel p) { return p.question_id > boundary && !p.question_answered; }
+            internal bool IsMarkedFollowing(XMLQuestionsListViewModel p) { return p.question_id > boundary && p.question_marked == true; }
+            internal bool IsNotedFollowing(XMLQuestionsListViewModel p) { return p.question_id > boundary && p.question_noted == true; }
+            internal bool IsIncorrectFollowing(XMLQuestionsListViewModel p) { return p.question_id > boundary && !p.question_user_answer_correct; }
+            internal bool IsCorrectFollowing(XMLQuestionsListViewModel p) { return p.question_id > boundary && p.question_user_answer_correct; }
+        }
+
+        private sealed class PlainQuestionState
+        {
+            public int boundary;
+
+            internal bool IsUnansweredRemaining(XMLQuestionsListViewModel p) { return p.question_id > boundary && !p.question_answered; }
+            internal bool IsMarkedRemaining(XMLQuestionsListViewModel p) { return p.question_id > boundary && p.question_marked == true; }
+            internal bool IsNotedRemaining(XMLQuestionsListViewModel p) { return p.question_id > boundary && p.question_noted == true; }
+            internal bool IsIncorrectRemaining(XMLQuestionsListViewModel p) { return p.question_id > boundary && !p.question_user_answer_correct; }
+            internal bool IsCorrectRemaining(XMLQuestionsListViewModel p) { return p.question_id > boundary && p.question_user_answer_correct; }
+        }
+
+        /// <summary>
+        /// An answer change from the page: writes the row's Answer column text and redraws the list.
+        /// </summary>
+        private sealed class AnswerChangeContext
+        {
+            public ExamWindow window;
+            public int itemIndex;
+            public string answerText;
+
+            internal void ApplyAnswer()
+            {
+                window.QuestionList[itemIndex].answer = answerText;
+                window.questionsfastObjectListView1.Items.Refresh();
             }
         }
     }

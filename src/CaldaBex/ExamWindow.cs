@@ -27,8 +27,8 @@ namespace CaldaBex
     public partial class ExamWindow : Window
     {
         #region Classed declarations  
-        private static string ApplicationDataRoot;
-        private static string ProductFolderName;
+        private static string ApplicationDataRoot = Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData);
+        private static string ProductFolderName = GlobalVar.MainFolder;
 
         MainModel ExamModel = new MainModel();
         EmbeddedImageProvider HtmlBuilder = new EmbeddedImageProvider();
@@ -58,6 +58,9 @@ namespace CaldaBex
         private int current_question_index = 1;
         private int PageIndex;
         private static IPagedList<XMLQuestionsListViewModel> PagedQuestions;
+        private int VLMGyIOner;
+        private int QuestionId;
+        private int selectedQuestionId;
 
         public static ExamWindow _ExamForm;
 
@@ -89,18 +92,9 @@ namespace CaldaBex
             QuestionBrowser.Settings.DefaultEncoding = "UTF-8";
             QuestionBrowser.ShowContextMenuHandler = null;
             QuestionBrowser.MainFrame?.LoadHtml("<html><body></body></html>");
-            //inject js which prevents the navigation
-            QuestionBrowser.InjectJsHandler = new Handler<FrameParameters>(parameters =>
-            {
-                if (parameters.Url.StartsWith(GlobalVar.pic_url) == false)
-                {
-                    parameters.JsCode = "function f() { return \"onBeforeUnload\"; } window.onbeforeunload = f;";
-                }
-            });
-            QuestionBrowser.Navigation.StartNavigationHandler = new Handler<StartNavigationParameters, StartNavigationResponse>(parameters =>
-            {
-                return parameters.Url.Equals(GlobalVar.pic_url) ? new StartNavigationResponse(true) : StartNavigationResponse.Disallow();
-            });
+            //put dotNetMessage on the page; web links open outside and navigation is ignored
+            QuestionBrowser.InjectJsHandler = new Handler<FrameParameters>(PredicateCache.Instance.SetDotNetMessage);
+            QuestionBrowser.Navigation.StartNavigationHandler = new Handler<StartNavigationParameters, StartNavigationResponse>(PredicateCache.Instance.OpenExternalLink);
             //fix zoom level of question display
             QuestionBrowser.Zoom.Reset();
             QuestionBrowser.Zoom.Level = level;
@@ -110,18 +104,9 @@ namespace CaldaBex
             CaseStudyBrowser.Settings.DefaultEncoding = "UTF-8";
             CaseStudyBrowser.ShowContextMenuHandler = null;
             CaseStudyBrowser.MainFrame?.LoadHtml("<html><body></body></html>");
-            //inject js which prevents the navigation
-            CaseStudyBrowser.InjectJsHandler = new Handler<FrameParameters>(parameters =>
-            {
-                if (parameters.Url.StartsWith(GlobalVar.pic_url) == false)
-                {
-                    parameters.JsCode = "function f() { return \"onBeforeUnload\"; } window.onbeforeunload = f;";
-                }
-            });
-            CaseStudyBrowser.Navigation.StartNavigationHandler = new Handler<StartNavigationParameters, StartNavigationResponse>(parameters =>
-            {
-                return parameters.Url.Equals(GlobalVar.pic_url) ? new StartNavigationResponse(true) : StartNavigationResponse.Disallow();
-            });
+            //put dotNetMessage on the page; web links open outside and navigation is ignored
+            CaseStudyBrowser.InjectJsHandler = new Handler<FrameParameters>(PredicateCache.Instance.SetDotNetMessage);
+            CaseStudyBrowser.Navigation.StartNavigationHandler = new Handler<StartNavigationParameters, StartNavigationResponse>(PredicateCache.Instance.OpenExternalLink);
             //fix zoom level of question display
             CaseStudyBrowser.Zoom.Reset();
             CaseStudyBrowser.Zoom.Level = level;
@@ -381,6 +366,12 @@ namespace CaldaBex
             }
 
             return copyresult;
+        }
+
+        //decrypted XML of the exam file, or a text starting "Error:"
+        private Task<string> load_xml_using_linq_raw_contents(string path)
+        {
+            return new XmlDecryptionContext { Owner = this, EncryptedFilePath = path }.DecryptXmlFile();
         }
         #endregion
     }

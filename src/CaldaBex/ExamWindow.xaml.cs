@@ -13,7 +13,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
-using BrushColorConverter;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using X.PagedList;
@@ -284,7 +283,7 @@ namespace CaldaBex
                         {
                             answer_string = "[FILL BLANK]";
                         }
-                        else if (q_item.question_type == 5)//simulation
+                        else if (q_item.question_type == 6)//simulation
                         {
                             answer_string = "[SIMULATION]";
                         }
@@ -376,10 +375,9 @@ namespace CaldaBex
             }
             else if (GlobalVar.start_detail.review_type_global == (long)ReviewType.Incomplete)
             {
-                // Incomplete means an answer map equal to the empty string; null maps do not
-                // count. With no such question the branch does nothing, leaving review_mode,
-                // paging and selection as they were.
-                var c_count = GlobalVar.Questions_List.Count(thing => thing.question_map_user == "");
+                // Incomplete means not answered. With no such question the branch does nothing,
+                // leaving review_mode, paging and selection as they were.
+                var c_count = GlobalVar.Questions_List.Count(thing => !thing.question_answered);
                 if (c_count > 0)
                 {
                     review_mode = (long)ReviewMode.Incomplete;
@@ -397,7 +395,7 @@ namespace CaldaBex
                         foreach (Questions q_item in questionsfastObjectListView1.Items)
                         {
                             var q_id = q_item.question;
-                            if (questions_list_item.Count(thing => thing.question_map_user == "" && thing.question_id == q_id) == 0)
+                            if (questions_list_item.Count(thing => !thing.question_answered && thing.question_id == q_id) == 0)
                             {
                                 q_item.IsEnabled = false;
                             }
@@ -408,7 +406,7 @@ namespace CaldaBex
                         }
                     }
                     // Selects the row for the first matching id, again treating id n as row n-1.
-                    selectedQuestionId = (int)questions_list_item.FirstOrDefault(obj => obj.question_map_user == "").question_id;
+                    selectedQuestionId = (int)questions_list_item.FirstOrDefault(obj => !obj.question_answered).question_id;
                     questionsfastObjectListView1.SelectedIndex = selectedQuestionId - 1;
                     questionsfastObjectListView1.ScrollIntoView(questionsfastObjectListView1.SelectedItem);
                     questionsfastObjectListView1.Items.Refresh();
@@ -484,9 +482,9 @@ namespace CaldaBex
             }
             else if (GlobalVar.start_detail.review_type_global == (long)ReviewType.Incorrect)
             {
-                // Incorrect mode matches question_incorrect == true and follows the same paging,
-                // row-enabling and selection steps; with no match nothing changes.
-                var c_count = GlobalVar.Questions_List.Count(thing => thing.question_incorrect == true);
+                // Incorrect mode matches question_user_answer_correct false and follows the same
+                // paging, row-enabling and selection steps; with no match nothing changes.
+                var c_count = GlobalVar.Questions_List.Count(thing => !thing.question_user_answer_correct);
                 if (c_count > 0)
                 {
                     review_mode = (long)ReviewMode.Incorrect;
@@ -500,7 +498,7 @@ namespace CaldaBex
                         foreach (Questions q_item in questionsfastObjectListView1.Items)
                         {
                             var q_id = q_item.question;
-                            if (questions_list_item.Count(thing => thing.question_incorrect == true && thing.question_id == q_id) == 0)
+                            if (questions_list_item.Count(thing => !thing.question_user_answer_correct && thing.question_id == q_id) == 0)
                             {
                                 q_item.IsEnabled = false;
                             }
@@ -510,7 +508,7 @@ namespace CaldaBex
                             }
                         }
                     }
-                    selectedQuestionId = (int)questions_list_item.FirstOrDefault(obj => obj.question_incorrect == true).question_id;
+                    selectedQuestionId = (int)questions_list_item.FirstOrDefault(obj => !obj.question_user_answer_correct).question_id;
                     questionsfastObjectListView1.SelectedIndex = selectedQuestionId - 1;
                     questionsfastObjectListView1.ScrollIntoView(questionsfastObjectListView1.SelectedItem);
                     questionsfastObjectListView1.Items.Refresh();
@@ -518,9 +516,9 @@ namespace CaldaBex
             }
             else if (GlobalVar.start_detail.review_type_global == (long)ReviewType.Correct)
             {
-                // Correct mode matches question_correct == true with the same steps; with no match
-                // nothing changes.
-                var c_count = GlobalVar.Questions_List.Count(thing => thing.question_correct == true);
+                // Correct mode matches question_user_answer_correct true with the same steps; with
+                // no match nothing changes.
+                var c_count = GlobalVar.Questions_List.Count(thing => thing.question_user_answer_correct);
                 if (c_count > 0)
                 {
                     review_mode = (long)ReviewMode.Correct;
@@ -534,7 +532,7 @@ namespace CaldaBex
                         foreach (Questions q_item in questionsfastObjectListView1.Items)
                         {
                             var q_id = q_item.question;
-                            if (questions_list_item.Count(thing => thing.question_correct == true && thing.question_id == q_id) == 0)
+                            if (questions_list_item.Count(thing => thing.question_user_answer_correct && thing.question_id == q_id) == 0)
                             {
                                 q_item.IsEnabled = false;
                             }
@@ -544,7 +542,7 @@ namespace CaldaBex
                             }
                         }
                     }
-                    selectedQuestionId = (int)questions_list_item.FirstOrDefault(obj => obj.question_correct == true).question_id;
+                    selectedQuestionId = (int)questions_list_item.FirstOrDefault(obj => obj.question_user_answer_correct).question_id;
                     questionsfastObjectListView1.SelectedIndex = selectedQuestionId - 1;
                     questionsfastObjectListView1.ScrollIntoView(questionsfastObjectListView1.SelectedItem);
                     questionsfastObjectListView1.Items.Refresh();
