@@ -10,7 +10,6 @@ using System.ComponentModel.DataAnnotations.Schema;
 using Task = System.Threading.Tasks.Task;
 using TaskDefn = System.Threading.Tasks;
 using ListDefn = System.Collections.Generic;
-using DotNetBrowser.JavaScript;
 using System.ComponentModel.Design.Serialization;
 using Microsoft.EntityFrameworkCore.Metadata.Conventions;
 using DotNetBrowser.Engine;

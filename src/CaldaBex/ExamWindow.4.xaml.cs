@@ -25,7 +25,6 @@ using System.Linq;
 using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Media.Animation;
-using WPF_Message2.Models;
 
 namespace CaldaBex
 {

@@ -13,7 +13,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
-using BrushColorConverter;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using X.PagedList;
