@@ -562,5 +562,158 @@ namespace CaldaBex
         {
             return GlobalVar.Questions_List.ToPagedList(pageNumber, pageSize);
         }
+
+        /// <summary>
+        /// Toggles the mark of the selected question and shows it in the list row, on the button
+        /// and in the review menu count.
+        /// </summary>
+        private void OnMarkQuestionClick(object sender, RoutedEventArgs e)
+        {
+            var row = questionsfastObjectListView1.SelectedItem as Questions;
+            if (row != null)
+            {
+                var question = GlobalVar.Questions_List.Single(x => x.question_id == row.question);
+                question.question_marked = question.question_marked != true;
+                Mark_q_obl_val(questionsfastObjectListView1.SelectedIndex, question.question_marked == true);
+                mmarkQuestionBtnText.Text = question.question_marked == true ? "Marked" : "Mark";
+                mmarkQuestionBtnIcon.Icon = question.question_marked == true ? FontAwesome5.EFontAwesomeIcon.Solid_Star : FontAwesome5.EFontAwesomeIcon.Regular_StarHalf;
+                var c1 = GlobalVar.Questions_List.Count(thing => thing.question_marked == true);
+                reviewMarkedToolStripMenuItem.IsEnabled = c1 > 0;
+                reviewMarkedToolStripMenuItem.Header = c1 > 0 ? "Review Marked ✔ (" + c1.ToString() + ")" : "Review Marked ✔";
+            }
+        }
+
+        /// <summary>
+        /// The comment panel and the tab control share the same grid cell, so showing one hides the
+        /// other.
+        /// </summary>
+        private void OnCommentClick(object sender, RoutedEventArgs e)
+        {
+            if (panel_comment.Visibility == Visibility.Visible)
+            {
+                panel_comment.Visibility = Visibility.Hidden;
+                tabControl.Visibility = Visibility.Visible;
+            }
+            else
+            {
+                panel_comment.Visibility = Visibility.Visible;
+                tabControl.Visibility = Visibility.Hidden;
+            }
+        }
+
+        /// <summary>
+        /// Keeps the comment text on the selected question; a non-empty text makes it noted, shown
+        /// in the list row and in the review menu count.
+        /// </summary>
+        private void OnCommentTextChanged(object sender, TextChangedEventArgs e)
+        {
+            var row = questionsfastObjectListView1.SelectedItem as Questions;
+            if (row != null)
+            {
+                var question = GlobalVar.Questions_List.Single(x => x.question_id == row.question);
+                bool noted = textBox_comment.Text != "";
+                question.question_comment = textBox_comment.Text;
+                if ((question.question_noted == true) != noted)
+                {
+                    question.question_noted = noted;
+                    Note_q_obl_val(questionsfastObjectListView1.SelectedIndex, noted);
+                    var c = GlobalVar.Questions_List.Count(thing => thing.question_noted == true);
+                    reviewCommentedToolStripMenuItem.IsEnabled = c > 0;
+                    reviewCommentedToolStripMenuItem.Header = c > 0 ? "Review Noted ✐ (" + c.ToString() + ")" : "Review Noted ✐";
+                }
+            }
+        }
+
+        /// <summary>
+        /// Zoom steps go to both browsers together; the middle button returns both to 100 percent.
+        /// </summary>
+        private void OnZoomInClick(object sender, RoutedEventArgs e)
+        {
+            QuestionBrowser.Zoom.In();
+            CaseStudyBrowser.Zoom.In();
+        }
+
+        private void OnZoomNormalClick(object sender, RoutedEventArgs e)
+        {
+            QuestionBrowser.Zoom.Level = DotNetBrowser.Zoom.Level.P100;
+            CaseStudyBrowser.Zoom.Level = DotNetBrowser.Zoom.Level.P100;
+        }
+
+        private void OnZoomOutClick(object sender, RoutedEventArgs e)
+        {
+            QuestionBrowser.Zoom.Out();
+            CaseStudyBrowser.Zoom.Out();
+        }
+
+        /// <summary>
+        /// Writes the session row the way ResultWindow does at the end, but as a saved session that
+        /// the Sessions window resumes: session_save 1, the save time in ticks, the selected row as
+        /// session_index and, when timed, the elapsed seconds. session_ended stays 0. Notes go into
+        /// the JSON as Base64 of their UTF-8 text, as the session parser reads them. Then the window
+        /// closes, which returns to the main window.
+        /// </summary>
+        private void OnSaveSessionClick(object sender, RoutedEventArgs e)
+        {
+            string jsonTopics = null;
+            if (GlobalVar.Topics_List.Count() > 0)
+            {
+                jsonTopics = new JObject(new JProperty("sections", new JArray(GlobalVar.Topics_List.Select(BuildSectionSummary)))).ToString();
+            }
+            var jsonQuestions = new JObject(new JProperty("question", new JArray(GlobalVar.Questions_List.Select(q =>
+            {
+                var json = PredicateCache.Instance.BuildQuestionJson(q);
+                if (q.question_comment != "" && q.question_comment != null)
+                {
+                    json["q_usr_note"] = Convert.ToBase64String(System.Text.Encoding.UTF8.GetBytes(q.question_comment));
+                }
+                return json;
+            })))).ToString();
+
+            using (MyDBContext _context = new MyDBContext())
+            {
+                SessionExam Session = _context.SessionExam.Where(p => p.session_exam_id == SessionExamId).SingleOrDefault();
+                Session.session_save = 1;
+                Session.session_save_time = DateTime.Now.Ticks.ToString();
+                Session.session_index = questionsfastObjectListView1.SelectedIndex;
+                if (GlobalVar.session_detail.session_timer_on == 1)
+                {
+                    Session.session_timer_elapsed_min = (int)(GlobalVar.session_detail.session_timer_min * 60 - total_session_seconds);
+                }
+                Session.session_sectiions_json = jsonTopics;
+                Session.session_json = jsonQuestions;
+                _context.SaveChanges();
+            }
+
+            Xceed.Wpf.Toolkit.MessageBox.Show("Your session has been saved.", "Save Session", MessageBoxButton.OK);
+            Close();
+        }
+
+        /// <summary>
+        /// Stops the session timer, disposes both browsers and returns to a new main window; the
+        /// close is not cancelled. Disposal errors are caught so the main window opens regardless.
+        /// </summary>
+        private void OnWindowClosing(object sender, System.ComponentModel.CancelEventArgs e)
+        {
+            timer_session.Stop();
+            try
+            {
+                if (QuestionBrowser != null)
+                {
+                    QuestionBrowser.Dispose();
+                }
+                if (CaseStudyBrowser != null)
+                {
+                    CaseStudyBrowser.Dispose();
+                }
+            }
+            catch (Exception ex)
+            {
+                var temmp = ex.Message;
+            }
+
+            MainWindow frm = new MainWindow();
+            frm.Show();
+            this.Hide();
+        }
     }
 }
