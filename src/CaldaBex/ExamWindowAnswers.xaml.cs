@@ -534,7 +534,7 @@ p =>
 
                 // Every page starts with the shared style and script and a fixed 11pt body font;
                 // browser zoom scales on top of that size.
-                string head123 = "<!DOCTYPE html><html><head><meta charset=\"utf-8\">" + _DefaultHtml.GetStyleTag() + _DefaultHtml.getCustomJS() + "</head><body style=\"font-size:11pt; \">";
+                string head123 = "<!DOCTYPE html><html><head><meta charset=\"utf-8\">" + _DefaultHtml.GetStyleTag() + _DefaultHtml.GetScriptTag() + "</head><body style=\"font-size:11pt; \">";
                 string end123 = "</body></html>";                
 
 
@@ -1199,7 +1199,7 @@ p =>
                     {
                         QuestionTabControl.Visibility = Visibility.Visible;
                         CaseStudyTabControl.Visibility = Visibility.Visible;
-                        string head12311 = "<!DOCTYPE html><html><head><meta charset=\"utf-8\">" + _DefaultHtml.GetStyleTag() + _DefaultHtml.getCustomJS() + "</head><body style=\"font-size:11pt; \">";
+                        string head12311 = "<!DOCTYPE html><html><head><meta charset=\"utf-8\">" + _DefaultHtml.GetStyleTag() + _DefaultHtml.GetScriptTag() + "</head><body style=\"font-size:11pt; \">";
                         string end123 = "</body></html>";
                         var string_to_set = head12311 + temTopicRow.section_overview + end123;
                         // Load errors are caught and discarded so that a failing case-study page
@@ -1230,7 +1230,7 @@ p =>
 
 
 
-                string head12 = "<!DOCTYPE html><html><head><meta charset=\"utf-8\">" + _DefaultHtml.GetStyleTag() + _DefaultHtml.getCustomJS() + "</head><body style=\"font-size:11pt; \">";
+                string head12 = "<!DOCTYPE html><html><head><meta charset=\"utf-8\">" + _DefaultHtml.GetStyleTag() + _DefaultHtml.GetScriptTag() + "</head><body style=\"font-size:11pt; \">";
                 string end = "</body></html>";
 
 

@@ -6,8 +6,11 @@
  * In the collapsible sections the article stays at height 0 until that checkbox is checked. It
  * then grows to 140, 180 or 500px for ac-small, ac-medium or ac-large. The opening is animated
  * over 0.5s and the closing over 0.3s, because each state carries its own transition. The arrow
- * images use relative URLs, so they resolve against the loaded page's own address.
+ * images use relative URLs, so they resolve against the loaded page's own address. It also gives
+ * the pages' script tag (jQuery and jQuery UI, embedded resources) and the first page's logo.
  */
+using System.IO;
+
 namespace ImageResources
 {
     /// <summary>
@@ -37,6 +40,35 @@ namespace ImageResources
             // not a bare stylesheet, so the result belongs where a style element is allowed, such
             // as the document head.
             return "<style>" + styles + "</style>";
+        }
+
+        /// <summary>
+        /// The page's script tag: jQuery and jQuery UI, embedded from their packages and put inline,
+        /// because the pages are loaded from strings with no network. jQuery UI 1.8 still reads
+        /// jQuery.browser and jQuery.curCSS, which jQuery 1.10 no longer has, so both are set
+        /// between the two.
+        /// </summary>
+        public string GetScriptTag()
+        {
+            return "<script>" + ReadScript("CaldaBex.jquery.min.js") + "\njQuery.browser = {}; jQuery.curCSS = jQuery.css;\n" + ReadScript("CaldaBex.jquery-ui.min.js") + "</script>";
+        }
+
+        /// <summary>
+        /// The logo on a session's first page. No art ships with the code, so it is a blank 1x1
+        /// transparent PNG.
+        /// </summary>
+        public string GetPngDataUri()
+        {
+            return "data:image/png;base64,iVBORw0KGgoAAAANSUhEUgAAAAEAAAABCAYAAAAfFcSJAAAAC0lEQVR42mNgAAIAAAUAAen63NgAAAAASUVORK5CYII=";
+        }
+
+        string ReadScript(string name)
+        {
+            using (Stream stream = typeof(EmbeddedImageProvider).Assembly.GetManifestResourceStream(name))
+            using (StreamReader reader = new StreamReader(stream))
+            {
+                return reader.ReadToEnd();
+            }
         }
     }
 }

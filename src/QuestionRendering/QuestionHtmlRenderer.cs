@@ -580,7 +580,7 @@ namespace QuestionRendering
                         string pw = null;
                         pw = BuildDragDropScript(allTargets, allDivs, allTargetIds, allTargetSharps, allOptions);
 
-                        string script_at_down_script = imageProvider.nbqT2nYucS() + "<script>" + pw + "</script>";
+                        string script_at_down_script = imageProvider.GetScriptTag() + "<script>" + pw + "</script>";
                         #endregion
 
                         main_div = img_part_div_part + imgg + main_div + part_div_end;
