@@ -9,7 +9,6 @@
  * between the constructor and the handlers, and they guard against validation running during
  * startup.
  */
-using CaldaBex.new_pages;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Converters;
 using Newtonsoft.Json.Linq;
@@ -63,15 +62,15 @@ namespace CaldaBex
         /// </summary>
         int questuion_count = 0;
         /// <summary>
-        /// The range handlers run only when this and end_value are both non-zero. Both start at 1,
-        /// so that test already passes while the constructor is still setting values.
+        /// The range handlers run only when this and end_value are both non-zero. Both start at 0,
+        /// so the handlers skip while the constructor is still setting values.
         /// </summary>
-        int start_range = 1;
+        int start_range = 0;
         /// <summary>
         /// After construction this holds the file's total question count. The range handlers use it
         /// as the largest allowed value and as the value they reset the range end to.
         /// </summary>
-        int end_value = 1;
+        int end_value = 0;
         /// <summary>
         /// Fills the controls for the file whose id is passed in. Both section and type radio
         /// buttons stay disabled, as the XAML declares them, unless the file's section JSON lists
@@ -100,9 +99,7 @@ namespace CaldaBex
 
             take_questions_range_start_count_text_box.Maximum = (int)my_exam_file.file_quesions;
             take_questions_range_end_count_text_box.Maximum = (int)my_exam_file.file_quesions;
-            // This raises the range end handler while questuion_count is still 0. In that case the
-            // handler takes its else branch and disables the start button, which the block further
-            // down re-enables.
+            // This raises the range end handler, which skips while start_range is still 0.
             take_questions_range_end_count_text_box.Value = (int)my_exam_file.file_quesions;
 
 
@@ -111,9 +108,8 @@ namespace CaldaBex
             // ValueChanged handlers skip their checks and message boxes during construction.
             questuion_count = (int)my_exam_file.file_quesions;
 
-            // This block has to run after the assignments above, because the range end handler may
-            // already have disabled the button. It sets the final startup state: enabled and
-            // labelled with the total, or disabled with 0 when the file has no questions.
+            // This block sets the final startup state: enabled and labelled with the total, or
+            // disabled with 0 when the file has no questions.
             if(questuion_count > 0)
             {
                 SessionStartBtn.IsEnabled = true;
@@ -475,9 +471,10 @@ namespace CaldaBex
                     GlobalVar.session_detail.session_type = session_type;
                     GlobalVar.session_detail.session_take_questions = session_take_questions;
                     GlobalVar.session_detail.session_enable_show_answer_btn = session_enable_show_answer_btn;
-                    // Null tells the session that no sections or types were chosen, which
-                    // separates this mode from the section and type modes.
+                    // Null tells the session that no sections, types or range were chosen, which
+                    // separates this mode from the range, section and type modes.
                     GlobalVar.session_detail.session_selected_sections = null;
+                    GlobalVar.session_detail.session_range = null;
                     GlobalVar.session_detail.session_index = 0;
 
                     // Every application window is hidden, this one included, before the exam
@@ -593,7 +590,6 @@ namespace CaldaBex
                     GlobalVar.session_detail.session_enable_show_answer_btn = session_enable_show_answer_btn;
                     GlobalVar.session_detail.session_selected_sections = null;
                     GlobalVar.session_detail.session_index = 0;
-                    // Only this branch sets session_range.
                     GlobalVar.session_detail.session_range = session_range;
 
                     HideAllWindows();
