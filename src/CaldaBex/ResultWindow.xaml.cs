@@ -435,9 +435,9 @@ namespace CaldaBex
                     }
                 }
 
-                // Writes one entry per question with its id, unique id, type, correctness, mark
-                // and encoded note. q_usr_map is kept only for question types 3, 4 and 5 and is
-                // null for the rest, and each question carries its answers, with the user's
+                // Writes one entry per question with its id, unique id, type, correctness, answered
+                // flag, mark and encoded note. q_usr_map is kept only for question types 3, 4 and 5
+                // and is null for the rest, and each question carries its answers, with the user's
                 // selection flag in a_usr.
                 var jsonQuestions = new JObject(
                     new JProperty("question",
@@ -448,6 +448,7 @@ namespace CaldaBex
                             new JProperty("q_u_id", p.question_unique_id),
                             new JProperty("q_t", p.question_type),
                             new JProperty("q_usr_corr", p.question_user_answer_correct),
+                            new JProperty("q_usr_answered", p.question_answered),
                             new JProperty("q_usr_mark", p.question_marked),
                             new JProperty("q_usr_note", p.question_comment == null ? null : p.question_comment),
                             new JProperty("q_usr_map", (p.question_type == 3 || p.question_type == 4 || p.question_type == 5 ? (p.question_map_user == null ? null : p.question_map_user) : null)),
