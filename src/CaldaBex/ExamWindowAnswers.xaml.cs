@@ -931,6 +931,16 @@ p =>
                         XMLQuestionsListViewModel one_review_question = GlobalVar.Questions_List.OrderByDescending(p => p.question_id).Where(p => p.question_marked == true && p.question_id < currentQuestion).Take(1).SingleOrDefault();
                         myComboBoxValueSelectedIndex = (Int32)one_review_question.question_id;
                     }
+                    else if (review_mode == 3)
+                    {
+                        XMLQuestionsListViewModel one_review_question = GlobalVar.Questions_List.OrderByDescending(p => p.question_id).Where(p => p.question_noted == true && p.question_id < currentQuestion).Take(1).SingleOrDefault();
+                        myComboBoxValueSelectedIndex = (Int32)one_review_question.question_id;
+                    }
+                    else if (review_mode == 4)
+                    {
+                        XMLQuestionsListViewModel one_review_question = GlobalVar.Questions_List.OrderByDescending(p => p.question_id).Where(p => p.question_user_answer_correct == false && p.question_id < currentQuestion).Take(1).SingleOrDefault();
+                        myComboBoxValueSelectedIndex = (Int32)one_review_question.question_id;
+                    }
                     buttonPrev.Focus();
                     questionsfastObjectListView1.SelectedIndex = myComboBoxValueSelectedIndex - 1;
                     questionsfastObjectListView1.ScrollIntoView(questionsfastObjectListView1.SelectedItem);
@@ -979,6 +989,16 @@ p =>
                     {
                         // In marked mode, the nearest higher id among marked questions is chosen.
                         XMLQuestionsListViewModel one_review_question = GlobalVar.Questions_List.OrderBy(p => p.question_id).Where(p => p.question_marked == true && p.question_id > currentQuestion).Take(1).SingleOrDefault();
+                        myComboBoxValueSelectedIndex = (Int32)one_review_question.question_id;
+                    }
+                    else if (review_mode == 3)
+                    {
+                        XMLQuestionsListViewModel one_review_question = GlobalVar.Questions_List.OrderBy(p => p.question_id).Where(p => p.question_noted == true && p.question_id > currentQuestion).Take(1).SingleOrDefault();
+                        myComboBoxValueSelectedIndex = (Int32)one_review_question.question_id;
+                    }
+                    else if (review_mode == 4)
+                    {
+                        XMLQuestionsListViewModel one_review_question = GlobalVar.Questions_List.OrderBy(p => p.question_id).Where(p => p.question_user_answer_correct == false && p.question_id > currentQuestion).Take(1).SingleOrDefault();
                         myComboBoxValueSelectedIndex = (Int32)one_review_question.question_id;
                     }
 
