@@ -355,7 +355,7 @@ namespace CaldaBex
                 int session_shuffle_options = 0;
                 int session_timer_on = 0;
                 int session_timer_min = 0;
-                int session_take_questions = 10;
+                int session_take_questions = 0;
 
 
                 int session_enable_show_answer_btn = 0;
