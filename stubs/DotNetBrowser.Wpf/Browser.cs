@@ -35,7 +35,7 @@ namespace DotNetBrowser.Browser
 		public IBrowserSettings Settings => this;
 		public string DefaultEncoding { get; set; }
 		public object ShowContextMenuHandler { get; set; }
-		public IFrame MainFrame => IsDisposed ? null : mainFrame;
+		public IFrame MainFrame => mainFrame;
 		public IHandler<InjectJsParameters> InjectJsHandler { get; set; }
 		public INavigation Navigation => navigation;
 		public IZoom Zoom => zoom;

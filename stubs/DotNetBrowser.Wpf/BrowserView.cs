@@ -7,11 +7,11 @@ namespace DotNetBrowser.Wpf
 {
 	public class BrowserView : ContentControl
 	{
-		public IBrowser Browser { get; private set; }
+		private IBrowser browser;
 
 		public void InitializeFrom(IBrowser browser)
 		{
-			Browser = browser;
+			this.browser = browser;
 		}
 	}
 }

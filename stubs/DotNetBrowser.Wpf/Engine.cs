@@ -13,21 +13,6 @@ namespace DotNetBrowser.Engine
 
 	public sealed class EngineOptions
 	{
-		private EngineOptions(Builder builder)
-		{
-			RenderingMode = builder.RenderingMode;
-			TouchMenuDisabled = builder.TouchMenuDisabled;
-			ChromiumDirectory = builder.ChromiumDirectory;
-			UserDataDirectory = builder.UserDataDirectory;
-			LicenseKey = builder.LicenseKey;
-		}
-
-		public RenderingMode RenderingMode { get; }
-		public bool TouchMenuDisabled { get; }
-		public string ChromiumDirectory { get; }
-		public string UserDataDirectory { get; }
-		public string LicenseKey { get; }
-
 		public sealed class Builder
 		{
 			public RenderingMode RenderingMode { get; set; }
@@ -38,7 +23,7 @@ namespace DotNetBrowser.Engine
 
 			public EngineOptions Build()
 			{
-				return new EngineOptions(this);
+				return new EngineOptions();
 			}
 		}
 	}
@@ -55,8 +40,6 @@ namespace DotNetBrowser.Engine
 
 	public interface IEngine : IDisposable
 	{
-		EngineOptions Options { get; }
-		bool IsDisposed { get; }
 		event EventHandler<EngineDisposedEventArgs> Disposed;
 		IBrowser CreateBrowser();
 	}
@@ -65,32 +48,25 @@ namespace DotNetBrowser.Engine
 	{
 		public static IEngine Create(EngineOptions options)
 		{
-			return new StandInEngine(options);
+			return new StandInEngine();
 		}
 
 		private sealed class StandInEngine : IEngine
 		{
-			public StandInEngine(EngineOptions options)
-			{
-				Options = options;
-			}
+			private bool disposed;
 
-			public EngineOptions Options { get; }
-			public bool IsDisposed { get; private set; }
 			public event EventHandler<EngineDisposedEventArgs> Disposed;
 
 			public IBrowser CreateBrowser()
 			{
-				if (IsDisposed)
-					throw new ObjectDisposedException(nameof(IEngine));
 				return new StandInBrowser();
 			}
 
 			public void Dispose()
 			{
-				if (IsDisposed)
+				if (disposed)
 					return;
-				IsDisposed = true;
+				disposed = true;
 				Disposed?.Invoke(this, new EngineDisposedEventArgs(0));
 			}
 		}

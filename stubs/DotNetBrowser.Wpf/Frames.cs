@@ -26,8 +26,7 @@ namespace DotNetBrowser.Frames
 
 		public Task<T> ExecuteJavaScript<T>(string javaScript, bool userGesture = false)
 		{
-			object result = typeof(T).IsAssignableFrom(typeof(StandInJsObject)) ? window : null;
-			return Task.FromResult((T)result);
+			return Task.FromResult(window is T result ? result : default(T));
 		}
 	}
 }

@@ -30,21 +30,18 @@ namespace DotNetBrowser.Navigation.Handlers
 
 	public sealed class StartNavigationResponse
 	{
-		private StartNavigationResponse(bool start)
+		private StartNavigationResponse()
 		{
-			IsStart = start;
 		}
-
-		public bool IsStart { get; }
 
 		public static StartNavigationResponse Start()
 		{
-			return new StartNavigationResponse(true);
+			return new StartNavigationResponse();
 		}
 
 		public static StartNavigationResponse Ignore()
 		{
-			return new StartNavigationResponse(false);
+			return new StartNavigationResponse();
 		}
 	}
 }

@@ -9,13 +9,13 @@ namespace Xceed.Wpf.Toolkit
 	{
 		public static readonly DependencyProperty ValueProperty = DependencyProperty.Register(
 			nameof(Value), typeof(int?), typeof(IntegerUpDown),
-			new FrameworkPropertyMetadata(null, FrameworkPropertyMetadataOptions.BindsTwoWayByDefault, OnValueChanged, CoerceValue));
+			new FrameworkPropertyMetadata(null, FrameworkPropertyMetadataOptions.BindsTwoWayByDefault, OnValueChanged));
 
 		public static readonly DependencyProperty MinimumProperty = DependencyProperty.Register(
-			nameof(Minimum), typeof(int), typeof(IntegerUpDown), new PropertyMetadata(int.MinValue, OnRangeChanged));
+			nameof(Minimum), typeof(int), typeof(IntegerUpDown), new PropertyMetadata(int.MinValue));
 
 		public static readonly DependencyProperty MaximumProperty = DependencyProperty.Register(
-			nameof(Maximum), typeof(int), typeof(IntegerUpDown), new PropertyMetadata(int.MaxValue, OnRangeChanged));
+			nameof(Maximum), typeof(int), typeof(IntegerUpDown), new PropertyMetadata(int.MaxValue));
 
 		public static readonly RoutedEvent ValueChangedEvent = EventManager.RegisterRoutedEvent(
 			nameof(ValueChanged), RoutingStrategy.Bubble, typeof(RoutedPropertyChangedEventHandler<object>), typeof(IntegerUpDown));
@@ -46,34 +46,23 @@ namespace Xceed.Wpf.Toolkit
 			remove { RemoveHandler(ValueChangedEvent, value); }
 		}
 
-		private static object CoerceValue(DependencyObject d, object baseValue)
-		{
-			IntegerUpDown box = (IntegerUpDown)d;
-			int? v = (int?)baseValue;
-			if (v == null)
-				return null;
-			if (v < box.Minimum)
-				return box.Minimum;
-			if (v > box.Maximum)
-				return box.Maximum;
-			return v;
-		}
-
-		private static void OnRangeChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
-		{
-			d.CoerceValue(ValueProperty);
-		}
-
 		private static void OnValueChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
 		{
 			IntegerUpDown box = (IntegerUpDown)d;
-			if (!box.syncing)
-			{
-				box.syncing = true;
-				box.Text = e.NewValue == null ? "" : e.NewValue.ToString();
-				box.syncing = false;
-			}
+			box.ShowValue();
 			box.RaiseEvent(new RoutedPropertyChangedEventArgs<object>(e.OldValue, e.NewValue, ValueChangedEvent));
+		}
+
+		// Puts Value into Text unless Text already reads as that value (so typing is not overwritten).
+		private void ShowValue()
+		{
+			int parsed;
+			bool same = Value == null ? string.IsNullOrWhiteSpace(Text) : int.TryParse(Text, out parsed) && parsed == Value;
+			if (same)
+				return;
+			syncing = true;
+			Text = Value == null ? "" : Value.ToString();
+			syncing = false;
 		}
 
 		protected override void OnTextChanged(TextChangedEventArgs e)
@@ -83,26 +72,16 @@ namespace Xceed.Wpf.Toolkit
 				return;
 			int parsed;
 			if (string.IsNullOrWhiteSpace(Text))
-			{
-				syncing = true;
 				Value = null;
-				syncing = false;
-			}
-			else if (int.TryParse(Text.Trim(), out parsed) && parsed >= Minimum && parsed <= Maximum)
-			{
-				syncing = true;
+			else if (int.TryParse(Text, out parsed) && parsed >= Minimum && parsed <= Maximum)
 				Value = parsed;
-				syncing = false;
-			}
 		}
 
 		protected override void OnLostFocus(RoutedEventArgs e)
 		{
 			base.OnLostFocus(e);
 			// Text that is not a number in range goes back to the current value.
-			syncing = true;
-			Text = Value == null ? "" : Value.ToString();
-			syncing = false;
+			ShowValue();
 		}
 	}
 }
