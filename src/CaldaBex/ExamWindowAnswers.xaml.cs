@@ -534,7 +534,7 @@ p =>
 
                 // Every page starts with the shared style and script and a fixed 11pt body font;
                 // browser zoom scales on top of that size.
-                string head123 = "<!DOCTYPE html><html><head><meta charset=\"utf-8\">" + _DefaultHtml.GetStyleTag() + _DefaultHtml.getCustomJS() + "</head><body style=\"font-size:11pt; \">";
+                string head123 = "<!DOCTYPE html><html><head><meta charset=\"utf-8\">" + _DefaultHtml.GetStyleTag() + _DefaultHtml.GetScriptTag() + "</head><body style=\"font-size:11pt; \">";
                 string end123 = "</body></html>";                
 
 
@@ -931,6 +931,16 @@ p =>
                         XMLQuestionsListViewModel one_review_question = GlobalVar.Questions_List.OrderByDescending(p => p.question_id).Where(p => p.question_marked == true && p.question_id < currentQuestion).Take(1).SingleOrDefault();
                         myComboBoxValueSelectedIndex = (Int32)one_review_question.question_id;
                     }
+                    else if (review_mode == 3)
+                    {
+                        XMLQuestionsListViewModel one_review_question = GlobalVar.Questions_List.OrderByDescending(p => p.question_id).Where(p => p.question_noted == true && p.question_id < currentQuestion).Take(1).SingleOrDefault();
+                        myComboBoxValueSelectedIndex = (Int32)one_review_question.question_id;
+                    }
+                    else if (review_mode == 4)
+                    {
+                        XMLQuestionsListViewModel one_review_question = GlobalVar.Questions_List.OrderByDescending(p => p.question_id).Where(p => p.question_user_answer_correct == false && p.question_id < currentQuestion).Take(1).SingleOrDefault();
+                        myComboBoxValueSelectedIndex = (Int32)one_review_question.question_id;
+                    }
                     buttonPrev.Focus();
                     questionsfastObjectListView1.SelectedIndex = myComboBoxValueSelectedIndex - 1;
                     questionsfastObjectListView1.ScrollIntoView(questionsfastObjectListView1.SelectedItem);
@@ -979,6 +989,16 @@ p =>
                     {
                         // In marked mode, the nearest higher id among marked questions is chosen.
                         XMLQuestionsListViewModel one_review_question = GlobalVar.Questions_List.OrderBy(p => p.question_id).Where(p => p.question_marked == true && p.question_id > currentQuestion).Take(1).SingleOrDefault();
+                        myComboBoxValueSelectedIndex = (Int32)one_review_question.question_id;
+                    }
+                    else if (review_mode == 3)
+                    {
+                        XMLQuestionsListViewModel one_review_question = GlobalVar.Questions_List.OrderBy(p => p.question_id).Where(p => p.question_noted == true && p.question_id > currentQuestion).Take(1).SingleOrDefault();
+                        myComboBoxValueSelectedIndex = (Int32)one_review_question.question_id;
+                    }
+                    else if (review_mode == 4)
+                    {
+                        XMLQuestionsListViewModel one_review_question = GlobalVar.Questions_List.OrderBy(p => p.question_id).Where(p => p.question_user_answer_correct == false && p.question_id > currentQuestion).Take(1).SingleOrDefault();
                         myComboBoxValueSelectedIndex = (Int32)one_review_question.question_id;
                     }
 
@@ -1199,7 +1219,7 @@ p =>
                     {
                         QuestionTabControl.Visibility = Visibility.Visible;
                         CaseStudyTabControl.Visibility = Visibility.Visible;
-                        string head12311 = "<!DOCTYPE html><html><head><meta charset=\"utf-8\">" + _DefaultHtml.GetStyleTag() + _DefaultHtml.getCustomJS() + "</head><body style=\"font-size:11pt; \">";
+                        string head12311 = "<!DOCTYPE html><html><head><meta charset=\"utf-8\">" + _DefaultHtml.GetStyleTag() + _DefaultHtml.GetScriptTag() + "</head><body style=\"font-size:11pt; \">";
                         string end123 = "</body></html>";
                         var string_to_set = head12311 + temTopicRow.section_overview + end123;
                         // Load errors are caught and discarded so that a failing case-study page
@@ -1230,7 +1250,7 @@ p =>
 
 
 
-                string head12 = "<!DOCTYPE html><html><head><meta charset=\"utf-8\">" + _DefaultHtml.GetStyleTag() + _DefaultHtml.getCustomJS() + "</head><body style=\"font-size:11pt; \">";
+                string head12 = "<!DOCTYPE html><html><head><meta charset=\"utf-8\">" + _DefaultHtml.GetStyleTag() + _DefaultHtml.GetScriptTag() + "</head><body style=\"font-size:11pt; \">";
                 string end = "</body></html>";
 
 
