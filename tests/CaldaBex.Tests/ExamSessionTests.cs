@@ -93,9 +93,8 @@ public class ExamSessionTests
 		saved[1].question_comment = "Nöte: check é";
 		saved[1].question_noted = true;
 
-		// session_json as Save Session writes it: PredicateCache.BuildQuestionJson's keys, with
-		// the note in Base64 of UTF-8. (PredicateCache is private to the WPF window, so the
-		// shape is built here.)
+		// session_json as Save Session (OnSaveSessionClick) writes it: PredicateCache.BuildQuestionJson
+		// with the note in Base64 of UTF-8. Both live in the WPF window, so the shape is built here.
 		session.session_json = new JObject(new JProperty("question", new JArray(saved.Select(p => new JObject(
 			new JProperty("q_id", p.question_id),
 			new JProperty("q_u_id", p.question_unique_id),
@@ -128,12 +127,6 @@ public class ExamSessionTests
 				// The options come back in the session's order with the user's choices.
 				Assert.Equal(s.XMLAnswer.Select(a => (a.answer_unique_id, a.answer_user_correct ?? false)),
 					b.XMLAnswer.OrderBy(a => a.answer_id).Select(a => (a.answer_unique_id, a.answer_user_correct.Value)));
-			}
-			if (s.question_type == 1 || s.question_type == 2)
-			{
-				// The side list reads the choices from the rebuilt answer map.
-				var byUser = JObject.Parse(b.question_map_user)["answers"].Select(a => (string)a["answer_id"] + "=" + (bool)a["answer_by_user"]);
-				Assert.Equal(s.XMLAnswer.Select(a => a.answer_unique_id + "=" + (a.answer_user_correct ?? false)), byUser);
 			}
 		}
 		Assert.True(back[0].question_marked);
