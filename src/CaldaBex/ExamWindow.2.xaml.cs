@@ -230,8 +230,9 @@ namespace CaldaBex
 
 		/// <summary>
 		/// Stops the clock, puts the score (percent answered correctly, as ResultWindow shows it),
-		/// the elapsed seconds and the current row into session_detail, frees both browsers and
-		/// opens the result window, whose Exit writes the session row.
+		/// the elapsed seconds and the current row into session_detail, frees both browsers, stops
+		/// page answers reaching this hidden window and opens the result window, whose Exit writes
+		/// the session row.
 		/// </summary>
 		private void FinishExam()
 		{
@@ -244,6 +245,7 @@ namespace CaldaBex
 			GlobalVar.session_detail.session_index = questionsfastObjectListView1.SelectedIndex;
 			QuestionBrowser.Dispose();
 			CaseStudyBrowser.Dispose();
+			_ExamForm = null;
 			new ResultWindow(0).Show();
 			Hide();
 		}
