@@ -25,23 +25,91 @@ using X.PagedList;
 namespace CaldaBex
 {
     public partial class ExamWindow : System.Windows.Window, System.Windows.Markup.IComponentConnector {
-private void GoToNextQuestion() {
+private void GoToNextQuestion(bool reveal = false) {
 			// Nothing happens on the last page of PagedQuestions, so this guard also prevents
-			// stepping past the final question.
-			if (ExamWindow.PagedQuestions.HasNextPage) {
+			// stepping past the final question. A reveal (ShowExplanation) is done on any page.
+			if (reveal || ExamWindow.PagedQuestions.HasNextPage) {
 				int num = Convert.ToInt32(this.questionsfastObjectListView1.SelectedIndex);
 				// SelectedIndex is -1 when no row is selected, and then the method does nothing.
 				// Every branch below reads Items[num], so a valid index is needed before going on.
 				bool flag = num != -1;
 				if (flag) {
 					string text = this.ButtonShowAnswerText.Text;
-					// The reveal step runs only when session_type is 1 and the caption still reads
+					// On Next the reveal step runs only when session_type is 1 and the caption still reads
 					// "Show Answer". With session_type 1 and the caption "Hide Answer", control
 					// drops to the else branch, fails the session_type 2 test and reaches the
 					// plain navigation at the bottom, which moves on and resets the caption.
-					bool flag2 = GlobalVar.session_detail.session_type == 1L && text == "Show Answer";
+					bool flag2 = reveal || GlobalVar.session_detail.session_type == 1L && text == "Show Answer";
 					if (flag2) {
-						this.ShowExplanation();
+						int num2 = (this.questionsfastObjectListView1.Items[num] as Questions).question;
+						// The current row's question number is stored in VLMGyIOner before the
+						// lookup. SingleOrDefault throws InvalidOperationException if more than
+						// one entry in Questions_List matches IsSelectedQuestion.
+						this.VLMGyIOner = Convert.ToInt32(num2);
+						XMLQuestionsListViewModel xmlqueslist = GlobalVar.Questions_List.Where(this.IsSelectedQuestion).SingleOrDefault<XMLQuestionsListViewModel>();
+						bool flag3 = text == "Show Answer";
+						if (flag3) {
+							this.ButtonShowAnswerText.Text = "Hide Answer";
+						} else {
+							this.ButtonShowAnswerText.Text = "Show Answer";
+						}
+						long? question_type = xmlqueslist.question_type;
+						long num3 = 1L;
+						// This is a lifted nullable comparison that needs both a value and
+						// equality. A null question_type fails every test in this chain, so no
+						// script runs, yet the caption has already been switched above.
+						bool flag4 = (question_type.GetValueOrDefault() == num3) & (question_type != null);
+						if (flag4) {
+							// The page decides the direction, not the caption. If #explaination
+							// has class "hide", the script gives the label of each radio valued
+							// 'correct' the class correct, and gives each checked radio with an
+							// empty value the class incorrect. It then disables the radios, shows
+							// the explanation and scrolls to it over 500 ms. Otherwise it removes
+							// those classes, re-enables the radios, hides the explanation and
+							// scrolls back to #q_id.
+							string scriptCode = "var exp_class=$(\"#explaination\").attr(\"class\");if(exp_class==\"hide\"){$('input[name=\"radio[]\"]').each(function(){var input_value=$(this).val();var input_id=$(this).attr('id');if(input_value=='correct'){$('#lbl-'+input_id).addClass('correct')}else if(input_value==\"\"&&$('#'+input_id).is(\":checked\")){$('#lbl-'+input_id).addClass('incorrect')}});$(\"input[name='radio[]']\").prop(\"disabled\",!0);$('#explaination').removeClass('hide').addClass('show');$('html, body').animate({scrollTop:$(\"#explaination\").offset().top},500)}else{$('input[name=\"radio[]\"]').each(function(){var input_value=$(this).val();var input_id=$(this).attr('id');if(input_value=='correct'){$('#lbl-'+input_id).removeClass('correct')}else if(input_value==\"\"&&$('#'+input_id).is(\":checked\")){$('#lbl-'+input_id).removeClass('incorrect')}});$(\"input[name='radio[]']\").prop(\"disabled\",!1);$('#explaination').removeClass('show').addClass('hide');$('html, body').animate({scrollTop:$(\"#q_id\").offset().top},500)}";
+							// Reading .Result blocks the UI thread until the frame has finished
+							// running the script.
+							IJsObject retrunVal = this.QuestionBrowser.MainFrame.ExecuteJavaScript<IJsObject>(scriptCode, false).Result;
+						} else {
+							question_type = xmlqueslist.question_type;
+							long num4 = 2L;
+							bool flag5 = (question_type.GetValueOrDefault() == num4) & (question_type != null);
+							if (flag5) {
+								// Same reveal-or-hide toggle as type 1, but applied to inputs
+								// named checkbox[], so several correct labels can be marked at
+								// once.
+								string scriptCode2 = "var exp_class = $(\"#explaination\").attr(\"class\");if (exp_class == \"hide\"){$('input[name=\"checkbox[]\"]').each(function() {var input_value = $(this).val(); var input_id = $(this).attr('id'); if (input_value == 'correct') { $('#lbl-' + input_id).addClass('correct'); }else if (input_value == \"\" && $('#' + input_id).is (\":checked\")) {$('#lbl-' + input_id).addClass('incorrect');}});$(\"input[name='checkbox[]']\").prop(\"disabled\", true);$('#explaination').removeClass('hide').addClass('show');$('html, body').animate({scrollTop:$(\"#explaination\").offset().top},500)}else{$('input[name=\"checkbox[]\"]').each(function() {var input_value = $(this).val(); var input_id = $(this).attr('id'); if (input_value == 'correct') { $('#lbl-' + input_id).removeClass('correct'); }else if (input_value == \"\" && $('#' + input_id).is (\":checked\")) { $('#lbl-' + input_id).removeClass('incorrect');}});$(\"input[name='checkbox[]']\").prop(\"disabled\", false);$('#explaination').removeClass('show').addClass('hide');$('html, body').animate({scrollTop:$(\"#q_id\").offset().top},500)}";
+								IJsObject retrunVal2 = this.QuestionBrowser.MainFrame.ExecuteJavaScript<IJsObject>(scriptCode2, false).Result;
+							} else {
+								question_type = xmlqueslist.question_type;
+								long num5 = 3L;
+								bool flag6 = (question_type.GetValueOrDefault() == num5) & (question_type != null);
+								if (flag6) {
+									// Types 3, 4 and 5 run identical scripts. These only show or
+									// hide #explaination and scroll, with no marking of inputs and
+									// no disabling of inputs.
+									string scriptCode3 = "var exp_class =$(\"#explaination\").attr(\"class\");if(exp_class==\"hide\"){$('#explaination').removeClass('hide').addClass('show');$('html, body').animate({scrollTop:$(\"#explaination\").offset().top},500)}else{$('#explaination').removeClass('show').addClass('hide');$('html, body').animate({scrollTop:$(\"#q_id\").offset().top},500)}";
+									IJsObject retrunVal3 = this.QuestionBrowser.MainFrame.ExecuteJavaScript<IJsObject>(scriptCode3, false).Result;
+								} else {
+									question_type = xmlqueslist.question_type;
+									long num6 = 4L;
+									bool flag7 = (question_type.GetValueOrDefault() == num6) & (question_type != null);
+									if (flag7) {
+										string scriptCode4 = "var exp_class=$(\"#explaination\").attr(\"class\");if(exp_class==\"hide\"){$('#explaination').removeClass('hide').addClass('show');$('html, body').animate({scrollTop:$(\"#explaination\").offset().top},500)}else{$('#explaination').removeClass('show').addClass('hide');$('html, body').animate({scrollTop:$(\"#q_id\").offset().top},500)}";
+										IJsObject retrunVal4 = this.QuestionBrowser.MainFrame.ExecuteJavaScript<IJsObject>(scriptCode4, false).Result;
+									} else {
+										question_type = xmlqueslist.question_type;
+										long num7 = 5L;
+										bool flag8 = (question_type.GetValueOrDefault() == num7) & (question_type != null);
+										if (flag8) {
+											string scriptCode5 = "var exp_class=$(\"#explaination\").attr(\"class\");if(exp_class==\"hide\"){$('#explaination').removeClass('hide').addClass('show');$('html, body').animate({scrollTop:$(\"#explaination\").offset().top},500)}else{$('#explaination').removeClass('show').addClass('hide');$('html, body').animate({scrollTop:$(\"#q_id\").offset().top},500)}";
+											IJsObject retrunVal5 = this.QuestionBrowser.MainFrame.ExecuteJavaScript<IJsObject>(scriptCode5, false).Result;
+										}
+									}
+								}
+							}
+						}
 					} else {
 						// Exam sessions (session_type 2) with option_prev_btn equal to 0 get the
 						// answered check and warning below. Every other combination uses the plain
@@ -264,84 +332,11 @@ private void GoToNextQuestion() {
 		}
 
 		/// <summary>
-		/// The reveal: flips the Show/Hide Answer caption and runs the script for the question's
-		/// type that shows or hides the explanation on the selected question's page. The Show Answer
-		/// button calls it, and so does Next in a study session while the caption reads "Show Answer".
+		/// The reveal that Next performs in a study session: flips the Show/Hide Answer caption and
+		/// runs the script for the question's type that shows or hides the explanation.
 		/// </summary>
 		private void ShowExplanation() {
-			int num = Convert.ToInt32(this.questionsfastObjectListView1.SelectedIndex);
-			string text = this.ButtonShowAnswerText.Text;
-			if (num != -1) {
-						int num2 = (this.questionsfastObjectListView1.Items[num] as Questions).question;
-						// The current row's question number is stored in VLMGyIOner before the
-						// lookup. SingleOrDefault throws InvalidOperationException if more than
-						// one entry in Questions_List matches IsSelectedQuestion.
-						this.VLMGyIOner = Convert.ToInt32(num2);
-						XMLQuestionsListViewModel xmlqueslist = GlobalVar.Questions_List.Where(this.IsSelectedQuestion).SingleOrDefault<XMLQuestionsListViewModel>();
-						bool flag3 = text == "Show Answer";
-						if (flag3) {
-							this.ButtonShowAnswerText.Text = "Hide Answer";
-						} else {
-							this.ButtonShowAnswerText.Text = "Show Answer";
-						}
-						long? question_type = xmlqueslist.question_type;
-						long num3 = 1L;
-						// This is a lifted nullable comparison that needs both a value and
-						// equality. A null question_type fails every test in this chain, so no
-						// script runs, yet the caption has already been switched above.
-						bool flag4 = (question_type.GetValueOrDefault() == num3) & (question_type != null);
-						if (flag4) {
-							// The page decides the direction, not the caption. If #explaination
-							// has class "hide", the script gives the label of each radio valued
-							// 'correct' the class correct, and gives each checked radio with an
-							// empty value the class incorrect. It then disables the radios, shows
-							// the explanation and scrolls to it over 500 ms. Otherwise it removes
-							// those classes, re-enables the radios, hides the explanation and
-							// scrolls back to #q_id.
-							string scriptCode = "var exp_class=$(\"#explaination\").attr(\"class\");if(exp_class==\"hide\"){$('input[name=\"radio[]\"]').each(function(){var input_value=$(this).val();var input_id=$(this).attr('id');if(input_value=='correct'){$('#lbl-'+input_id).addClass('correct')}else if(input_value==\"\"&&$('#'+input_id).is(\":checked\")){$('#lbl-'+input_id).addClass('incorrect')}});$(\"input[name='radio[]']\").prop(\"disabled\",!0);$('#explaination').removeClass('hide').addClass('show');$('html, body').animate({scrollTop:$(\"#explaination\").offset().top},500)}else{$('input[name=\"radio[]\"]').each(function(){var input_value=$(this).val();var input_id=$(this).attr('id');if(input_value=='correct'){$('#lbl-'+input_id).removeClass('correct')}else if(input_value==\"\"&&$('#'+input_id).is(\":checked\")){$('#lbl-'+input_id).removeClass('incorrect')}});$(\"input[name='radio[]']\").prop(\"disabled\",!1);$('#explaination').removeClass('show').addClass('hide');$('html, body').animate({scrollTop:$(\"#q_id\").offset().top},500)}";
-							// Reading .Result blocks the UI thread until the frame has finished
-							// running the script.
-							IJsObject retrunVal = this.QuestionBrowser.MainFrame.ExecuteJavaScript<IJsObject>(scriptCode, false).Result;
-						} else {
-							question_type = xmlqueslist.question_type;
-							long num4 = 2L;
-							bool flag5 = (question_type.GetValueOrDefault() == num4) & (question_type != null);
-							if (flag5) {
-								// Same reveal-or-hide toggle as type 1, but applied to inputs
-								// named checkbox[], so several correct labels can be marked at
-								// once.
-								string scriptCode2 = "var exp_class = $(\"#explaination\").attr(\"class\");if (exp_class == \"hide\"){$('input[name=\"checkbox[]\"]').each(function() {var input_value = $(this).val(); var input_id = $(this).attr('id'); if (input_value == 'correct') { $('#lbl-' + input_id).addClass('correct'); }else if (input_value == \"\" && $('#' + input_id).is (\":checked\")) {$('#lbl-' + input_id).addClass('incorrect');}});$(\"input[name='checkbox[]']\").prop(\"disabled\", true);$('#explaination').removeClass('hide').addClass('show');$('html, body').animate({scrollTop:$(\"#explaination\").offset().top},500)}else{$('input[name=\"checkbox[]\"]').each(function() {var input_value = $(this).val(); var input_id = $(this).attr('id'); if (input_value == 'correct') { $('#lbl-' + input_id).removeClass('correct'); }else if (input_value == \"\" && $('#' + input_id).is (\":checked\")) { $('#lbl-' + input_id).removeClass('incorrect');}});$(\"input[name='checkbox[]']\").prop(\"disabled\", false);$('#explaination').removeClass('show').addClass('hide');$('html, body').animate({scrollTop:$(\"#q_id\").offset().top},500)}";
-								IJsObject retrunVal2 = this.QuestionBrowser.MainFrame.ExecuteJavaScript<IJsObject>(scriptCode2, false).Result;
-							} else {
-								question_type = xmlqueslist.question_type;
-								long num5 = 3L;
-								bool flag6 = (question_type.GetValueOrDefault() == num5) & (question_type != null);
-								if (flag6) {
-									// Types 3, 4 and 5 run identical scripts. These only show or
-									// hide #explaination and scroll, with no marking of inputs and
-									// no disabling of inputs.
-									string scriptCode3 = "var exp_class =$(\"#explaination\").attr(\"class\");if(exp_class==\"hide\"){$('#explaination').removeClass('hide').addClass('show');$('html, body').animate({scrollTop:$(\"#explaination\").offset().top},500)}else{$('#explaination').removeClass('show').addClass('hide');$('html, body').animate({scrollTop:$(\"#q_id\").offset().top},500)}";
-									IJsObject retrunVal3 = this.QuestionBrowser.MainFrame.ExecuteJavaScript<IJsObject>(scriptCode3, false).Result;
-								} else {
-									question_type = xmlqueslist.question_type;
-									long num6 = 4L;
-									bool flag7 = (question_type.GetValueOrDefault() == num6) & (question_type != null);
-									if (flag7) {
-										string scriptCode4 = "var exp_class=$(\"#explaination\").attr(\"class\");if(exp_class==\"hide\"){$('#explaination').removeClass('hide').addClass('show');$('html, body').animate({scrollTop:$(\"#explaination\").offset().top},500)}else{$('#explaination').removeClass('show').addClass('hide');$('html, body').animate({scrollTop:$(\"#q_id\").offset().top},500)}";
-										IJsObject retrunVal4 = this.QuestionBrowser.MainFrame.ExecuteJavaScript<IJsObject>(scriptCode4, false).Result;
-									} else {
-										question_type = xmlqueslist.question_type;
-										long num7 = 5L;
-										bool flag8 = (question_type.GetValueOrDefault() == num7) & (question_type != null);
-										if (flag8) {
-											string scriptCode5 = "var exp_class=$(\"#explaination\").attr(\"class\");if(exp_class==\"hide\"){$('#explaination').removeClass('hide').addClass('show');$('html, body').animate({scrollTop:$(\"#explaination\").offset().top},500)}else{$('#explaination').removeClass('show').addClass('hide');$('html, body').animate({scrollTop:$(\"#q_id\").offset().top},500)}";
-											IJsObject retrunVal5 = this.QuestionBrowser.MainFrame.ExecuteJavaScript<IJsObject>(scriptCode5, false).Result;
-										}
-									}
-								}
-							}
-						}
-			}
+			GoToNextQuestion(true);
 		}
 	}
 }
