@@ -78,6 +78,7 @@ namespace CaldaBex
             // A true result gates both engine creation and the whole post-InitializeComponent
             // setup, so a missing database leaves the window empty apart from an error box.
             bool db = model.CheckDBAvailable();
+            check_db:
             if (db == true)
             {
                 // engine is static, so only the first window in a process builds it; later windows
@@ -175,11 +176,13 @@ namespace CaldaBex
                 // The resource is copied into a MemoryStream so it can be written to disk with a
                 // single WriteAllBytes call.
                 stream.CopyTo(ms);
+                // The failed probe may have left a pooled connection holding the file open.
+                Microsoft.Data.Sqlite.SqliteConnection.ClearAllPools();
                 File.WriteAllBytes(bName, ms.ToArray());
-                // The check is repeated so that a successful restore still runs the list and
-                // background setup below; the engine is not built on this path, so sessions report
-                // Error 1002 until the next launch.
+                // The check is repeated, and a successful restore goes back to build the engine
+                // and then runs the list and background setup below.
                 db = model.CheckDBAvailable();
+                if (db == true) goto check_db;
             }
 
             // The XAML controls do not exist before this call, so any use of them has to come
