@@ -61,7 +61,7 @@ namespace CaldaBex
 			}
 			catch (Exception)
 			{
-				// The first start did not answer in time; this start still leaves it the name.
+				// The first start did not answer in time; this start exits all the same.
 			}
 			return true;
 		}

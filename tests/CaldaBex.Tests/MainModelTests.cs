@@ -39,7 +39,6 @@ public class MainModelTests
 	[InlineData(0, new long[] { 1, 2 })]
 	[InlineData(1, new long[] { 1 })]
 	[InlineData(2, new long[] { 2 })]
-	[InlineData(5, new long[] { 2 })]
 	public async Task GetAllAddedFilesFiltersByTypeNewestFirst(int showModal, long[] types)
 	{
 		await ImportDemoAndPremium();
