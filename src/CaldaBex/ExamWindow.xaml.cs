@@ -708,6 +708,7 @@ namespace CaldaBex
             {
                 var temmp = ex.Message;
             }
+            _ExamForm = null;
 
             MainWindow frm = new MainWindow();
             frm.Show();

@@ -919,8 +919,8 @@ p =>
                     else if (review_mode == 1)
                     {
                         // In unanswered mode, a descending sort makes the first match the nearest
-                        // lower id whose user map is null.
-                        XMLQuestionsListViewModel one_review_question = GlobalVar.Questions_List.OrderByDescending(p => p.question_id).Where(p => p.question_map_user == null && p.question_id < currentQuestion).Take(1).SingleOrDefault();
+                        // lower unanswered id.
+                        XMLQuestionsListViewModel one_review_question = GlobalVar.Questions_List.OrderByDescending(p => p.question_id).Where(p => p.question_answered == false && p.question_id < currentQuestion).Take(1).SingleOrDefault();
                         myComboBoxValueSelectedIndex = (Int32)one_review_question.question_id;
 
                     }
@@ -979,9 +979,9 @@ p =>
                     }
                     else if (review_mode == 1)
                     {
-                        // An ascending sort makes the first match the nearest higher id with no
-                        // user map.
-                        XMLQuestionsListViewModel one_review_question = GlobalVar.Questions_List.OrderBy(p => p.question_id).Where(p => p.question_map_user == null && p.question_id > currentQuestion).Take(1).SingleOrDefault();
+                        // An ascending sort makes the first match the nearest higher unanswered
+                        // id.
+                        XMLQuestionsListViewModel one_review_question = GlobalVar.Questions_List.OrderBy(p => p.question_id).Where(p => p.question_answered == false && p.question_id > currentQuestion).Take(1).SingleOrDefault();
                         myComboBoxValueSelectedIndex = (Int32)one_review_question.question_id;
                     }
 
