@@ -37,23 +37,23 @@ public class DataLayerTests
 		Assert.Equal(DateTime.Today, dl.UnixTimeStampToDateTime(Convert.ToInt64(row.file_added_date)).Date);
 	}
 
-	public static TheoryData<string> DamagedFileTexts()
-	{
-		string good = new DatalayerClass().EncryptString(DemoExam.Xml());
-		return new TheoryData<string>
-		{
-			"",
-			"<exam code=\"plain text\"/>",
-			good.Substring(0, good.Length / 2),
-			good.Substring(0, 40) + (good[40] == 'A' ? 'B' : 'A') + good.Substring(41),
-			new DatalayerClass().Encrypted(DemoExam.Xml()),
-		};
-	}
-
 	[Theory]
-	[MemberData(nameof(DamagedFileTexts))]
-	public async Task DamagedFileGivesError(string text)
+	[InlineData("empty")]
+	[InlineData("plain XML")]
+	[InlineData("cut in half")]
+	[InlineData("one character changed")]
+	[InlineData("made with the other cipher")]
+	public async Task DamagedFileGivesError(string damage)
 	{
+		string good = dl.EncryptString(DemoExam.Xml());
+		string text = damage switch
+		{
+			"empty" => "",
+			"plain XML" => DemoExam.Xml(),
+			"cut in half" => good.Substring(0, good.Length / 2),
+			"one character changed" => good.Substring(0, 40) + (good[40] == 'A' ? 'B' : 'A') + good.Substring(41),
+			_ => dl.Encrypted(DemoExam.Xml()),
+		};
 		string path = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N") + ".calmevel");
 		File.WriteAllText(path, text);
 		try
