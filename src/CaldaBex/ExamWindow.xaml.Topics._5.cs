@@ -25,21 +25,21 @@ using X.PagedList;
 namespace CaldaBex
 {
     public partial class ExamWindow : System.Windows.Window, System.Windows.Markup.IComponentConnector {
-private void GoToNextQuestion() {
+private void GoToNextQuestion(bool reveal = false) {
 			// Nothing happens on the last page of PagedQuestions, so this guard also prevents
-			// stepping past the final question.
-			if (ExamWindow.PagedQuestions.HasNextPage) {
+			// stepping past the final question. A reveal (ShowExplanation) is done on any page.
+			if (reveal || ExamWindow.PagedQuestions.HasNextPage) {
 				int num = Convert.ToInt32(this.questionsfastObjectListView1.SelectedIndex);
 				// SelectedIndex is -1 when no row is selected, and then the method does nothing.
 				// Every branch below reads Items[num], so a valid index is needed before going on.
 				bool flag = num != -1;
 				if (flag) {
 					string text = this.ButtonShowAnswerText.Text;
-					// The reveal step runs only when session_type is 1 and the caption still reads
+					// On Next the reveal step runs only when session_type is 1 and the caption still reads
 					// "Show Answer". With session_type 1 and the caption "Hide Answer", control
 					// drops to the else branch, fails the session_type 2 test and reaches the
 					// plain navigation at the bottom, which moves on and resets the caption.
-					bool flag2 = GlobalVar.session_detail.session_type == 1L && text == "Show Answer";
+					bool flag2 = reveal || GlobalVar.session_detail.session_type == 1L && text == "Show Answer";
 					if (flag2) {
 						int num2 = (this.questionsfastObjectListView1.Items[num] as Questions).question;
 						// The current row's question number is stored in VLMGyIOner before the
@@ -117,7 +117,8 @@ private void GoToNextQuestion() {
 						bool flag9 = GlobalVar.session_detail.session_type == 2L && this.Options.option_prev_btn == 0L;
 						if (flag9) {
 							// Take(1) before SingleOrDefault means several matches yield the first
-							// one instead of throwing.
+							// one instead of throwing. VLMGyIOner is set to the current question first.
+							this.VLMGyIOner = (this.questionsfastObjectListView1.Items[num] as Questions).question;
 							bool flag10 = !GlobalVar.Questions_List.Where(this.IsSelectedQuestionCopy).Take(1).SingleOrDefault<XMLQuestionsListViewModel>().question_answered;
 							if (flag10) {
 								string sMessageBoxText = "Your response to this question is incomplete. Incomplete questions will be marked as incorrect." + Environment.NewLine + "You will not be able return to this question any more." + Environment.NewLine + Environment.NewLine + "Are you sure you want to go to next question?";
@@ -292,10 +293,7 @@ private void GoToNextQuestion() {
 									} else {
 										bool flag29 = ExamWindow.review_mode == 3L;
 										if (flag29) {
-											// Mode 3 orders by gAAalo5wWO rather than a
-											// GetQuestionIdCopy member. The resulting id is still
-											// used as the 1-based row number.
-											XMLQuestionsListViewModel item13 = GlobalVar.Questions_List.Where(plainState.IsNotedRemaining).OrderBy(PredicateCache.Instance.gAAalo5wWO).Take(1).SingleOrDefault<XMLQuestionsListViewModel>();
+											XMLQuestionsListViewModel item13 = GlobalVar.Questions_List.Where(plainState.IsNotedRemaining).OrderBy(PredicateCache.Instance.GetQuestionIdCopy28).Take(1).SingleOrDefault<XMLQuestionsListViewModel>();
 											int value13 = item13.question_id.Value;
 											this.VLMGyIOner = value13;
 										} else {
@@ -331,6 +329,14 @@ private void GoToNextQuestion() {
 					}
 				}
 			}
+		}
+
+		/// <summary>
+		/// The reveal that Next performs in a study session: flips the Show/Hide Answer caption and
+		/// runs the script for the question's type that shows or hides the explanation.
+		/// </summary>
+		private void ShowExplanation() {
+			GoToNextQuestion(true);
 		}
 	}
 }
