@@ -68,37 +68,40 @@ namespace CaldaBex
 
 		private void Listen()
 		{
-			while (true)
+			NamedPipeServerStream server;
+			try
 			{
-				NamedPipeServerStream server;
-				try
+				server = new NamedPipeServerStream(applicationId, PipeDirection.In, NamedPipeServerStream.MaxAllowedServerInstances);
+				while (true)
 				{
-					server = new NamedPipeServerStream(applicationId, PipeDirection.In, 1);
-				}
-				catch (Exception)
-				{
-					// The pipe name is held elsewhere, so no later start can reach this one.
-					return;
-				}
-				using (server)
-				{
-					try
+					server.WaitForConnection();
+					// The next instance waits before this one is read and closed, so a start that
+					// comes meanwhile connects to it and its arguments are not lost.
+					NamedPipeServerStream next = new NamedPipeServerStream(applicationId, PipeDirection.In, NamedPipeServerStream.MaxAllowedServerInstances);
+					using (server)
 					{
-						server.WaitForConnection();
-						BinaryReader reader = new BinaryReader(server);
-						int count = reader.ReadInt32();
-						List<string> args = new List<string>();
-						for (int i = 0; i < count; i++)
+						try
 						{
-							args.Add(reader.ReadString());
+							BinaryReader reader = new BinaryReader(server);
+							int count = reader.ReadInt32();
+							List<string> args = new List<string>();
+							for (int i = 0; i < count; i++)
+							{
+								args.Add(reader.ReadString());
+							}
+							processArgsFunc(args);
 						}
-						processArgsFunc(args);
+						catch (Exception)
+						{
+							// A broken message or a failing callback must not end the listener.
+						}
 					}
-					catch (Exception)
-					{
-						// A broken message or a failing callback must not end the listener.
-					}
+					server = next;
 				}
+			}
+			catch (Exception)
+			{
+				// The pipe name is held elsewhere, so no later start can reach this one.
 			}
 		}
 	}
