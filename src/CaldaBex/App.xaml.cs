@@ -36,6 +36,7 @@ namespace CaldaBex
 			MainWindow mainWindow = Current.MainWindow as MainWindow;
 			if (mainWindow != null && args != null)
 			{
+				mainWindow.BringToForeground();
 				foreach (string item in args)
 				{
 					if (item.EndsWith(".calmevel"))
