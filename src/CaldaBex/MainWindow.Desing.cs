@@ -188,6 +188,9 @@ namespace CaldaBex
             // The XAML controls do not exist before this call, so any use of them has to come
             // after it.
             InitializeComponent();
+            // The other windows return here through a new main window, so each one takes over as the
+            // window that a later start hands its files to.
+            Application.Current.MainWindow = this;
 
             if (db == true)
             {
