@@ -52,9 +52,11 @@ namespace CaldaBex
 					string[] args = Environment.GetCommandLineArgs();
 					BinaryWriter writer = new BinaryWriter(client);
 					writer.Write(args.Length);
-					foreach (string arg in args)
+					// The first start resolves names against its own folder, so each argument after
+					// the program path goes as a full path from this start's folder.
+					for (int i = 0; i < args.Length; i++)
 					{
-						writer.Write(arg);
+						writer.Write(i == 0 ? args[i] : Path.GetFullPath(args[i]));
 					}
 					writer.Flush();
 				}

@@ -18,12 +18,26 @@ public class StartTests
 		// The first start's own arguments are not replayed to it.
 		Assert.False(received.TryTake(out _, 300));
 
-		for (int start = 0; start < 2; start++)
+		// A later start from another folder sends its relative names resolved there, as the first
+		// start would otherwise resolve them against its own folder.
+		string own = Environment.CurrentDirectory;
+		string[] typed = Environment.GetCommandLineArgs();
+		try
 		{
-			var later = new SingletonApplicationEnforcer(a => throw new InvalidOperationException("a later start must not listen"), id);
-			Assert.True(later.ShouldApplicationExit());
-			Assert.True(received.TryTake(out string[] args, 10000));
-			Assert.Equal(Environment.GetCommandLineArgs(), args);
+			for (int start = 0; start < 2; start++)
+			{
+				string folder = Directory.CreateTempSubdirectory().FullName;
+				Environment.CurrentDirectory = folder;
+				var later = new SingletonApplicationEnforcer(a => throw new InvalidOperationException("a later start must not listen"), id);
+				Assert.True(later.ShouldApplicationExit());
+				Assert.True(received.TryTake(out string[] args, 10000));
+				Assert.Equal(typed[0], args[0]);
+				Assert.Equal(typed.Skip(1).Select(t => Path.Combine(folder, t)), args.Skip(1));
+			}
+		}
+		finally
+		{
+			Environment.CurrentDirectory = own;
 		}
 		Assert.Empty(received);
 	}
