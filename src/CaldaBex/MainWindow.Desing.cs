@@ -215,11 +215,12 @@ namespace CaldaBex
                 Task.Run(CheckUpdate_OnLaunch);
 
                 // The first element is the program path, so index 1 is the first real argument,
-                // such as a .calmevel file opened from the shell.
+                // such as a .calmevel file opened from the shell; it is taken once per run.
                 var a = System.Environment.GetCommandLineArgs();
 
-                if (a.Length > 1)
+                if (a.Length > 1 && !GlobalVar.FirstLaunch)
                 {
+                    GlobalVar.FirstLaunch = true;
                     Add_File_From_Single_Instance(a[1]);
                 }
             }
