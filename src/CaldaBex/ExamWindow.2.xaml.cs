@@ -43,8 +43,8 @@ namespace CaldaBex
 						{
 							incompleteQuestionsIDList.Add((int) i.question_id);
 						}
-						// FindIndex yields -1 when the id is not in the list, which makes
-						// pageNumber 0.
+						// The id is always found: KeepRowInFilter disables the row of a question
+						// that leaves the filter, so no such row can be selected.
 						var current_index = incompleteQuestionsIDList.FindIndex(item => item == (int) pageNumber);
 						pageNumber = current_index + 1;
 						return (from x in GlobalVar.Questions_List where !x.question_answered select x).ToPagedList<XMLQuestionsListViewModel>(pageNumber, pageSize);
@@ -287,6 +287,7 @@ namespace CaldaBex
 			}
 
 			QuestionList[selected_index].marked = m;
+			KeepRowInFilter(selected_index);
 			var refreshItem = questionsfastObjectListView1.Items[selected_index];
 			// Refresh redraws the whole list view so the changed column text appears.
 			questionsfastObjectListView1.Items.Refresh();
@@ -305,8 +306,21 @@ namespace CaldaBex
 			}
       
 			QuestionList[selected_index].noted = n;
+			KeepRowInFilter(selected_index);
 			var refreshItem = questionsfastObjectListView1.Items[selected_index];
 			questionsfastObjectListView1.Items.Refresh();
+		}
+
+		/// <summary>
+		/// Enables row selected_index only while its question passes the current review filter, as
+		/// the filter's start set every row, so a question that leaves the filter through an answer,
+		/// mark or note can no longer be selected into a look-up that doesn't hold it.
+		/// </summary>
+		private void KeepRowInFilter(int selected_index)
+		{
+			XMLQuestionsListViewModel x = GlobalVar.Questions_List.Single(q => q.question_id == QuestionList[selected_index].question);
+			QuestionList[selected_index].IsEnabled = review_mode == 0 || (review_mode == 1 && !x.question_answered) || (review_mode == 2 && x.question_marked == true)
+				|| (review_mode == 3 && x.question_noted == true) || (review_mode == 4 && !x.question_user_answer_correct) || (review_mode == 5 && x.question_user_answer_correct);
 		}
 
 		private void PreviousQuestionClick(object sender, EventArgs e)

@@ -957,6 +957,7 @@ namespace CaldaBex
             internal void ApplyAnswer()
             {
                 window.QuestionList[itemIndex].answer = answerText;
+                window.KeepRowInFilter(itemIndex);
                 window.questionsfastObjectListView1.Items.Refresh();
             }
         }
