@@ -1408,9 +1408,10 @@ p =>
                     GlobalVar.session_detail.session_type = 2;                    
                     GlobalVar.session_detail.session_take_questions = LVAnyData.Count;
                     GlobalVar.session_detail.session_enable_show_answer_btn = (int)GlobalVar.session_detail.session_enable_show_answer_btn;
-                    // The new session carries no selected sections and starts at index 0.
+                    // The new session carries no selected sections and starts at index 0 with no elapsed time.
                     GlobalVar.session_detail.session_selected_sections = null;
                     GlobalVar.session_detail.session_index = 0;
+                    GlobalVar.session_detail.session_timer_elapsed_min = 0;
 
 
                     // Reuses the same question objects. Each one's noted, marked, answered,
@@ -1508,6 +1509,7 @@ p =>
                     GlobalVar.session_detail.session_enable_show_answer_btn = (int)GlobalVar.session_detail.session_enable_show_answer_btn;
                     GlobalVar.session_detail.session_selected_sections = null;
                     GlobalVar.session_detail.session_index = 0;
+                    GlobalVar.session_detail.session_timer_elapsed_min = 0;
 
 
                     // Marked questions are cleared and renumbered from 1 in id order, in place,
@@ -1596,6 +1598,7 @@ p =>
                     GlobalVar.session_detail.session_enable_show_answer_btn = (int)GlobalVar.session_detail.session_enable_show_answer_btn;
                     GlobalVar.session_detail.session_selected_sections = null;
                     GlobalVar.session_detail.session_index = 0;
+                    GlobalVar.session_detail.session_timer_elapsed_min = 0;
 
 
                     System.Collections.Generic.List<XMLQuestionsListViewModel> MyNewList_Questions_1 = new System.Collections.Generic.List<XMLQuestionsListViewModel>();
@@ -1683,6 +1686,7 @@ p =>
                     GlobalVar.session_detail.session_enable_show_answer_btn = (int)GlobalVar.session_detail.session_enable_show_answer_btn;
                     GlobalVar.session_detail.session_selected_sections = null;
                     GlobalVar.session_detail.session_index = 0;
+                    GlobalVar.session_detail.session_timer_elapsed_min = 0;
 
 
                     System.Collections.Generic.List<XMLQuestionsListViewModel> MyNewList_Questions_1 = new System.Collections.Generic.List<XMLQuestionsListViewModel>();
@@ -1770,6 +1774,7 @@ p =>
                     GlobalVar.session_detail.session_enable_show_answer_btn = (int)GlobalVar.session_detail.session_enable_show_answer_btn;
                     GlobalVar.session_detail.session_selected_sections = null;
                     GlobalVar.session_detail.session_index = 0;
+                    GlobalVar.session_detail.session_timer_elapsed_min = 0;
 
 
                     System.Collections.Generic.List<XMLQuestionsListViewModel> MyNewList_Questions_1 = new System.Collections.Generic.List<XMLQuestionsListViewModel>();
