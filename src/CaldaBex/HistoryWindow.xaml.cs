@@ -223,8 +223,9 @@ namespace CaldaBex;
 			objectListViewHistory.IsEnabled = true;
 			if (loaded)
 			{
-				// This window is hidden, not closed, before the review window opens.
+				// This window is hidden, not closed, before the review window opens on the full list.
 				Hide();
+				GlobalVar.start_detail.review_type_global = 0;
 				new ExamWindowAnswers().Show();
 			}
 		}
