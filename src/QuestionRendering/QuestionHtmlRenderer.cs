@@ -313,7 +313,7 @@ namespace QuestionRendering
                     {
                         answer_script = "<script>$(document).ready(function() {$('input[name=\"radio[]\"]').each(function() {var input_value = $(this).val();" +
                                         "var input_id = $(this).attr('id');if (input_value == 'correct') {" +
-                                        "$('#lbl-' + input_id).addClass('correct');$(this).prop(\"checked\", true);}else if (input_value == \"\" && $('#' + input_id).is(\":checked\")) {$('#lbl-' + input_id).addClass('incorrect')}" +
+                                        "$('#lbl-' + input_id).addClass('correct');}else if (input_value == \"\" && $('#' + input_id).is(\":checked\")) {$('#lbl-' + input_id).addClass('incorrect')}" +
                                         "});$(\"input[name = 'radio[]']\").prop(\"disabled\", true);})</script>";
                     }
 
@@ -380,7 +380,7 @@ namespace QuestionRendering
                     else
                     {
                         answer_script = "<script>$(document).ready(function() {$('input[name=\"checkbox[]\"]').each(function() {var input_value = $(this).val();" +
-                                        "var input_id = $(this).attr('id');if (input_value == 'correct') {$('#lbl-' + input_id).addClass('correct');$(this).prop(\"checked\", true);}" +
+                                        "var input_id = $(this).attr('id');if (input_value == 'correct') {$('#lbl-' + input_id).addClass('correct');}" +
                                         "else if (input_value == \"\" && $('#' + input_id).is(\":checked\")) {$('#lbl-' + input_id).addClass('incorrect')}});$(\"input[name = 'checkbox[]']\").prop(\"disabled\", true);})</script>";
                     }
                     string d1 = "<div class=\"answer-class\" id=\"answer-" + contentEqID + "\">";

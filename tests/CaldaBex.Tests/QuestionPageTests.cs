@@ -1,5 +1,7 @@
 // Question pages: the page the exam window assembles for each question type, and what the page's
 // scripts report back through window.dotNetMessage.
+using System.Diagnostics;
+using System.Runtime.CompilerServices;
 using ExamImport;
 using ImageResources;
 using Newtonsoft.Json.Linq;
@@ -88,6 +90,44 @@ public class QuestionPageTests
 		Assert.Equal(3, JObject.Parse(q.question_map_user)["answers"].Count());
 		// Shown again, the page checks the two choices.
 		Assert.Equal(2, Page(q, 1, session).Split(" checked />").Length - 1);
+	}
+
+	// A review page (session type 3, as History's Exam Answers sets) shows the user's own picks,
+	// marks each correct option's label correct and each wrong pick's label incorrect. Type 1 has
+	// the wrong pick after the correct option, type 2 misses one correct option.
+	[Theory]
+	[InlineData(1, new[] { false, false, true })]
+	[InlineData(2, new[] { true, false, true })]
+	public void ReviewPagesKeepTheUsersPicksAndMarkThem(int type, bool[] picks)
+	{
+		SessionExamViewModel session = new SessionExamViewModel { session_type = 3, session_take_questions = 6 };
+		XMLQuestionsListViewModel q = Questions(session).Single(p => p.question_type == type);
+		for (int i = 0; i < picks.Length; i++)
+		{
+			q.XMLAnswer[i].answer_user_correct = picks[i];
+		}
+
+		JArray inputs = RunPage(Page(q, 0, session));
+
+		for (int i = 0; i < picks.Length; i++)
+		{
+			Assert.Equal(picks[i], (bool)inputs[i]["checked"]);
+			string mark = q.XMLAnswer[i].answer_correct == 1 ? "correct" : picks[i] ? "incorrect" : null;
+			Assert.Equal(mark, ((string)inputs[i]["label"]).Split(' ').FirstOrDefault(c => c.EndsWith("correct")));
+		}
+	}
+
+	// Runs the page's scripts in jsdom through tests/page/run.js; returns each choice input's
+	// checked state and label classes.
+	static JArray RunPage(string page, [CallerFilePath] string here = "")
+	{
+		string file = Path.GetTempFileName();
+		File.WriteAllText(file, page);
+		ProcessStartInfo start = new ProcessStartInfo("node", new[] { Path.Combine(Path.GetDirectoryName(here), "..", "page", "run.js"), file }) { RedirectStandardOutput = true };
+		using Process node = Process.Start(start);
+		string output = node.StandardOutput.ReadToEnd();
+		node.WaitForExit();
+		return JArray.Parse(output);
 	}
 
 	[Theory]
