@@ -908,11 +908,12 @@ namespace CaldaBex
         }
 
         /// <summary>
-        /// The next-question tests of GoToNextQuestion's three paths (this class and the two below):
-        /// a question after boundary (the current question number) that is unanswered, marked,
-        /// noted, answered incorrectly or answered correctly.
+        /// The next-question tests of GoToNextQuestion's three paths (this class and the two below,
+        /// which name the same tests their own way): a question after boundary (the current
+        /// question number) that is unanswered, marked, noted, answered incorrectly or answered
+        /// correctly.
         /// </summary>
-        private sealed class IncompleteQuestionState
+        private class IncompleteQuestionState
         {
             public int boundary;
 
@@ -923,26 +924,22 @@ namespace CaldaBex
             internal bool IsCorrectAfter(XMLQuestionsListViewModel p) { return p.question_id > boundary && p.question_user_answer_correct; }
         }
 
-        private sealed class AnsweredQuestionState
+        private sealed class AnsweredQuestionState : IncompleteQuestionState
         {
-            public int boundary;
-
-            internal bool Ivom1TRXJZ(XMLQuestionsListViewModel p) { return p.question_id > boundary && !p.question_answered; }
-            internal bool IsMarkedFollowing(XMLQuestionsListViewModel p) { return p.question_id > boundary && p.question_marked == true; }
-            internal bool IsNotedFollowing(XMLQuestionsListViewModel p) { return p.question_id > boundary && p.question_noted == true; }
-            internal bool IsIncorrectFollowing(XMLQuestionsListViewModel p) { return p.question_id > boundary && !p.question_user_answer_correct; }
-            internal bool IsCorrectFollowing(XMLQuestionsListViewModel p) { return p.question_id > boundary && p.question_user_answer_correct; }
+            internal bool Ivom1TRXJZ(XMLQuestionsListViewModel p) { return IsUnansweredAfter(p); }
+            internal bool IsMarkedFollowing(XMLQuestionsListViewModel p) { return IsMarkedAfter(p); }
+            internal bool IsNotedFollowing(XMLQuestionsListViewModel p) { return IsNotedAfter(p); }
+            internal bool IsIncorrectFollowing(XMLQuestionsListViewModel p) { return IsIncorrectAfter(p); }
+            internal bool IsCorrectFollowing(XMLQuestionsListViewModel p) { return IsCorrectAfter(p); }
         }
 
-        private sealed class PlainQuestionState
+        private sealed class PlainQuestionState : IncompleteQuestionState
         {
-            public int boundary;
-
-            internal bool IsUnansweredRemaining(XMLQuestionsListViewModel p) { return p.question_id > boundary && !p.question_answered; }
-            internal bool IsMarkedRemaining(XMLQuestionsListViewModel p) { return p.question_id > boundary && p.question_marked == true; }
-            internal bool IsNotedRemaining(XMLQuestionsListViewModel p) { return p.question_id > boundary && p.question_noted == true; }
-            internal bool IsIncorrectRemaining(XMLQuestionsListViewModel p) { return p.question_id > boundary && !p.question_user_answer_correct; }
-            internal bool IsCorrectRemaining(XMLQuestionsListViewModel p) { return p.question_id > boundary && p.question_user_answer_correct; }
+            internal bool IsUnansweredRemaining(XMLQuestionsListViewModel p) { return IsUnansweredAfter(p); }
+            internal bool IsMarkedRemaining(XMLQuestionsListViewModel p) { return IsMarkedAfter(p); }
+            internal bool IsNotedRemaining(XMLQuestionsListViewModel p) { return IsNotedAfter(p); }
+            internal bool IsIncorrectRemaining(XMLQuestionsListViewModel p) { return IsIncorrectAfter(p); }
+            internal bool IsCorrectRemaining(XMLQuestionsListViewModel p) { return IsCorrectAfter(p); }
         }
 
         /// <summary>
