@@ -194,8 +194,7 @@ namespace CaldaBex
 
             if (db == true)
             {
-                // The same version string is later stripped of dots and compared by the update
-                // checks.
+                // The same version string is later compared part by part by the update checks.
                 string ver = (global_cls.Get_Current_Version());
                 verion_info.Text = "v" + ver;
 
@@ -608,13 +607,10 @@ namespace CaldaBex
                 if (result != null)
                 {
                     foundVersion = result;
-                    // Versions are compared as integers once the dots are removed: installed
-                    // "2.1.5" becomes 215 and found "2.1.6" becomes 216, so 216 > 215 offers the
-                    // update.
-                    getLatestVersion = getLatestVersion.Replace(".", "");
-                    result = result.Replace(".", "");
-                    long latestVersion = Convert.ToInt64(getLatestVersion);
-                    long versionCheck = Convert.ToInt64(result);
+                    // Versions are compared part by part: installed "2.1.5" against found
+                    // "2.1.6" offers the update, and so does "1.10.0" against "2.0.0".
+                    Version latestVersion = new Version(getLatestVersion);
+                    Version versionCheck = new Version(result);
 
                     if (versionCheck > latestVersion)
                     {
@@ -1094,9 +1090,9 @@ namespace CaldaBex
         {
             string picpath = null;
             var droppedFiles = e.Data.GetData(DataFormats.FileDrop) as string[];
-            // Drops of more than one file are ignored; the one path is passed to the same import
-            // as the dialog.
-            if (droppedFiles.Count() == 1)
+            // Drops of anything but one file (text, or several files) are ignored; the one path is
+            // passed to the same import as the dialog.
+            if (droppedFiles != null && droppedFiles.Count() == 1)
             {
 
                 foreach (string f in droppedFiles)
@@ -1224,13 +1220,11 @@ namespace CaldaBex
             if (result != null)
             {
                 var foundVersion = result;
-                getLatestVersion = getLatestVersion.Replace(".", "");
-                result = result.Replace(".", "");
-                long latestVersion = Convert.ToInt64(getLatestVersion);
-                long versionCheck = Convert.ToInt64(result);
+                Version latestVersion = new Version(getLatestVersion);
+                Version versionCheck = new Version(result);
 
-                // Same dot-stripped integer compare as the launch check: installed "2.1.5" (215)
-                // against found "2.1.5" (215) is not greater, so the up-to-date box is shown.
+                // Same part-by-part compare as the launch check: installed "2.1.5" against found
+                // "2.1.5" is not greater, so the up-to-date box is shown.
                 if (versionCheck > latestVersion)
                 {
                     // Update

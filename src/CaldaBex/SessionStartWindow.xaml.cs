@@ -1177,7 +1177,7 @@ namespace CaldaBex
         /// <summary>
         /// Computes how many questions the checked mode would take, then enables the start button
         /// with that number or disables it with 0. Convert.ToInt64 throws on empty text, so the
-        /// count or range boxes must hold numbers when their mode is checked.
+        /// range boxes must hold numbers when their mode is checked; an empty count box counts 0.
         /// </summary>
         private void SessionCount_UpdateSessionCount()
         {
@@ -1185,8 +1185,10 @@ namespace CaldaBex
             if ((bool)radioButtonTakeAllQuestions.IsChecked)
             {
                 session_count = 0;
-                // In the first mode the count box's text is the count itself.
-                session_count = Convert.ToInt64(take_questions_count_text_box.Text);
+                // In the first mode the count box's text is the count itself; a cleared box counts
+                // 0, as its own handler shows it.
+                if (take_questions_count_text_box.Text != "")
+                    session_count = Convert.ToInt64(take_questions_count_text_box.Text);
             }
 
             else if ((bool)radioButtonTakeQuestionsRange.IsChecked)
