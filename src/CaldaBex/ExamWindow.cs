@@ -320,6 +320,13 @@ namespace CaldaBex
                 
                 this.Title = GlobalVar.exam_detail.exam_vendor + " " + GlobalVar.exam_detail.exam_code + " (" + GlobalVar.exam_detail.exam_desc + ") - " + certType + " - " + GlobalVar.Questions_List.Count().ToString() + " Questions" + exam_type;
             }
+            else
+            {
+                // A file that is missing, fails to decrypt or fails to parse is reported as the
+                // main window's import reports it, rather than leaving "Loading..." up.
+                loading_panel.Visibility = Visibility.Hidden;
+                Xceed.Wpf.Toolkit.MessageBox.Show("Unable to open this file", "File Error", MessageBoxButton.OK, MessageBoxImage.Error);
+            }
         }
         #endregion
 
