@@ -1443,11 +1443,15 @@ p =>
                 }
 
 
-                // Releases the question browser before the exam window opens. Hiding instead of
+                // Releases both browsers before the exam window opens. Hiding instead of
                 // closing keeps Window_Closing, which would open the history window, from running.
                 if (_Browser1.IsDisposed != true)
                 {
                     _Browser1.Dispose();
+                }
+                if (_Browser2.IsDisposed != true)
+                {
+                    _Browser2.Dispose();
                 }
 
                 // The exam window is opened with from_window_global 1 and review type 0, so a
@@ -1542,6 +1546,10 @@ p =>
                 {
                     _Browser1.Dispose();
                 }
+                if (_Browser2.IsDisposed != true)
+                {
+                    _Browser2.Dispose();
+                }
 
                 GlobalVar.start_detail.from_window_global = 1;
                 GlobalVar.start_detail.review_type_global = 0;
@@ -1631,6 +1639,10 @@ p =>
                 {
                     _Browser1.Dispose();
                 }
+                if (_Browser2.IsDisposed != true)
+                {
+                    _Browser2.Dispose();
+                }
 
                 GlobalVar.start_detail.from_window_global = 1;
                 GlobalVar.start_detail.review_type_global = 0;
@@ -1717,6 +1729,10 @@ p =>
                 if (_Browser1.IsDisposed != true)
                 {
                     _Browser1.Dispose();
+                }
+                if (_Browser2.IsDisposed != true)
+                {
+                    _Browser2.Dispose();
                 }
 
                 GlobalVar.start_detail.from_window_global = 1;
@@ -1805,6 +1821,10 @@ p =>
                 if (_Browser1.IsDisposed != true)
                 {
                     _Browser1.Dispose();
+                }
+                if (_Browser2.IsDisposed != true)
+                {
+                    _Browser2.Dispose();
                 }
 
                 GlobalVar.start_detail.from_window_global = 1;
