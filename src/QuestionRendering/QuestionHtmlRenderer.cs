@@ -180,7 +180,8 @@ namespace QuestionRendering
 
                 try
                 {
-                    e_explain = Regex.Replace(e_explain, @"((http|ftp|https):\/\/[\w\-_]+(\.[\w\-_]+)+([\w\-\.,@?^=%&amp;:/~\+#]*[\w\-\@?^=%&amp;/~\+#])?)", "<a href='$1'>$1</a>");
+                    // Links already in the text and addresses inside tags are passed over.
+                    e_explain = Regex.Replace(e_explain, @"(?i:<a\b[\s\S]*?</a>)|<[^<>]*>|((http|ftp|https):\/\/[\w\-_]+(\.[\w\-_]+)+([\w\-\.,@?^=%&amp;:/~\+#]*[\w\-\@?^=%&amp;/~\+#])?)", m => m.Groups[1].Success ? "<a href='" + m.Value + "'>" + m.Value + "</a>" : m.Value);
                 }
                 catch (Exception e)
                 {
@@ -741,11 +742,11 @@ namespace QuestionRendering
                         }
                         if (str_answer == null)
                         {
-                            answer_result = "<form> <label for=\"input_name\">Answer Area:</label> <input type=\"text\" id=\"answer-input\" name=\"input_name\" value=\"\" /></form></div> <input type=\"hidden\" id=\"correct-answer-input\" value=\"" + System.Net.WebUtility.HtmlEncode(answers_return_from_db) + "\" />";
+                            answer_result = "<form> <label for=\"input_name\">Answer Area:</label> <input type=\"text\" id=\"answer-input\" name=\"input_name\" value=\"\" /></form> <input type=\"hidden\" id=\"correct-answer-input\" value=\"" + System.Net.WebUtility.HtmlEncode(answers_return_from_db) + "\" />";
                         }
                         else
                         {
-                            answer_result = "<form> <label for=\"input_name\">Answer Area:</label> <input type=\"text\" id=\"answer-input\" name=\"input_name\" value=\"" + System.Net.WebUtility.HtmlEncode(str_answer) + "\" /></form></div> <input type=\"hidden\" id=\"correct-answer-input\" value=\"" + System.Net.WebUtility.HtmlEncode(answers_return_from_db) + "\" />";
+                            answer_result = "<form> <label for=\"input_name\">Answer Area:</label> <input type=\"text\" id=\"answer-input\" name=\"input_name\" value=\"" + System.Net.WebUtility.HtmlEncode(str_answer) + "\" /></form> <input type=\"hidden\" id=\"correct-answer-input\" value=\"" + System.Net.WebUtility.HtmlEncode(answers_return_from_db) + "\" />";
                         }
                         string i_m_script = null;
                         i_m_script = BuildTextInputScript();
@@ -804,7 +805,7 @@ namespace QuestionRendering
             {
                 using (MemoryStream ms = new MemoryStream(Convert.FromBase64String(base64)))
                 {
-                    System.Drawing.Image i = new Bitmap(ms);
+                    using System.Drawing.Image i = new Bitmap(ms);
 
                     //Cropping algorithm
                     if (i.Height < hei)
@@ -816,7 +817,7 @@ namespace QuestionRendering
                         wid = ((Image)i).Width;
                     }
 
-                    Bitmap bitmap = new Bitmap(wid, hei, PixelFormat.Format24bppRgb);
+                    using Bitmap bitmap = new Bitmap(wid, hei, PixelFormat.Format24bppRgb);
                     bitmap.SetResolution(72, 72);
                     using (Graphics g = Graphics.FromImage(bitmap))
                     {
