@@ -92,6 +92,29 @@ public class QuestionPageTests
 		Assert.Equal(2, Page(q, 1, session).Split(" checked />").Length - 1);
 	}
 
+	// An explanation's own links and images keep their addresses; only a bare address is made a link.
+	[Fact]
+	public void ExplanationLinksOnlyBareAddresses()
+	{
+		SessionExamViewModel session = new SessionExamViewModel { session_type = 3, session_take_questions = 6 };
+		XMLQuestionsListViewModel q = Questions(session).Single(p => p.question_type == 1);
+		q.question_explaination = "<p>See <a href=\"https://docs.example/a\">https://docs.example/a</a> <img src=\"https://img.example/b.png\"> or https://more.example/c</p>";
+
+		Assert.Contains("<p>See <a href=\"https://docs.example/a\">https://docs.example/a</a> <img src=\"https://img.example/b.png\"> or <a href='https://more.example/c'>https://more.example/c</a></p>", Page(q, 0, session));
+	}
+
+	// The renderer's twin in Quiz.Rendering wraps a drag-drop or hot-spot question whose map is
+	// unreadable as it stands.
+	[Theory]
+	[InlineData(3)]
+	[InlineData(4)]
+	public void TwinWrapsQuestionsWithoutAMap(int type)
+	{
+		string html = new Quiz.Rendering.QuestionRenderer().WrapQuestionHtml("<p>Question</p>", type, "q", "not a map", 0, new SessionExamViewModel { session_type = 1 });
+
+		Assert.EndsWith("<div id=\"q\"><p>Question</p></div>", html);
+	}
+
 	// A review page (session type 3, as History's Exam Answers sets) shows the user's own picks,
 	// marks each correct option's label correct and each wrong pick's label incorrect. Type 1 has
 	// the wrong pick after the correct option, type 2 misses one correct option.

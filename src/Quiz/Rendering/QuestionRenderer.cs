@@ -71,7 +71,8 @@ internal class QuestionRenderer
                         var error = ex.Message;
                     }
 
-                    QuestionContent = QuestionContent.Replace(img_content, "class=\"hide\"");
+                    if (img_content != null)
+                        QuestionContent = QuestionContent.Replace(img_content, "class=\"hide\"");
                     var question_source =
                         "<input type=\"hidden\" id=\"q_id\" value=\"" + QuestionId +
                         "\" /><input type=\"hidden\" id=\"q_type\" value=\"" + QuestionType +
@@ -102,7 +103,8 @@ internal class QuestionRenderer
                         var error = ex.Message;
                     }
 
-                    QuestionContent = QuestionContent.Replace(img_content, "class=\"hide\"");
+                    if (img_content != null)
+                        QuestionContent = QuestionContent.Replace(img_content, "class=\"hide\"");
                     var question_source =
                         "<input type=\"hidden\" id=\"q_id\" value=\"" + QuestionId +
                         "\" /><input type=\"hidden\" id=\"q_type\" value=\"" + QuestionType +
@@ -153,9 +155,10 @@ internal class QuestionRenderer
 
             try
             {
+                // Links already in the text and addresses inside tags are passed over.
                 ExplainationContent = Regex.Replace(ExplainationContent,
-                    "((http|ftp|https):\\/\\/[\\w\\-_]+(\\.[\\w\\-_]+)+([\\w\\-\\.,@?^=%&amp;:/~\\+#]*[\\w\\-\\@?^=%&amp;/~\\+#])?)",
-                    @"<a href='$1'>$1</a>");
+                    "(?i:<a\\b[\\s\\S]*?</a>)|<[^<>]*>|((http|ftp|https):\\/\\/[\\w\\-_]+(\\.[\\w\\-_]+)+([\\w\\-\\.,@?^=%&amp;:/~\\+#]*[\\w\\-\\@?^=%&amp;/~\\+#])?)",
+                    m => m.Groups[1].Success ? "<a href='" + m.Value + "'>" + m.Value + "</a>" : m.Value);
             }
             catch (Exception ex)
             {
@@ -572,14 +575,14 @@ internal class QuestionRenderer
                     {
                         input_source = "<form> <label for=\"input_name\">Answer Area:</label> <input type=\"text\" id=\"answer-input\" name=\"input_name\" value=\"" +
                                        WebUtility.HtmlEncode(answerObj_source) +
-                                       "\" readonly /></form></div> <input type=\"hidden\" id=\"correct-answer-input\" value=\"" +
-                                       correct_answer + "\" />";
+                                       "\" readonly /></form> <input type=\"hidden\" id=\"correct-answer-input\" value=\"" +
+                                       WebUtility.HtmlEncode(correct_answer) + "\" />";
                     }
                     else
                     {
                         input_source = "<form> <label for=\"input_name\">Answer Area:</label> <input type=\"text\" id=\"answer-input\" name=\"input_name\" value=\"\"" +
-                                       " readonly /></form></div> <input type=\"hidden\" id=\"correct-answer-input\" value=\"" +
-                                       correct_answer + "\" />";
+                                       " readonly /></form> <input type=\"hidden\" id=\"correct-answer-input\" value=\"" +
+                                       WebUtility.HtmlEncode(correct_answer) + "\" />";
                     }
 
                     return answer_source + input_source + answer_end_tag;
@@ -611,7 +614,7 @@ internal class QuestionRenderer
                 if (bitmap.Width < width)
                     width = bitmap.Width;
 
-                var cropped = new Bitmap(width, height,
+                using var cropped = new Bitmap(width, height,
                     System.Drawing.Imaging.PixelFormat.Format24bppRgb);
                 cropped.SetResolution(72, 72);
                 using (var graphic = Graphics.FromImage(cropped))
