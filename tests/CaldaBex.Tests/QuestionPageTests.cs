@@ -20,7 +20,7 @@ public class QuestionPageTests
 		return result.Item1;
 	}
 
-	// The question page as ExamWindow.3.xaml.cs assembles it.
+	// The question page as ExamWindow.QuestionView.cs assembles it.
 	static string Page(XMLQuestionsListViewModel q, int index, SessionExamViewModel session)
 	{
 		EmbeddedImageProvider HtmlBuilder = new EmbeddedImageProvider();
