@@ -8,8 +8,6 @@ using Newtonsoft.Json;
 using System.ComponentModel.DataAnnotations;
 using System.ComponentModel.DataAnnotations.Schema;
 using Task = System.Threading.Tasks.Task;
-using TaskDefn = System.Threading.Tasks;
-using ListDefn = System.Collections.Generic;
 using System.ComponentModel.Design.Serialization;
 using Microsoft.EntityFrameworkCore.Metadata.Conventions;
 using DotNetBrowser.Engine;

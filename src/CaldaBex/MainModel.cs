@@ -51,7 +51,7 @@ namespace CaldaBex
                     // connection to open; creating the context alone would not touch the database,
                     // so without this call the probe would report success even when the file or
                     // table is missing.
-                    var query = context.ExamFile.Count();
+                    context.ExamFile.Count();
 
                     isAvailable = true;
                 }
@@ -68,13 +68,13 @@ namespace CaldaBex
         }
 
         /// <summary>
-        /// Returns imported exam files newest first by file_id, filtered by show_modal: 0 returns
+        /// Returns imported exam files newest first by file_id, filtered by file_type_filter: 0 returns
         /// every row, 1 returns rows whose file_type is 1, and any other value, including
         /// negatives, returns rows whose file_type is 2. Each branch copies the same set of fields.
         /// On any exception the method returns null instead of an empty list, so callers must check
         /// for null as well as for an empty result.
         /// </summary>
-        public List<ExamFileViewModel> GetAllAddedFiles(int show_modal)
+        public List<ExamFileViewModel> GetAllAddedFiles(int file_type_filter)
         {
             try
             {
@@ -82,10 +82,10 @@ namespace CaldaBex
                 {
 
 
-                    // For example, show_modal 1 takes the second branch and keeps only file_type 1
-                    // rows, while show_modal 5 falls through to the last branch and behaves
+                    // For example, file_type_filter 1 takes the second branch and keeps only file_type 1
+                    // rows, while file_type_filter 5 falls through to the last branch and behaves
                     // exactly like 2.
-                    if (show_modal == 0)
+                    if (file_type_filter == 0)
                     {
                         return (from p in context.ExamFile
 
@@ -120,7 +120,7 @@ namespace CaldaBex
 
                                 }).OrderByDescending(x => x.file_id).ToList();
                     }
-                    else if (show_modal == 1)
+                    else if (file_type_filter == 1)
                     {
                         // The where clause runs in the database, before the projection and the
                         // ordering by file_id.
@@ -160,7 +160,7 @@ namespace CaldaBex
                     }
                     else
                     {
-                        // This branch is the catch-all, so any show_modal value other than 0 or 1
+                        // This branch is the catch-all, so any file_type_filter value other than 0 or 1
                         // lands here and returns only file_type 2 rows.
                         return (from p in context.ExamFile
                                 where p.file_type == 2
@@ -310,36 +310,35 @@ namespace CaldaBex
                     return null;
                 }
 
-                // Nullable columns are copied through conditional expressions that yield the
-                // stored value in both branches, so a null in the row stays null in the view
-                // model.
-                var sepa = new SessionExamViewModel
+                // Nullable columns are copied as they are, so a null in the row stays null in the
+                // view model.
+                return new SessionExamViewModel
                 {
                     session_candidate_name = result.session_candidate_name,
                     session_exam_end_time = result.session_exam_end_time,
                     session_exam_id = result.session_exam_id,
                     session_exam_start_time = result.session_exam_start_time,
 
-                    session_obtained_score = result.session_obtained_score == null ? null : result.session_obtained_score,
+                    session_obtained_score = result.session_obtained_score,
 
 
-                    session_passing_score = result.session_passing_score == null ? null : result.session_passing_score,
+                    session_passing_score = result.session_passing_score,
 
-                    session_save = result.session_save == null ? null : result.session_save,
+                    session_save = result.session_save,
 
                     session_shuffle_options = result.session_shuffle_options,
                     session_shuffle_questions = result.session_shuffle_questions,
 
 
-                    session_timer_min = result.session_timer_min == null ? null : result.session_timer_min,
+                    session_timer_min = result.session_timer_min,
 
 
-                    session_timer_on = result.session_timer_on == null ? null : result.session_timer_on,
+                    session_timer_on = result.session_timer_on,
 
                     session_take_questions = result.session_take_questions,
                     session_type = result.session_type,
                     session_enable_show_answer_btn = result.session_enable_show_answer_btn,
-                    session_timer_elapsed_min = result.session_timer_elapsed_min == null ? null : result.session_timer_elapsed_min,
+                    session_timer_elapsed_min = result.session_timer_elapsed_min,
                     session_sectiions_json = result.session_sectiions_json,
                     session_index = result.session_index,
                     session_json = result.session_json,
@@ -350,8 +349,6 @@ namespace CaldaBex
 
                     file_id = result.file_id
                 };
-
-                return sepa;
             }
         }
 
@@ -375,26 +372,26 @@ namespace CaldaBex
                             session_exam_id = p.session_exam_id,
                             session_exam_start_time = p.session_exam_start_time,
 
-                            session_obtained_score = p.session_obtained_score == null ? null : p.session_obtained_score,
+                            session_obtained_score = p.session_obtained_score,
 
 
-                            session_passing_score = p.session_passing_score == null ? null : p.session_passing_score,
+                            session_passing_score = p.session_passing_score,
 
-                            session_save = p.session_save == null ? null : p.session_save,
+                            session_save = p.session_save,
 
                             session_shuffle_options = p.session_shuffle_options,
                             session_shuffle_questions = p.session_shuffle_questions,
 
 
-                            session_timer_min = p.session_timer_min == null ? null : p.session_timer_min,
+                            session_timer_min = p.session_timer_min,
 
 
-                            session_timer_on = p.session_timer_on == null ? null : p.session_timer_on,
+                            session_timer_on = p.session_timer_on,
 
                             session_take_questions = p.session_take_questions,
                             session_type = p.session_type,
                             session_enable_show_answer_btn = p.session_enable_show_answer_btn,
-                            session_timer_elapsed_min = p.session_timer_elapsed_min == null ? null : p.session_timer_elapsed_min,
+                            session_timer_elapsed_min = p.session_timer_elapsed_min,
                             session_sectiions_json = p.session_sectiions_json,
                             session_index = p.session_index,
                             session_json = p.session_json,
@@ -427,26 +424,26 @@ namespace CaldaBex
                             session_exam_id = p.session_exam_id,
                             session_exam_start_time = p.session_exam_start_time,
 
-                            session_obtained_score = p.session_obtained_score == null ? null : p.session_obtained_score,
+                            session_obtained_score = p.session_obtained_score,
 
 
-                            session_passing_score = p.session_passing_score == null ? null : p.session_passing_score,
+                            session_passing_score = p.session_passing_score,
 
-                            session_save = p.session_save == null ? null : p.session_save,
+                            session_save = p.session_save,
 
                             session_shuffle_options = p.session_shuffle_options,
                             session_shuffle_questions = p.session_shuffle_questions,
 
 
-                            session_timer_min = p.session_timer_min == null ? null : p.session_timer_min,
+                            session_timer_min = p.session_timer_min,
 
 
-                            session_timer_on = p.session_timer_on == null ? null : p.session_timer_on,
+                            session_timer_on = p.session_timer_on,
 
                             session_take_questions = p.session_take_questions,
                             session_type = p.session_type,
                             session_enable_show_answer_btn = p.session_enable_show_answer_btn,
-                            session_timer_elapsed_min = p.session_timer_elapsed_min == null ? null : p.session_timer_elapsed_min,
+                            session_timer_elapsed_min = p.session_timer_elapsed_min,
                             session_sectiions_json = p.session_sectiions_json,
                             session_index = p.session_index,
                             session_json = p.session_json,
@@ -487,26 +484,26 @@ namespace CaldaBex
                             session_exam_id = p.session_exam_id,
                             session_exam_start_time = p.session_exam_start_time,
 
-                            session_obtained_score = p.session_obtained_score == null ? null : p.session_obtained_score,
+                            session_obtained_score = p.session_obtained_score,
 
 
-                            session_passing_score = p.session_passing_score == null ? null : p.session_passing_score,
+                            session_passing_score = p.session_passing_score,
 
-                            session_save = p.session_save == null ? null : p.session_save,
+                            session_save = p.session_save,
 
                             session_shuffle_options = p.session_shuffle_options,
                             session_shuffle_questions = p.session_shuffle_questions,
 
 
-                            session_timer_min = p.session_timer_min == null ? null : p.session_timer_min,
+                            session_timer_min = p.session_timer_min,
 
 
-                            session_timer_on = p.session_timer_on == null ? null : p.session_timer_on,
+                            session_timer_on = p.session_timer_on,
 
                             session_take_questions = p.session_take_questions,
                             session_type = p.session_type,
                             session_enable_show_answer_btn = p.session_enable_show_answer_btn,
-                            session_timer_elapsed_min = p.session_timer_elapsed_min == null ? null : p.session_timer_elapsed_min,
+                            session_timer_elapsed_min = p.session_timer_elapsed_min,
                             session_sectiions_json = p.session_sectiions_json,
                             session_index = p.session_index,
                             session_json = p.session_json,
@@ -554,7 +551,7 @@ namespace CaldaBex
                     option_proxy_port = result.option_proxy_port,
 
 
-                    option_proxy_protocol = result.option_proxy_protocol == null ? null : result.option_proxy_protocol,
+                    option_proxy_protocol = result.option_proxy_protocol,
 
 
                     option_review_btn = result.option_review_btn,

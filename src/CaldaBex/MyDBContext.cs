@@ -19,8 +19,8 @@ namespace CaldaBex
 		{
 			// Every new context builds the same path, so all contexts in the program read and
 			// write one shared database file.
-			string text = System.IO.Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "CalmeVel\\MainDB.db");
-			optionsBuilder.UseSqlite("Data Source=" + text + ";");
+			string database_path = System.IO.Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "CalmeVel\\MainDB.db");
+			optionsBuilder.UseSqlite("Data Source=" + database_path + ";");
 		}
 
 		protected override void OnModelCreating(ModelBuilder modelBuilder)

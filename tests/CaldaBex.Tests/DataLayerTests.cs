@@ -115,7 +115,7 @@ public class DataLayerTests
 		{
 			var fixedTime = dl.fix_time(text);
 			Assert.True(fixedTime.Item2, text);
-			Assert.Equal(written, dl.UnixTimeStampToDateTime(Convert.ToDateTime(fixedTime.Item1).Ticks));
+			Assert.Equal(written, dl.UnixTimeStampToDateTime(fixedTime.Item1.Ticks));
 		}
 	}
 

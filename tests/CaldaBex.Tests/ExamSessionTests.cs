@@ -72,7 +72,7 @@ public class ExamSessionTests
 		foreach (var q in saved)
 		{
 			// A premium file's session numbers its options 1..n after the shuffle; the demo path
-			// leaves them null (a parser slip; only premium sessions are offered for resume).
+			// leaves them null, and only premium sessions are offered for resume.
 			for (int i = 0; i < q.XMLAnswer.Count; i++)
 				q.XMLAnswer[i].answer_id ??= i + 1;
 			if (q.question_type == 1 || q.question_type == 2)

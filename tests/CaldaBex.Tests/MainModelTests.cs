@@ -39,10 +39,10 @@ public class MainModelTests
 	[InlineData(0, new long[] { 1, 2 })]
 	[InlineData(1, new long[] { 1 })]
 	[InlineData(2, new long[] { 2 })]
-	public async Task GetAllAddedFilesFiltersByTypeNewestFirst(int showModal, long[] types)
+	public async Task GetAllAddedFilesFiltersByTypeNewestFirst(int fileTypeFilter, long[] types)
 	{
 		await ImportDemoAndPremium();
-		Assert.Equal(types, new MainModel().GetAllAddedFiles(showModal).Select(f => f.file_type));
+		Assert.Equal(types, new MainModel().GetAllAddedFiles(fileTypeFilter).Select(f => f.file_type));
 	}
 
 	[Fact]

@@ -23,13 +23,13 @@ public class QuestionPageTests
 	// The question page as ExamWindow.QuestionView.cs assembles it.
 	static string Page(XMLQuestionsListViewModel q, int index, SessionExamViewModel session)
 	{
-		EmbeddedImageProvider HtmlBuilder = new EmbeddedImageProvider();
-		QuestionHtmlRenderer SessionClock = new QuestionHtmlRenderer();
-		List<AnswersList> allAnswerS = q.XMLAnswer.Select(item => new AnswersList { nQuestionId = q.question_unique_id, qAnswerContent = item.answer_html, aAnswerId = item.answer_unique_id, qCorrect = item.answer_correct, selectedCorrect = item.answer_user_correct, AnswerId = item.answer_id }).ToList();
-		return "<!DOCTYPE html><html><head><meta charset=\"utf-8\">" + HtmlBuilder.GetStyleTag() + HtmlBuilder.GetScriptTag() + "</head><body style=\"font-size:11pt; \">" +
-			SessionClock.BuildQuestionHtml(q.question_html, q.question_type, q.question_unique_id, q.question_map, index, session) +
-			SessionClock.BuildAnswerHtml(q.question_type, q.question_unique_id, allAnswerS, q.question_map, q.question_map_user, session) +
-			SessionClock.BuildExplanationHtml(q.question_explaination, q.question_type, q.question_unique_id, allAnswerS, session) + "</body></html>";
+		EmbeddedImageProvider pageAssets = new EmbeddedImageProvider();
+		QuestionHtmlRenderer pageRenderer = new QuestionHtmlRenderer();
+		List<AnswersList> allAnswers = q.XMLAnswer.Select(item => new AnswersList { nQuestionId = q.question_unique_id, qAnswerContent = item.answer_html, aAnswerId = item.answer_unique_id, qCorrect = item.answer_correct, selectedCorrect = item.answer_user_correct, AnswerId = item.answer_id }).ToList();
+		return "<!DOCTYPE html><html><head><meta charset=\"utf-8\">" + pageAssets.GetStyleTag() + pageAssets.GetScriptTag() + "</head><body style=\"font-size:11pt; \">" +
+			pageRenderer.BuildQuestionHtml(q.question_html, q.question_type, q.question_unique_id, q.question_map, index, session) +
+			pageRenderer.BuildAnswerHtml(q.question_type, q.question_unique_id, allAnswers, q.question_map, q.question_map_user, session) +
+			pageRenderer.BuildExplanationHtml(q.question_explaination, q.question_type, q.question_unique_id, allAnswers, session) + "</body></html>";
 	}
 
 	[Theory]
