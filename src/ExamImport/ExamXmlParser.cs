@@ -37,9 +37,9 @@ namespace ExamImport
         {
             List<XMLQuestionsListViewModel> XMLQuestionsList = new List<XMLQuestionsListViewModel>();
             XMLExamDetailViewModel XMLExamDetail = new XMLExamDetailViewModel();
-            string temp_json_str = null;
+            string section_json = null;
             string error_m = null;
-            int temp_int = 0;
+            int section_count = 0;
             // Parsing and the LINQ counting run on a thread-pool thread, so a large file does not
             // hold the caller's thread. The awaited task finishes before the tuple is built, so
             // the captured locals are complete when they are read.
@@ -100,7 +100,7 @@ namespace ExamImport
                     int count = 1;
                     foreach (XmlNode question_node in question_list)
                     {
-                        XMLQuestionsListViewModel _XMLQuestionsList = new XMLQuestionsListViewModel();
+                        XMLQuestionsListViewModel question = new XMLQuestionsListViewModel();
                         XmlAttribute question_type = question_node.Attributes["type"];
                         XmlAttribute question_status = question_node.Attributes["status"];
                         XmlAttribute question_unique_id = question_node.Attributes["nQuestionId"];
@@ -111,13 +111,13 @@ namespace ExamImport
                         if (question_node.Attributes["nTopicId"] != null)
                         {
                             XmlAttribute question_topic_uid = question_node.Attributes["nTopicId"];
-                            _XMLQuestionsList.question_topic_unique_id = question_topic_uid.Value;
+                            question.question_topic_unique_id = question_topic_uid.Value;
                         }
-                        _XMLQuestionsList.question_type = Convert.ToInt32(question_type.Value);
-                        _XMLQuestionsList.question_status = question_status.Value;
-                        _XMLQuestionsList.question_unique_id = question_unique_id.Value;
-                        _XMLQuestionsList.question_id = count;
-                        XMLQuestionsList.Add(_XMLQuestionsList);
+                        question.question_type = Convert.ToInt32(question_type.Value);
+                        question.question_status = question_status.Value;
+                        question.question_unique_id = question_unique_id.Value;
+                        question.question_id = count;
+                        XMLQuestionsList.Add(question);
                         count++;
                     }
 
@@ -204,7 +204,7 @@ namespace ExamImport
                             XMLSectionsList.Add(_XMLSection);
                             // The JSON is rebuilt after each section is added, so after the last
                             // topic it holds every section and the earlier builds are overwritten.
-                            // For exam types other than 1 nothing is built here, so temp_json_str
+                            // For exam types other than 1 nothing is built here, so section_json
                             // stays null and the count stays 0.
                             if (XMLExamDetail.exam_type == 1)
                             {
@@ -217,11 +217,11 @@ namespace ExamImport
                                     // GetOldExamFilesAsync looks for the total_single_q key in
                                     // this string.
                                     JObject main_data = new JObject(new JProperty("total_single_q", total_sq_rs), new JProperty("total_multiple_q", total_mq_rs), new JProperty("total_dragdrop_q", total_dq_rs), new JProperty("total_hotspot_q", total_hq_rs), new JProperty("total_fillblanks_q", total_fq_rs), new JProperty("total_simulation_q", total_sim_rs), new JProperty("sections", new JArray(XMLSectionsList.Select(p => new JObject(new JProperty("sec_u_id", p.section_unique_id), new JProperty("sec_name", p.section_text), new JProperty("sec_total_q", p.section_total_q), new JProperty("sec_total_single_q", p.section_total_single_q), new JProperty("sec_total_multiple_q", p.section_total_multiple_q), new JProperty("sec_total_dragdrop_q", p.section_total_dragdrop_q), new JProperty("sec_total_hotspot_q", p.section_total_hotspot_q), new JProperty("sec_total_fillblank_q", p.section_total_fillblanks_q), new JProperty("sec_total_simulation_q", p.section_total_simulation_q))))));
-                                    temp_json_str = main_data.ToString();
+                                    section_json = main_data.ToString();
                                     // The returned count is the number of topic nodes, which
                                     // equals the number of sections in the JSON after the final
                                     // pass.
-                                    temp_int = topic_list.Count;
+                                    section_count = topic_list.Count;
                                 }
                             }
                         }
@@ -231,7 +231,7 @@ namespace ExamImport
                         // Without topics the summary has only the six exam-wide totals and no
                         // sections key, and the returned count stays 0.
                         JObject main_data = new JObject(new JProperty("total_single_q", total_sq_rs), new JProperty("total_multiple_q", total_mq_rs), new JProperty("total_dragdrop_q", total_dq_rs), new JProperty("total_hotspot_q", total_hq_rs), new JProperty("total_fillblanks_q", total_fq_rs), new JProperty("total_simulation_q", total_sim_rs));
-                        temp_json_str = main_data.ToString();
+                        section_json = main_data.ToString();
                     }
                 }
                 catch (Exception ex)
@@ -245,7 +245,7 @@ namespace ExamImport
             
             // Items come in the order count, header, error, JSON, the same shape the synchronous
             // ParseExamXml returns.
-            return Tuple.Create(temp_int, XMLExamDetail, error_m, temp_json_str);
+            return Tuple.Create(section_count, XMLExamDetail, error_m, section_json);
         }
 
         /// <summary>
@@ -961,7 +961,7 @@ namespace ExamImport
                     // Section mode ignores the range and the take count. Questions are gathered in
                     // the order the sections were selected and numbered as they are added. With 4
                     // questions in the first selection and 3 in the second, ids run 1 to 7.
-                    List<XMLQuestionsListViewModel> Temp_Upper_SrNo_XMLQuestionsList = new List<XMLQuestionsListViewModel>();
+                    List<XMLQuestionsListViewModel> selected_questions = new List<XMLQuestionsListViewModel>();
                     int no_count = 1;
                     foreach (SessionSectionsListViewModel section in session_detail.session_selected_sections)
                     {
@@ -974,7 +974,7 @@ namespace ExamImport
                             foreach (XMLQuestionsListViewModel question in XMLQuestionsList.Where(p => p.question_topic_unique_id == section.sec_unique_id).ToList())
                             {
                                 question.question_id = no_count;
-                                Temp_Upper_SrNo_XMLQuestionsList.Add(question);
+                                selected_questions.Add(question);
                                 no_count++;
                             }
                         }
@@ -982,11 +982,11 @@ namespace ExamImport
                         {
                             // The id string is parsed back into the type code so it can be
                             // compared with question_type.
-                            int topic_id_temp = Convert.ToInt32(section.sec_unique_id);
-                            foreach (XMLQuestionsListViewModel question in XMLQuestionsList.Where(p => p.question_type == topic_id_temp).ToList())
+                            int selected_type = Convert.ToInt32(section.sec_unique_id);
+                            foreach (XMLQuestionsListViewModel question in XMLQuestionsList.Where(p => p.question_type == selected_type).ToList())
                             {
                                 question.question_id = no_count;
-                                Temp_Upper_SrNo_XMLQuestionsList.Add(question);
+                                selected_questions.Add(question);
                                 no_count++;
                             }
                         }
@@ -997,11 +997,11 @@ namespace ExamImport
                     // ids follow the new order rather than the gathering order.
                     if (session_detail.session_shuffle_questions == 1)
                     {
-                        Temp_Upper_SrNo_XMLQuestionsList.Shuffle();
+                        selected_questions.Shuffle();
 
                         List<XMLQuestionsListViewModel> _XMLQuestionsList = new List<XMLQuestionsListViewModel>();
                         int count = 1;
-                        foreach (var item in Temp_Upper_SrNo_XMLQuestionsList)
+                        foreach (var item in selected_questions)
                         {
                             item.question_id = count;
                             _XMLQuestionsList.Add(item);
@@ -1010,7 +1010,7 @@ namespace ExamImport
                         return Tuple.Create(_XMLQuestionsList, XMLSectionsList, XMLExamDetail, error_m);
                     }
                     // Without shuffle, the ids written by the gathering loop already run 1 to n.
-                    return Tuple.Create(Temp_Upper_SrNo_XMLQuestionsList, XMLSectionsList, XMLExamDetail, error_m);
+                    return Tuple.Create(selected_questions, XMLSectionsList, XMLExamDetail, error_m);
                 }
 
             }
@@ -1101,7 +1101,7 @@ namespace ExamImport
                     XmlNodeList question_list = xml_doc.DocumentElement.SelectNodes("/exam/question");
                     foreach (XmlNode question_node in question_list)
                     {
-                        XMLQuestionsListViewModel _XMLQuestionsList = new XMLQuestionsListViewModel();
+                        XMLQuestionsListViewModel question = new XMLQuestionsListViewModel();
                         XmlAttribute question_type = question_node.Attributes["type"];
                         XmlAttribute question_status = question_node.Attributes["status"];
                         XmlAttribute question_unique_id = question_node.Attributes["nQuestionId"];
@@ -1113,23 +1113,23 @@ namespace ExamImport
                         XmlNodeList answer_list = question_node.SelectNodes("answer");
                         // No question_id is assigned during this parse. Ids come only from the
                         // saved session below.
-                        _XMLQuestionsList.question_type = Convert.ToInt32(question_type.Value);
-                        _XMLQuestionsList.question_status = question_status.Value;
-                        _XMLQuestionsList.question_unique_id = question_unique_id.Value;
-                        _XMLQuestionsList.question_topic_unique_id = question_topic_uid.Value;
-                        _XMLQuestionsList.question_html = question_data.InnerText;
-                        _XMLQuestionsList.question_html_temp = question_data.InnerText;
-                        _XMLQuestionsList.question_map = question_map_node.InnerText;
-                        _XMLQuestionsList.question_explaination = question_explaination.InnerText;
+                        question.question_type = Convert.ToInt32(question_type.Value);
+                        question.question_status = question_status.Value;
+                        question.question_unique_id = question_unique_id.Value;
+                        question.question_topic_unique_id = question_topic_uid.Value;
+                        question.question_html = question_data.InnerText;
+                        question.question_html_temp = question_data.InnerText;
+                        question.question_map = question_map_node.InnerText;
+                        question.question_explaination = question_explaination.InnerText;
                         // The same starting rule for session type 3 applies here. The saved
                         // q_usr_corr overwrites this value for every restored question.
                         if (session_detail.session_type == 3)
                         {
-                            _XMLQuestionsList.question_user_answer_correct = true;
+                            question.question_user_answer_correct = true;
                         }
                         else
                         {
-                            _XMLQuestionsList.question_user_answer_correct = false;
+                            question.question_user_answer_correct = false;
                         }
 
                         List<XMLAnswerViewModel> _ans = new List<XMLAnswerViewModel>();
@@ -1149,9 +1149,9 @@ namespace ExamImport
                         // ids from the saved JSON.
                         if (_ans.Count > 0)
                         {
-                            _XMLQuestionsList.XMLAnswer = _ans;
+                            question.XMLAnswer = _ans;
                         }
-                        XMLQuestionsList.Add(_XMLQuestionsList);
+                        XMLQuestionsList.Add(question);
                     }
                     // The total counts every parsed question, not only the ones restored below.
                     XMLExamDetail.exam_total_questions = XMLQuestionsList.Count;

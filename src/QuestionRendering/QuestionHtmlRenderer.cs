@@ -27,34 +27,34 @@ namespace QuestionRendering
             return "<script>function ShowDotNetMessage(){$(\"#explaination\").show();}</script>";
         }
 
-        public string BuildQuestionHtml(string is_content, int? esid, string eq_id, string map_value, int indexx, SessionExamViewModel session_details)
+        public string BuildQuestionHtml(string question_content, int? question_type, string question_id, string map_value, int question_index, SessionExamViewModel session_details)
         {
-            if (is_content != null)
+            if (question_content != null)
             {
-                if (esid == 1)
+                if (question_type == 1)
                 {
-                    #region hotspot
+                    #region single_choice
 
-                    string question_html = "<input type=\"hidden\" id=\"q_id\" value=\"" + eq_id + "\" /><input type=\"hidden\" id=\"q_type\" value=\"" + esid + "\" /><input type=\"hidden\" id=\"q_selected_index\" value=\"" + indexx + "\" />";
+                    string question_html = "<input type=\"hidden\" id=\"q_id\" value=\"" + question_id + "\" /><input type=\"hidden\" id=\"q_type\" value=\"" + question_type + "\" /><input type=\"hidden\" id=\"q_selected_index\" value=\"" + question_index + "\" />";
                
-                    string c1 = "<div id=\"" + eq_id + "\">";
+                    string c1 = "<div id=\"" + question_id + "\">";
                     string c2 = "</div>";
-                    return question_html + c1 + is_content + c2;
+                    return question_html + c1 + question_content + c2;
                     
                     #endregion
                 }
-                else if (esid == 2)
+                else if (question_type == 2)
                 {
-                    #region hotspot multiple
+                    #region multiple_choice
 
-                    string question_html = "<input type=\"hidden\" id=\"q_id\" value=\"" + eq_id + "\" /><input type=\"hidden\" id=\"q_type\" value=\"" + esid + "\" /><input type=\"hidden\" id=\"q_selected_index\" value=\"" + indexx + "\" />";
-                    string c1 = "<div id=\"" + eq_id + "\">";
+                    string question_html = "<input type=\"hidden\" id=\"q_id\" value=\"" + question_id + "\" /><input type=\"hidden\" id=\"q_type\" value=\"" + question_type + "\" /><input type=\"hidden\" id=\"q_selected_index\" value=\"" + question_index + "\" />";
+                    string c1 = "<div id=\"" + question_id + "\">";
                     string c2 = "</div>";
-                    return question_html + c1 + is_content + c2;
+                    return question_html + c1 + question_content + c2;
 
                     #endregion
                 }
-                else if (esid == 3)
+                else if (question_type == 3)
                 {
                     #region drag_and_drop
 
@@ -72,31 +72,29 @@ namespace QuestionRendering
                                 img_start = "src=\"" + img_val.Value + "\"";
                             }
                         }
-                        catch (Exception e1)
+                        catch (Exception)
                         {
-                            string eMessage = e1.Message;
                         }
 
                         try
                         {
-                            is_content = is_content.Replace(img_start, "class=\"hide\"");
+                            question_content = question_content.Replace(img_start, "class=\"hide\"");
                         }
-                        catch (Exception e1)
+                        catch (Exception)
                         {
-                            string eMessage = e1.Message;
                         }
                     }
 
-                    string question_html = "<input type=\"hidden\" id=\"q_id\" value=\"" + eq_id + "\" /><input type=\"hidden\" id=\"q_type\" value=\"" + esid + "\" /><input type=\"hidden\" id=\"q_selected_index\" value=\"" + indexx + "\" />";
-                    string c1 = "<div id=\"" + eq_id + "\">";
+                    string question_html = "<input type=\"hidden\" id=\"q_id\" value=\"" + question_id + "\" /><input type=\"hidden\" id=\"q_type\" value=\"" + question_type + "\" /><input type=\"hidden\" id=\"q_selected_index\" value=\"" + question_index + "\" />";
+                    string c1 = "<div id=\"" + question_id + "\">";
                     string c2 = "</div>";
-                    return question_html + c1 + is_content + c2;
+                    return question_html + c1 + question_content + c2;
                     
                     #endregion
                 }
-                else if (esid == 4)
+                else if (question_type == 4)
                 {
-                    #region drag_and_drop multiple
+                    #region hotspot
 
                     if (session_details.session_type == 1 || session_details.session_type == 2)
                     {
@@ -112,47 +110,45 @@ namespace QuestionRendering
                                 img_start = "src=\"" + img_val.Value + "\"";
                             }
                         }
-                        catch (Exception e1)
+                        catch (Exception)
                         {
-                            string eMessage = e1.Message;
                         }
 
                         try
                         {
-                            is_content = is_content.Replace(img_start, "class=\"hide\"");
+                            question_content = question_content.Replace(img_start, "class=\"hide\"");
                         }
-                        catch (Exception e1)
+                        catch (Exception)
                         {
-                            string eMessage = e1.Message;
                         }
                     }
 
-                    string question_html = "<input type=\"hidden\" id=\"q_id\" value=\"" + eq_id + "\" /><input type=\"hidden\" id=\"q_type\" value=\"" + esid + "\" /><input type=\"hidden\" id=\"q_selected_index\" value=\"" + indexx + "\" />";
-                    string c1 = "<div id=\"" + eq_id + "\">";
+                    string question_html = "<input type=\"hidden\" id=\"q_id\" value=\"" + question_id + "\" /><input type=\"hidden\" id=\"q_type\" value=\"" + question_type + "\" /><input type=\"hidden\" id=\"q_selected_index\" value=\"" + question_index + "\" />";
+                    string c1 = "<div id=\"" + question_id + "\">";
                     string c2 = "</div>";
-                    return question_html + c1 + is_content + c2;
+                    return question_html + c1 + question_content + c2;
                     
                     #endregion
                 }
-                else if (esid == 5)
+                else if (question_type == 5)
                 {
-                    #region drag_and_drop multimedia
+                    #region fill_in_the_blank
 
-                    string question_html = "<input type=\"hidden\" id=\"q_id\" value=\"" + eq_id + "\" /><input type=\"hidden\" id=\"q_type\" value=\"" + esid + "\" /><input type=\"hidden\" id=\"q_selected_index\" value=\"" + indexx + "\" />";
-                    string c1 = "<div id=\"" + eq_id + "\">";
+                    string question_html = "<input type=\"hidden\" id=\"q_id\" value=\"" + question_id + "\" /><input type=\"hidden\" id=\"q_type\" value=\"" + question_type + "\" /><input type=\"hidden\" id=\"q_selected_index\" value=\"" + question_index + "\" />";
+                    string c1 = "<div id=\"" + question_id + "\">";
                     string c2 = "</div>";
-                    return question_html + c1 + is_content + c2;
+                    return question_html + c1 + question_content + c2;
                     
                     #endregion
                 }
-                else if (esid == 6)
+                else if (question_type == 6)
                 {
-                    #region click_area
+                    #region simulation
 
-                    string question_html = "<input type=\"hidden\" id=\"q_id\" value=\"" + eq_id + "\" /><input type=\"hidden\" id=\"q_type\" value=\"" + esid + "\" /><input type=\"hidden\" id=\"q_selected_index\" value=\"" + indexx + "\" />";
-                    string c1 = "<div id=\"" + eq_id + "\">";
+                    string question_html = "<input type=\"hidden\" id=\"q_id\" value=\"" + question_id + "\" /><input type=\"hidden\" id=\"q_type\" value=\"" + question_type + "\" /><input type=\"hidden\" id=\"q_selected_index\" value=\"" + question_index + "\" />";
+                    string c1 = "<div id=\"" + question_id + "\">";
                     string c2 = "</div>";
-                    return question_html + c1 + is_content + c2;
+                    return question_html + c1 + question_content + c2;
          
                     #endregion
                 }
@@ -167,9 +163,9 @@ namespace QuestionRendering
             }
         }
 
-        public string BuildExplanationHtml(string e_explain, int? eq_type, string contentEqID, List<AnswersList> answers, SessionExamViewModel session_details)
+        public string BuildExplanationHtml(string explanation, int? question_type, string contentEqID, List<AnswersList> answers, SessionExamViewModel session_details)
         {
-            if (e_explain != null)
+            if (explanation != null)
             {
                 string exp_start = null;
                 string exp_end = "</div>";
@@ -181,7 +177,7 @@ namespace QuestionRendering
                 try
                 {
                     // Links already in the text and addresses inside tags are passed over.
-                    e_explain = Regex.Replace(e_explain, @"(?i:<a\b[\s\S]*?</a>)|<[^<>]*>|((http|ftp|https):\/\/[\w\-_]+(\.[\w\-_]+)+([\w\-\.,@?^=%&amp;:/~\+#]*[\w\-\@?^=%&amp;/~\+#])?)", m => m.Groups[1].Success ? "<a href='" + m.Value + "'>" + m.Value + "</a>" : m.Value);
+                    explanation = Regex.Replace(explanation, @"(?i:<a\b[\s\S]*?</a>)|<[^<>]*>|((http|ftp|https):\/\/[\w\-_]+(\.[\w\-_]+)+([\w\-\.,@?^=%&amp;:/~\+#]*[\w\-\@?^=%&amp;/~\+#])?)", m => m.Groups[1].Success ? "<a href='" + m.Value + "'>" + m.Value + "</a>" : m.Value);
                 }
                 catch (Exception e)
                 {
@@ -204,59 +200,57 @@ namespace QuestionRendering
 
                 #region html_format
 
-                if (eq_type == 3 || eq_type == 4)
+                if (question_type == 3 || question_type == 4)
                 {
                     correct_str = answers.Select(p => p.qAnswerContent).SingleOrDefault().ToString();
 
                     exp_value = exp_value + "<p><b>Answer:</b></p>" + "<p>" + correct_str + "</p>";
-                    if (e_explain != null && e_explain != "")
+                    if (explanation != null && explanation != "")
                     {
-                        exp_value = exp_value + "<p><b>Explanation:</b></p>" + e_explain;
+                        exp_value = exp_value + "<p><b>Explanation:</b></p>" + explanation;
                     }
                 }
-                else if (eq_type == 5)
+                else if (question_type == 5)
                 {
                     correct_str = answers.Select(p => p.qAnswerContent).SingleOrDefault().ToString();
 
                     exp_value = exp_value + "<p><b>Answer: " + correct_str + "</b></p>";
-                    if (e_explain != null && e_explain != "")
+                    if (explanation != null && explanation != "")
                     {
-                        exp_value = exp_value + "<p><b>Explanation:</b></p>" + e_explain;
+                        exp_value = exp_value + "<p><b>Explanation:</b></p>" + explanation;
                     }
                 }
-                else if (eq_type == 6)
+                else if (question_type == 6)
                 {
                     exp_start = "<div class=\"show\" id=\"explaination\">";
 
                     correct_str = answers.Select(p => p.qAnswerContent).SingleOrDefault();
 
                     exp_value = exp_value + "<p><b>Answer: " + correct_str + "</b></p>";
-                    if (e_explain != null && e_explain != "")
+                    if (explanation != null && explanation != "")
                     {
-                        exp_value = exp_value + "<p><b>Explanation:</b></p>" + e_explain;
+                        exp_value = exp_value + "<p><b>Explanation:</b></p>" + explanation;
                     }
                 }
                 else
                 {
-                    string num_answers = null;
+                    string correct_letters = null;
                     int i = 0;
                     List<string> str_arr = new List<string>();
                     foreach (AnswersList als in answers.OrderBy(p => p.AnswerId))
                     {
                         if (als.qCorrect == 1)
                         {
-                            string return_answ = null;
-                            return_answ = data.getAlphabet(i);
-                            str_arr.Add(return_answ);
+                            str_arr.Add(data.getAlphabet(i));
                         }
                         i++;
                     }
-                    num_answers = string.Join(",", str_arr);
+                    correct_letters = string.Join(",", str_arr);
 
-                    exp_value = exp_value + "<p><b>Answer: " + num_answers + "</b></p>";
-                    if (e_explain != null && e_explain != "")
+                    exp_value = exp_value + "<p><b>Answer: " + correct_letters + "</b></p>";
+                    if (explanation != null && explanation != "")
                     {
-                        exp_value = exp_value + "<p><b>Explanation:</b></p>" + e_explain;
+                        exp_value = exp_value + "<p><b>Explanation:</b></p>" + explanation;
                     }
                 }
 
@@ -270,7 +264,7 @@ namespace QuestionRendering
             }
         }
 
-        public string BuildAnswerHtml(int? ac_type, string contentEqID, List<AnswersList> answers_list, string map_value, string ja_value, SessionExamViewModel session_details)
+        public string BuildAnswerHtml(int? question_type, string contentEqID, List<AnswersList> answers_list, string map_value, string user_answer_json, SessionExamViewModel session_details)
         {
             if (answers_list != null)
             {
@@ -278,9 +272,9 @@ namespace QuestionRendering
                 
                 #region check_exam_type
                 
-                if (ac_type == 1)
+                if (question_type == 1)
                 {
-                    #region hotspot
+                    #region single_choice
 
                     string answer_script = null;
                     if (session_details.session_type == 1 || session_details.session_type == 2)
@@ -359,9 +353,9 @@ namespace QuestionRendering
                     
                     #endregion
                 }
-                else if (ac_type == 2)
+                else if (question_type == 2)
                 {
-                    #region hotspot_multiple
+                    #region multiple_choice
 
                     string answer_script = null;
                     if (session_details.session_type == 1 || session_details.session_type == 2)
@@ -423,7 +417,7 @@ namespace QuestionRendering
                     return d1 + answer_result + d2 + answer_script;
                     #endregion
                 }
-                else if (ac_type == 3)
+                else if (question_type == 3)
                 {
                     #region drag_and_drop
 
@@ -455,15 +449,15 @@ namespace QuestionRendering
                             {
                                 XmlAttribute img_val = map_div.Attributes["img"];
                                 imgg = "<img id=\"image\" src=\"" + img_val.Value + "\" />";
-                                base64_img = img_val.Value.ToString().Replace("data:image/jpeg;base64,", "").Replace("data:image/png;base64,", "");
+                                base64_img = img_val.Value.Replace("data:image/jpeg;base64,", "").Replace("data:image/png;base64,", "");
                                 var childnodes_one = xml.DocumentElement.SelectNodes("/map/m");
                                 if (childnodes_one.Count > 0)
                                 {
                                     foreach (XmlNode n in childnodes_one)
                                     {
                                         dragdropmodel dd = new dragdropmodel();
-                                        int mx, my, mxx, myy, start_div;
-                                        string start_click_div;
+                                        int mx, my, mxx, myy, area_type;
+                                        string area_id;
                                         XmlAttribute x1 = n.Attributes["x1"];
                                         XmlAttribute y1 = n.Attributes["y1"];
                                         XmlAttribute x2 = n.Attributes["x2"];
@@ -475,32 +469,32 @@ namespace QuestionRendering
                                         my = Convert.ToInt32(y1.Value);
                                         mxx = Convert.ToInt32(x2.Value);
                                         myy = Convert.ToInt32(y2.Value);
-                                        start_div = Convert.ToInt32(t.Value);
-                                        start_click_div = id.Value;
+                                        area_type = Convert.ToInt32(t.Value);
+                                        area_id = id.Value;
 
                                         int actual_width, actual_height;
                                         actual_width = Math.Abs(mx - mxx);
                                         actual_height = Math.Abs(my - myy);
 
-                                        if (start_div == 1)       //div == result
+                                        if (area_type == 1)       //div == result
                                         {
                                             string get_crop_image = null;
                                             get_crop_image = CropImageToBase64(base64_img, mx, my, actual_width, actual_height);
-                                            dd.div = "<div id=\"result-" + start_click_div + "\" style=\"position:absolute; top:" + my.ToString() + "px; left:" + mx.ToString() + "px; width:" + actual_width.ToString() + "px; height:" + actual_height.ToString() + "px \"><img src=\"data:image/png;base64," + get_crop_image + "\"/></div>";
+                                            dd.div = "<div id=\"result-" + area_id + "\" style=\"position:absolute; top:" + my.ToString() + "px; left:" + mx.ToString() + "px; width:" + actual_width.ToString() + "px; height:" + actual_height.ToString() + "px \"><img src=\"data:image/png;base64," + get_crop_image + "\"/></div>";
                                             dd.div_type = 1;
-                                            dd.div_id = start_click_div;
+                                            dd.div_id = area_id;
                                             dd.cropped_base64 = get_crop_image;
                                             wrappingDivs.Add(dd);
-                                            DivsOptions.Add("result-" + start_click_div);
+                                            DivsOptions.Add("result-" + area_id);
                                         }
                                         else
                                         {
-                                            dd.div = "<div id=\"target-" + start_click_div + "\" style=\"position:absolute; top:" + my.ToString() + "px; left:" + mx.ToString() + "px; width:" + actual_width.ToString() + "px; height:" + actual_height.ToString() + "px \">{div_html}</div>";
+                                            dd.div = "<div id=\"target-" + area_id + "\" style=\"position:absolute; top:" + my.ToString() + "px; left:" + mx.ToString() + "px; width:" + actual_width.ToString() + "px; height:" + actual_height.ToString() + "px \">{div_html}</div>";
                                             dd.div_type = 1;
-                                            dd.div_id = start_click_div;
+                                            dd.div_id = area_id;
                                             wrappingDivs.Add(dd);
-                                            DivsTargets.Add("target-" + start_click_div);
-                                            TargetsIdSharp.Add("#target-" + start_click_div);
+                                            DivsTargets.Add("target-" + area_id);
+                                            TargetsIdSharp.Add("#target-" + area_id);
                                         }
                                     }
                                 }
@@ -517,22 +511,21 @@ namespace QuestionRendering
                                 }
                             }
                         }
-                        catch (Exception e1)
+                        catch (Exception)
                         {
-                            string eMessage = e1.Message;
                         }
 
                         #endregion
 
                         #region drag_and_drop_answer_area
 
-                        if (ja_value != null)
+                        if (user_answer_json != null)
                         {
-                            var childnodes = JObject.Parse(ja_value)["answers"].Children();
+                            var childnodes = JObject.Parse(user_answer_json)["answers"].Children();
                             foreach (var node in childnodes)
                             {
-                                string draggable_id = null;
-                                string dropped_target_id = null;
+                                string target_id = null;
+                                string result_id = null;
 
                                 string nn = null;
                                 string[] splitted_id = null;
@@ -541,16 +534,13 @@ namespace QuestionRendering
                                 allAnswersString.Add(nn);
 
                                 splitted_id = nn.Split('_');
-                                draggable_id = splitted_id[0].Replace("target-", "");
-                                dropped_target_id = splitted_id[1].Replace("result-", "");
+                                target_id = splitted_id[0].Replace("target-", "");
+                                result_id = splitted_id[1].Replace("result-", "");
                                 
-                                dragdropmodel singlewrap = wrappingDivs.Where(p => p.div_id == dropped_target_id).SingleOrDefault();
-                                dragdropmodel singlewrap2 = wrappingDivs.Where(p => p.div_id == draggable_id).SingleOrDefault();
-                                string cropedStr = null;
-                                string insertDiv = null;
-                                cropedStr = singlewrap.cropped_base64;
-                                insertDiv = "<div class=\"draggable-rel\" id=\"" + nn + "\"><img src=\"data:image/png;base64," + cropedStr + "\"><div class=\"clone-remove-btn\" onclick=\"remove_dropped(&quot;" + splitted_id[0] + "&quot;,&quot;" + splitted_id[1] + "&quot;)\"><span class=\"remove-icon\"></span></div></div>";
-                                singlewrap2.div = singlewrap2.div.Replace("{div_html}", insertDiv);
+                                dragdropmodel result_wrap = wrappingDivs.Where(p => p.div_id == result_id).SingleOrDefault();
+                                dragdropmodel target_wrap = wrappingDivs.Where(p => p.div_id == target_id).SingleOrDefault();
+                                string insertDiv = "<div class=\"draggable-rel\" id=\"" + nn + "\"><img src=\"data:image/png;base64," + result_wrap.cropped_base64 + "\"><div class=\"clone-remove-btn\" onclick=\"remove_dropped(&quot;" + splitted_id[0] + "&quot;,&quot;" + splitted_id[1] + "&quot;)\"><span class=\"remove-icon\"></span></div></div>";
+                                target_wrap.div = target_wrap.div.Replace("{div_html}", insertDiv);
                             }
                         }
                         string allOptions = null;
@@ -565,9 +555,7 @@ namespace QuestionRendering
 
                         if (allAnswersString.Count > 0)
                         {
-                            string answer_converted = null;
-                            answer_converted = new JavaScriptSerializer().Serialize(allAnswersString);
-                            allOptions = "var answer_arr = " + answer_converted + ";";
+                            allOptions = "var answer_arr = " + new JavaScriptSerializer().Serialize(allAnswersString) + ";";
                         }
                         else
                         {
@@ -578,8 +566,7 @@ namespace QuestionRendering
                         allTargetIds = new JavaScriptSerializer().Serialize(DivsTargets);
                         allTargetSharps = string.Join(",", TargetsIdSharp);
 
-                        string pw = null;
-                        pw = BuildDragDropScript(allTargets, allDivs, allTargetIds, allTargetSharps, allOptions);
+                        string pw = BuildDragDropScript(allTargets, allDivs, allTargetIds, allTargetSharps, allOptions);
 
                         string script_at_down_script = imageProvider.GetScriptTag() + "<script>" + pw + "</script>";
                         #endregion
@@ -594,9 +581,9 @@ namespace QuestionRendering
 
                     #endregion
                 }
-                else if (ac_type == 4)
+                else if (question_type == 4)
                 {
-                    #region drag_and_drop_multiple
+                    #region hotspot
 
                     if (session_details.session_type == 1 || session_details.session_type == 2)
                     {
@@ -624,7 +611,7 @@ namespace QuestionRendering
                             {
                                 XmlAttribute img_val = map_div.Attributes["img"];
                                 imgg = "<img id=\"image\" src=\"" + img_val.Value + "\" />";  // image with base 64
-                                base64_img = img_val.Value.ToString().Replace("data:image/jpeg;base64,", "").Replace("data:image/png;base64,", "");
+                                base64_img = img_val.Value.Replace("data:image/jpeg;base64,", "").Replace("data:image/png;base64,", "");
                                 var childnodes_one = xml.DocumentElement.SelectNodes("/map/m");
                                 if (childnodes_one.Count > 0)
                                 {
@@ -641,20 +628,20 @@ namespace QuestionRendering
                                         int my = Convert.ToInt32(y1.Value);
                                         int mxx = Convert.ToInt32(x2.Value);
                                         int myy = Convert.ToInt32(y2.Value);
-                                        int start_div = Convert.ToInt32(t.Value);
-                                        string start_click_div = id.Value;
+                                        int area_type = Convert.ToInt32(t.Value);
+                                        string area_id = id.Value;
 
                                         int actual_width, actual_height;
                                         actual_width = Math.Abs(mx - mxx);
                                         actual_height = Math.Abs(my - myy);
 
-                                        if (start_div == 1)       //div == result
+                                        if (area_type == 1)       //div == result
                                         {
-                                            dd.div = "<div id=\"" + start_click_div + "\" onclick=\"option_click('" + start_click_div + "')\" style=\"position:absolute; top:" + my.ToString() + "px; left:" + mx.ToString() + "px; width:" + actual_width.ToString() + "px; height:" + actual_height.ToString() + "px \" class=\"hotspot-div{selected_div}\"></div>";
+                                            dd.div = "<div id=\"" + area_id + "\" onclick=\"option_click('" + area_id + "')\" style=\"position:absolute; top:" + my.ToString() + "px; left:" + mx.ToString() + "px; width:" + actual_width.ToString() + "px; height:" + actual_height.ToString() + "px \" class=\"hotspot-div{selected_div}\"></div>";
                                             dd.div_type = 1;
-                                            dd.div_id = start_click_div;
+                                            dd.div_id = area_id;
                                             wrappingDivs.Add(dd);
-                                            OptionsAreaTargets.Add(start_click_div);
+                                            OptionsAreaTargets.Add(area_id);
                                         }
                                     }
                                 }
@@ -669,16 +656,15 @@ namespace QuestionRendering
                                 }
                             }
                         }
-                        catch (Exception e1)
+                        catch (Exception)
                         {
-                            string eMessage = e1.Message;
                         }
 
                         #endregion
 
-                        if (ja_value != null)
+                        if (user_answer_json != null)
                         {
-                            var childnodes = JObject.Parse(ja_value)["answers"].Children();
+                            var childnodes = JObject.Parse(user_answer_json)["answers"].Children();
                             foreach (var node in childnodes)
                             {
                                 string nn = null;
@@ -700,9 +686,7 @@ namespace QuestionRendering
 
                         if (allAnswersString.Count > 0)
                         {
-                            string answer_converted = null;
-                            answer_converted = new JavaScriptSerializer().Serialize(allAnswersString);
-                            allOptions = "var answer_arr = " + answer_converted + ";";
+                            allOptions = "var answer_arr = " + new JavaScriptSerializer().Serialize(allAnswersString) + ";";
                         }
                         else
                         {
@@ -711,10 +695,7 @@ namespace QuestionRendering
                         allTargetSharps = new JavaScriptSerializer().Serialize(allAnswerShapTargets);
                         allOptionsAreaTargets = new JavaScriptSerializer().Serialize(OptionsAreaTargets);
 
-                        string allOPImg = null;
-
-                        allOPImg = BuildHotspotScript(allTargetSharps, allOptionsAreaTargets, allOptions);
-                        string script_at_down_script = "<script>" + allOPImg + "</script>";
+                        string script_at_down_script = "<script>" + BuildHotspotScript(allTargetSharps, allOptionsAreaTargets, allOptions) + "</script>";
 
                         main_div = img_part_div_part + imgg + main_div + part_div_end;
                         return d1 + main_div + d2 + script_at_down_script;
@@ -726,9 +707,9 @@ namespace QuestionRendering
 
                     #endregion
                 }
-                else if (ac_type == 5)
+                else if (question_type == 5)
                 {
-                    #region dd_multimedia
+                    #region fill_in_the_blank
 
                     if (session_details.session_type == 1 || session_details.session_type == 2)
                     {
@@ -736,9 +717,9 @@ namespace QuestionRendering
                         string d2 = "</div>";
                         string answers_return_from_db = answers_list.Select(p => p.qAnswerContent).SingleOrDefault().Trim();
                         string str_answer = null;
-                        if (ja_value != null)
+                        if (user_answer_json != null)
                         {
-                            str_answer = JObject.Parse(ja_value)["answers"].ToString();
+                            str_answer = JObject.Parse(user_answer_json)["answers"].ToString();
                         }
                         if (str_answer == null)
                         {
@@ -748,9 +729,7 @@ namespace QuestionRendering
                         {
                             answer_result = "<form> <label for=\"input_name\">Answer Area:</label> <input type=\"text\" id=\"answer-input\" name=\"input_name\" value=\"" + System.Net.WebUtility.HtmlEncode(str_answer) + "\" /></form> <input type=\"hidden\" id=\"correct-answer-input\" value=\"" + System.Net.WebUtility.HtmlEncode(answers_return_from_db) + "\" />";
                         }
-                        string i_m_script = null;
-                        i_m_script = BuildTextInputScript();
-                        string answer_script = "<script>" + i_m_script + "</script>";
+                        string answer_script = "<script>" + BuildTextInputScript() + "</script>";
                         return d1 + answer_result + d2 + answer_script;
                     }
                     else
@@ -760,7 +739,7 @@ namespace QuestionRendering
 
                     #endregion
                 }
-                else if (ac_type == 6)
+                else if (question_type == 6)
                 {
                     if (session_details.session_type == 1 || session_details.session_type == 2)
                     {
@@ -810,11 +789,11 @@ namespace QuestionRendering
                     //Cropping algorithm
                     if (i.Height < hei)
                     {
-                        hei = ((Image)i).Height;
+                        hei = i.Height;
                     }
                     if (i.Width < wid)
                     {
-                        wid = ((Image)i).Width;
+                        wid = i.Width;
                     }
 
                     using Bitmap bitmap = new Bitmap(wid, hei, PixelFormat.Format24bppRgb);
@@ -843,10 +822,9 @@ namespace QuestionRendering
             }
         }
 
-        public string BuildDragDropScript(string a, string b, string c, string e, string from_answer_array)
+        public string BuildDragDropScript(string correct_arr_response, string options_arr_response, string targets_arr_response, string targets_ids_string, string from_answer_array)
         {
-            string str_script = null;
-            str_script = "var myAnswerObject = new Object();" +
+            return "var myAnswerObject = new Object();" +
                         "var options_arr = [];" +
                         "var targets_arr = [];" +
                         "var correct_arr = [];" +
@@ -861,10 +839,10 @@ namespace QuestionRendering
                         "myAnswerObject.q_index = question_index;" +
                         "myAnswerObject.q_id = question_id;" +
                         "myAnswerObject.q_type = question_type;" +
-                        "correct_arr =" + a + ";" +
-                        "options_arr =" + b + ";" +
-                        "targets_arr =" + c + ";" +
-                        "targets_ids_string = \"" + e + "\";" +
+                        "correct_arr =" + correct_arr_response + ";" +
+                        "options_arr =" + options_arr_response + ";" +
+                        "targets_arr =" + targets_arr_response + ";" +
+                        "targets_ids_string = \"" + targets_ids_string + "\";" +
                         "options_arr.forEach(function(item) {" +
                             "$(\"#\" + item).draggable({" +
                                         "revert: \"invalid\"," +
@@ -917,16 +895,14 @@ namespace QuestionRendering
                             "window.dotNetMessage.get_message(JSON.stringify(myAnswerObject));" +
             "}" +
         "};";
-            return str_script;
         }
 
-        public string BuildHotspotScript(string a, string b, string c)
+        public string BuildHotspotScript(string correct_arr_json, string option_ids_json, string answer_arr_declaration)
         {
-            string str_script = null;
-            str_script = "var myAnswerObject = new Object();" +
+            return "var myAnswerObject = new Object();" +
                         "var answer_is_correct = false;" +
-                        c +
-                        "var correct_arr =" + a + ";" +
+                        answer_arr_declaration +
+                        "var correct_arr =" + correct_arr_json + ";" +
                 "function option_click(id) {" +
                     "var exp_class = $(\"#\" + id).attr(\"class\");" +
                     "if (exp_class == \"hotspot-div hotspot-div-selected\") {" +
@@ -948,13 +924,11 @@ namespace QuestionRendering
                 "myAnswerObject.q_id = question_id;" +
                 "myAnswerObject.q_type = question_type;" +
                 "if (answer_arr.length == correct_arr.length) { var wrong_answer_arr = []; answer_arr.forEach(function(item) { if (jQuery.inArray(item, correct_arr) === -1){ wrong_answer_arr.push(item); }}); if (wrong_answer_arr.length == 0) { answer_is_correct = true; myAnswerObject.answers = answer_arr; myAnswerObject.a_is_correct = answer_is_correct; window.dotNetMessage.get_message(JSON.stringify(myAnswerObject)); } else { answer_is_correct = false; myAnswerObject.answers = answer_arr; myAnswerObject.a_is_correct = answer_is_correct; window.dotNetMessage.get_message(JSON.stringify(myAnswerObject));}} else {answer_is_correct = false; myAnswerObject.answers = answer_arr; myAnswerObject.a_is_correct = answer_is_correct; window.dotNetMessage.get_message(JSON.stringify(myAnswerObject));}};";
-            return str_script;
         }
 
         public string BuildTextInputScript()
         {
-            string str_script = null;
-            str_script = "$(\"#answer-input\").keyup(function () {" +
+            return "$(\"#answer-input\").keyup(function () {" +
             "var input_str = (document.getElementById('answer-input').value).trim();" +
             "var correct_str = (document.getElementById('correct-answer-input').value).trim();" +
             "var myAnswerObject = new Object();" +
@@ -980,7 +954,6 @@ namespace QuestionRendering
                 "window.dotNetMessage.get_message(JSON.stringify(myAnswerObject));" +
             "}" +
     "});";
-            return str_script;
         }
     }
 }

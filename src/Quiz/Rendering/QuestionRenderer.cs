@@ -16,9 +16,7 @@ internal class QuestionRenderer
 
     public string GetMessageScript()
     {
-        const string my_div = "<script>function ShowDotNetMessage(){$(\"#explaination\").show();}</script>";
-
-        return my_div;
+        return "<script>function ShowDotNetMessage(){$(\"#explaination\").show();}</script>";
     }
 
     public string WrapQuestionHtml(string? QuestionContent, int? QuestionType, string QuestionId, string QuestionXml, int i,
@@ -207,7 +205,7 @@ internal class QuestionRenderer
                     string? original_right_answer = null;
                     var loop =
                         0;
-                    var selected_answers =
+                    var correct_letters =
                         new List<string>();
                     foreach (var item in answersListViewModels.OrderBy(p => p.AnswerId))
                     {
@@ -215,13 +213,13 @@ internal class QuestionRenderer
                         {
                             string alpha_text = null;
                             alpha_text = datalayer.getAlphabet(loop);
-                            selected_answers.Add(alpha_text);
+                            correct_letters.Add(alpha_text);
                         }
 
                         loop += 1;
                     }
 
-                    original_right_answer = string.Join(",", selected_answers);
+                    original_right_answer = string.Join(",", correct_letters);
 
                     explaination_source = explaination_source + "<p><b>Answer: " + original_right_answer + "</b></p>";
                     if (ExplainationContent != null && ExplainationContent != "")
@@ -392,7 +390,7 @@ internal class QuestionRenderer
                             var img = root.Attributes["img"];
 
                             img_source = "<img id=\"image\" src=\"" + img.Value + "\" />";
-                            img_file = img.Value.ToString().Replace("data:image/jpeg;base64,", "")
+                            img_file = img.Value.Replace("data:image/jpeg;base64,", "")
                                 .Replace("data:image/png;base64,", "");
 
                             var matchingModels = doc.DocumentElement.SelectNodes("/map/m");
@@ -413,15 +411,15 @@ internal class QuestionRenderer
                                     var y_old_2 = Convert.ToInt32(y2.Value);
                                     var type_number = Convert.ToInt32(t.Value);
                                     var div_ids = id.Value;
-                                    var NewX = Math.Abs(x_old - x_old_2);
-                                    var NewY = Math.Abs(y_old - y_old_2);
+                                    var area_width = Math.Abs(x_old - x_old_2);
+                                    var area_height = Math.Abs(y_old - y_old_2);
                                     if (type_number == 1)
                                     {
                                         string? box_drop_smaller = null;
-                                        box_drop_smaller = CropBase64Image(img_file, x_old, y_old, NewX, NewY);
+                                        box_drop_smaller = CropBase64Image(img_file, x_old, y_old, area_width, area_height);
                                         obj.div = "<div id=\"result-" + div_ids + "\" style=\"position:absolute; top:" +
-                                                  y_old + "px; left:" + x_old + "px; width:" + NewX + "px; height:" +
-                                                  NewY + "px \"><img src=\"data:image/png;base64," + box_drop_smaller +
+                                                  y_old + "px; left:" + x_old + "px; width:" + area_width + "px; height:" +
+                                                  area_height + "px \"><img src=\"data:image/png;base64," + box_drop_smaller +
                                                   "\"/></div>";
                                         obj.div_type = 1;
                                         obj.div_id = div_ids;
@@ -432,7 +430,7 @@ internal class QuestionRenderer
                                     {
                                         obj.div =
                                             "<div id=\"target-" + div_ids + "\" style=\"position:absolute; top:" + y_old +
-                                            "px; left:" + x_old + "px; width:" + NewX + "px; height:" + NewY +
+                                            "px; left:" + x_old + "px; width:" + area_width + "px; height:" + area_height +
                                             "px \">{div_html}</div>";
                                         obj.div_type = 1;
                                         obj.div_id = div_ids;
@@ -519,13 +517,13 @@ internal class QuestionRenderer
                                     var y_old_2 = Convert.ToInt32(y2.Value);
                                     var type_number = Convert.ToInt32(t.Value);
                                     var div_ids = id.Value;
-                                    var NewX = Math.Abs(x_old - x_old_2);
-                                    var NewY = Math.Abs(y_old - y_old_2);
+                                    var area_width = Math.Abs(x_old - x_old_2);
+                                    var area_height = Math.Abs(y_old - y_old_2);
                                     if (type_number == 1)
                                     {
                                         obj.div = "<div id=\"" + div_ids + "\" onclick=\"option_click('" + div_ids +
                                                   "')\" style=\"position:absolute; top:" + y_old + "px; left:" +
-                                                  x_old + "px; width:" + NewX + "px; height:" + NewY +
+                                                  x_old + "px; width:" + area_width + "px; height:" + area_height +
                                                   "px \" class=\"hotspot-div{selected_div}\"></div>";
                                         obj.div_type = 1;
                                         obj.div_id = div_ids;
@@ -630,8 +628,8 @@ internal class QuestionRenderer
                     graphic.PixelOffsetMode =
                         System.Drawing.Drawing2D.PixelOffsetMode.HighQuality;
 
-                    var srcRect = new Rectangle(0, 0, width, height);
-                    graphic.DrawImage(bitmap, srcRect, X, Y, width,
+                    var destRect = new Rectangle(0, 0, width, height);
+                    graphic.DrawImage(bitmap, destRect, X, Y, width,
                         height, GraphicsUnit.Pixel);
                 }
 
@@ -652,7 +650,7 @@ internal class QuestionRenderer
         }
     }
 
-    public string DragDropScript(string correct_arr_response, string options_arr_response, string targets_arr_response, string targets_ids_string, string answer_js_div)
+    public string DragDropScript(string correct_arr_response, string options_arr_response, string targets_arr_response, string targets_ids_string, string answer_arr_declaration)
     {
         var answers_list_script =
             "var myAnswerObject = new Object();" +
@@ -660,7 +658,7 @@ internal class QuestionRenderer
             "var targets_arr = [];" +
             "var correct_arr = [];" +
             "var user_arr = [];" +
-            answer_js_div +
+            answer_arr_declaration +
             "var answer_is_correct = false;" +
             "var targets_ids_string;" +
             "$(function () {" +
@@ -747,12 +745,12 @@ internal class QuestionRenderer
         return answers_list_script;
     }
 
-    public string HotspotScript(string correct_answer_hotspot_str, string answer_ids, string answer_js_div)
+    public string HotspotScript(string correct_answer_hotspot_str, string answer_ids, string answer_arr_declaration)
     {
         var hotspot_script_source =
             "var myAnswerObject = new Object();" +
             "var answer_is_correct = false;" +
-            answer_js_div +
+            answer_arr_declaration +
             "var correct_arr = " + correct_answer_hotspot_str + ";" +
             "function option_click(id) {" +
             "var exp_class = $(\"#\" + id).attr(\"class\");" +
