@@ -18,8 +18,7 @@ namespace CaldaBex
 			InitializeComponent();
 			try
 			{
-				string a = System.Reflection.Assembly.GetExecutingAssembly().GetName().Version.ToString();
-				engine_label.Text = "CalmeVel Test Engine " + a;
+				engine_label.Text = "CalmeVel Test Engine " + System.Reflection.Assembly.GetExecutingAssembly().GetName().Version.ToString();
 			}
 			catch (Exception)
 			{

@@ -8,7 +8,7 @@ namespace CaldaBex
 {
 	public partial class App : Application
 	{
-		private readonly SingletonApplicationEnforcer singletonEnforcer = new SingletonApplicationEnforcer(DisplayArgs, "DisciplesRock");
+		private readonly SingletonApplicationEnforcer singletonEnforcer = new SingletonApplicationEnforcer(ProcessArgs, "DisciplesRock");
 
 		public App()
 		{
@@ -18,7 +18,7 @@ namespace CaldaBex
 			}
 		}
 
-		public static void DisplayArgs(IEnumerable<string> args)
+		public static void ProcessArgs(IEnumerable<string> args)
 		{
 			Dispatcher dispatcher = Current.Dispatcher;
 			if (dispatcher.CheckAccess())

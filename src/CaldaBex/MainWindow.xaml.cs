@@ -95,18 +95,18 @@ namespace CaldaBex
                         // Three sibling folders under logs are created before the engine is built:
                         // dnb receives the log file, chromium becomes ChromiumDirectory and user
                         // becomes UserDataDirectory.
-                        var cacheDir = Path.Combine(installation_path + "\\" + secure_obj_name, @"logs\dnb");
-                        var batmDir = Path.Combine(installation_path + "\\" + secure_obj_name, @"logs\chromium");
+                        var logDir = Path.Combine(installation_path + "\\" + secure_obj_name, @"logs\dnb");
+                        var chromiumDir = Path.Combine(installation_path + "\\" + secure_obj_name, @"logs\chromium");
                         var userDir = Path.Combine(installation_path + "\\" + secure_obj_name, @"logs\user");
 
-                        if (!Directory.Exists(cacheDir))
+                        if (!Directory.Exists(logDir))
                         {
-                            Directory.CreateDirectory(cacheDir);
+                            Directory.CreateDirectory(logDir);
                         }
 
-                        if (!Directory.Exists(batmDir))
+                        if (!Directory.Exists(chromiumDir))
                         {
-                            Directory.CreateDirectory(batmDir);
+                            Directory.CreateDirectory(chromiumDir);
                         }
 
                         if (!Directory.Exists(userDir))
@@ -124,7 +124,7 @@ namespace CaldaBex
                         // Only error-level entries reach the log file.
                         DotNetBrowser.Logging.LoggerProvider.Instance.Level = System.Diagnostics.SourceLevels.Error;
 
-                        DotNetBrowser.Logging.LoggerProvider.Instance.OutputFile = System.IO.Path.Combine(cacheDir, unixSeconds.ToString() +".txt");
+                        DotNetBrowser.Logging.LoggerProvider.Instance.OutputFile = System.IO.Path.Combine(logDir, unixSeconds.ToString() +".txt");
                         // Configure and create the Chromium engine.
                         try
                         {
@@ -134,21 +134,19 @@ namespace CaldaBex
                             {
                                 RenderingMode = RenderingMode.OffScreen,
                                 TouchMenuDisabled = true,
-                                ChromiumDirectory = batmDir,
+                                ChromiumDirectory = chromiumDir,
                                 UserDataDirectory = userDir,
                                 LicenseKey = obj_serial_no
                             }.Build());
-                            // The handler only reads the exit code into a local and does not reset
+                            // The handler is empty and does not reset
                             // engine, so after disposal the field still holds the disposed
                             // instance.
                             engine.Disposed += (s, e) =>
                             {
-                                var resp = e.ExitCode;
                             };
                         }
-                        catch (Exception zEx)
+                        catch (Exception)
                         {
-                            var message = zEx.Message;
                             // This catch runs on a worker thread, so the message box is marshalled
                             // to the UI thread with BeginInvoke; engine stays null and later
                             // sessions report Error 1002.
@@ -165,7 +163,7 @@ namespace CaldaBex
                 // Recovery path: the database is rebuilt at AppData\CalmeVel\MainDB.db from the
                 // assembly resource named CaldaBex.MainDB.db, which overwrites any partial file.
                 var dbDir = Path.Combine(installation_path, "CalmeVel");
-                var bName = Path.Combine(installation_path, @"CalmeVel\MainDB.db");
+                var dbPath = Path.Combine(installation_path, @"CalmeVel\MainDB.db");
 
                 if (!Directory.Exists(dbDir))
                 {
@@ -178,7 +176,7 @@ namespace CaldaBex
                 stream.CopyTo(ms);
                 // The failed probe may have left a pooled connection holding the file open.
                 Microsoft.Data.Sqlite.SqliteConnection.ClearAllPools();
-                File.WriteAllBytes(bName, ms.ToArray());
+                File.WriteAllBytes(dbPath, ms.ToArray());
                 // The check is repeated, and a successful restore goes back to build the engine
                 // and then runs the list and background setup below.
                 db = model.CheckDBAvailable();
@@ -195,8 +193,7 @@ namespace CaldaBex
             if (db == true)
             {
                 // The same version string is later compared part by part by the update checks.
-                string ver = (global_cls.Get_Current_Version());
-                verion_info.Text = "v" + ver;
+                verion_info.Text = "v" + global_cls.Get_Current_Version();
 
                 // Get File and list them in the list
                 update_files_listview();
@@ -215,12 +212,12 @@ namespace CaldaBex
 
                 // The first element is the program path, so index 1 is the first real argument,
                 // such as a .calmevel file opened from the shell; it is taken once per run.
-                var a = System.Environment.GetCommandLineArgs();
+                var args = System.Environment.GetCommandLineArgs();
 
-                if (a.Length > 1 && !GlobalVar.FirstLaunch)
+                if (args.Length > 1 && !GlobalVar.FirstLaunch)
                 {
                     GlobalVar.FirstLaunch = true;
-                    Add_File_From_Single_Instance(a[1]);
+                    Add_File_From_Single_Instance(args[1]);
                 }
             }
             else
@@ -320,30 +317,30 @@ namespace CaldaBex
         /// under secure_obj_name\files, decrypts on the calling thread and saves through
         /// SaveExamFileAlt.
         /// </summary>
-        private void open_file(string a)
+        private void open_file(string input_file)
         {
-            if (File.Exists(a))
+            if (File.Exists(input_file))
             {
                 // The check is a case-sensitive suffix test on the file name, so "exam.CALMEVEL"
                 // is turned away.
-                if (Path.GetFileName(a).EndsWith(".calmevel"))
+                if (Path.GetFileName(input_file).EndsWith(".calmevel"))
                 {
 
                     LoadingPanelText.Text = "Requesting Exam Key...";
                     LoadingPanel.Visibility = Visibility.Visible;
                     examFilesListView.IsEnabled = false;
 
-                    var sourceFolder = "";
+                    var filesFolder = "";
                     var destinationFilePathWithFile = "";
                     var destinationFile = "";
 
-                    sourceFolder = Path.Combine(installation_path, @"" + secure_obj_name + "\\files");
-                    if (!Directory.Exists(sourceFolder))
+                    filesFolder = Path.Combine(installation_path, @"" + secure_obj_name + "\\files");
+                    if (!Directory.Exists(filesFolder))
                     {
-                        Directory.CreateDirectory(sourceFolder);
+                        Directory.CreateDirectory(filesFolder);
                     }
 
-                    var selectedFile = Path.GetFileName(a);
+                    var selectedFile = Path.GetFileName(input_file);
                     // A null result means no file with this original name exists yet; any other
                     // value leads to a plain list refresh without copying.
                     var file_exist = model.IfFileAlreadyExist(selectedFile);
@@ -353,9 +350,9 @@ namespace CaldaBex
                         // The copy gets a generated name, while the original file name is what
                         // gets stored for the duplicate check.
                         destinationFile = global_cls.get_unique_string() + ".calmevel";
-                        destinationFilePathWithFile = Path.Combine(sourceFolder, destinationFile);
+                        destinationFilePathWithFile = Path.Combine(filesFolder, destinationFile);
 
-                        File.Copy(a, destinationFilePathWithFile, true);
+                        File.Copy(input_file, destinationFilePathWithFile, true);
 
                         // A decrypted text that starts with "Error:" marks failure, and the parse
                         // is skipped.
@@ -363,12 +360,12 @@ namespace CaldaBex
 
                         if (!xmlString.StartsWith("Error:"))
                         {
-                            var splitString = activation_cls.ParseExamXml(xmlString);
+                            var parseResult = activation_cls.ParseExamXml(xmlString);
                             // A parse counts as successful only when Item2 is set and Item3 is
                             // null; Item1, Item2 and Item4 are then saved with both file names.
-                            if (splitString.Item2 != null && splitString.Item3 == null)
+                            if (parseResult.Item2 != null && parseResult.Item3 == null)
                             {
-                                var addFile = activation_cls.SaveExamFileAlt(splitString.Item1, splitString.Item2, selectedFile, destinationFile, splitString.Item4);
+                                var addFile = activation_cls.SaveExamFileAlt(parseResult.Item1, parseResult.Item2, selectedFile, destinationFile, parseResult.Item4);
                                 if (addFile.Item1)
                                 {
                                     LoadingPanel.Visibility = Visibility.Collapsed;
@@ -598,10 +595,10 @@ namespace CaldaBex
             if (!GlobalVar.CheckedLaunchUpdates)
             {
                 GlobalVar.CheckedLaunchUpdates = true;
-                var getLatestVersion = "";
+                var currentVersion = "";
                 string foundVersion = null;
                 string result = null;
-                getLatestVersion = global_cls.Get_Current_Version();
+                currentVersion = global_cls.Get_Current_Version();
 
                 result = await Task.Run(() => global_cls.checkUpdate());
                 if (result != null)
@@ -609,10 +606,10 @@ namespace CaldaBex
                     foundVersion = result;
                     // Versions are compared part by part: installed "2.1.5" against found
                     // "2.1.6" offers the update, and so does "1.10.0" against "2.0.0".
-                    Version latestVersion = new Version(getLatestVersion);
-                    Version versionCheck = new Version(result);
+                    Version installedVersion = new Version(currentVersion);
+                    Version availableVersion = new Version(result);
 
-                    if (versionCheck > latestVersion)
+                    if (availableVersion > installedVersion)
                     {
                         // The prompt is posted to the UI thread because this method runs on a
                         // worker thread.
@@ -620,9 +617,8 @@ namespace CaldaBex
                         {
                             // Update
                             string caption = "New Update Available";
-                            var yesNo = MessageBoxResult.Yes;
                             string message = "New update version " + foundVersion + " is available, Do you want to update?";
-                            yesNo = WpfMessageBox.Show(message, caption, System.Windows.MessageBoxButton.YesNo);
+                            var yesNo = WpfMessageBox.Show(message, caption, System.Windows.MessageBoxButton.YesNo);
                             if (yesNo == MessageBoxResult.Yes)
                             {
                                 var appPath = Process.GetCurrentProcess().MainModule.FileName;
@@ -731,16 +727,16 @@ namespace CaldaBex
             choofdlog.Filter = "CalmeVel Files|*.calmevel";
             choofdlog.Title = "Add Exam File";
 
-            string picpath = null;
+            string filePath = null;
             if (choofdlog.ShowDialog() == true)
             {
                 foreach (var m in choofdlog.FileNames.OrderBy(i => i))
                 {
-                    picpath = m;
+                    filePath = m;
                 }
 
-                if (picpath != null)
-                    await onOpenFile(picpath);
+                if (filePath != null)
+                    await onOpenFile(filePath);
             }
         }
         /// <summary>
@@ -750,14 +746,14 @@ namespace CaldaBex
         /// </summary>
         private async Task onOpenFile(string input_file)
         {
-            var sourceFolder = "";
+            var filesFolder = "";
 
             // The target folder is created on first use, so the copy below always has a folder to
             // write to.
-            sourceFolder = Path.Combine(installation_path, @"CalmeVel\files");
-            if (!Directory.Exists(sourceFolder))
+            filesFolder = Path.Combine(installation_path, @"CalmeVel\files");
+            if (!Directory.Exists(filesFolder))
             {
-                Directory.CreateDirectory(sourceFolder);
+                Directory.CreateDirectory(filesFolder);
             }
 
 
@@ -781,7 +777,7 @@ namespace CaldaBex
                         // A generated name keeps two different source files with the same name
                         // from overwriting each other on disk.
                         destinationFile = global_cls.get_unique_string() + ".calmevel";
-                        destinationFilePathWithFile = Path.Combine(sourceFolder, destinationFile);
+                        destinationFilePathWithFile = Path.Combine(filesFolder, destinationFile);
 
                         File.Copy(input_file, destinationFilePathWithFile, true);
                         string xmlString;
@@ -790,13 +786,13 @@ namespace CaldaBex
                         xmlString = await Task.Run(() => global_cls.decrpt_xml_file(destinationFilePathWithFile));
                         if (!xmlString.StartsWith("Error:"))
                         {
-                            var splitString = await activation_cls.ParseExamXmlAsync(xmlString);
+                            var parseResult = await activation_cls.ParseExamXmlAsync(xmlString);
                             // A successful parse needs Item2 set and Item3 null; otherwise the
                             // user sees "Unable to open this file".
-                            if (splitString.Item2 != null && splitString.Item3 == null)
+                            if (parseResult.Item2 != null && parseResult.Item3 == null)
                             {
 
-                                var addFile = activation_cls.SaveExamFile(splitString.Item1, splitString.Item2, selectedFile, destinationFile, splitString.Item4);
+                                var addFile = activation_cls.SaveExamFile(parseResult.Item1, parseResult.Item2, selectedFile, destinationFile, parseResult.Item4);
                                 if (addFile.Item1)
                                 {
                                     LoadingPanel.Visibility = Visibility.Collapsed;
@@ -835,7 +831,7 @@ namespace CaldaBex
 
                         // For a duplicate, the row whose file_id equals the stored id is selected,
                         // so dropping a known file highlights it instead of adding it again.
-                        ExamFileViewModel existingFile = examFilesListView.Items.Cast<ExamFileViewModel>().FirstOrDefault(o => (long?)o.file_id == file_exist);
+                        ExamFileViewModel existingFile = examFilesListView.Items.Cast<ExamFileViewModel>().FirstOrDefault(o => o.file_id == file_exist);
                         if (existingFile != null) examFilesListView.SelectedItem = existingFile;
                     }
                     selectedFile = null;
@@ -865,25 +861,24 @@ namespace CaldaBex
                 // The id is cast to int for the model lookups and the EF queries below.
                 var file_id = (int)selectedItem.file_id;
                 string caption = "Delete File";
-                var yesNo = MessageBoxResult.Yes;
 
                 var getModel = this.model.GetSingleFileDetail(file_id);
                 if (getModel != null)
                 {
-                    var premiumCondition = "";
+                    var confirmMessage = "";
 
                     // Activated premium files get a stronger warning that their activation code
                     // will become unusable; everything else gets a plain question.
                     if (getModel.file_type == 1 && getModel.file_activated == 1)
                     {
-                        premiumCondition = "This premium file is activated. Activation code of this file will be unusable." + Environment.NewLine + Environment.NewLine + "Are you sure you want to delete? ";
+                        confirmMessage = "This premium file is activated. Activation code of this file will be unusable." + Environment.NewLine + Environment.NewLine + "Are you sure you want to delete? ";
                     }
                     else
                     {
-                        premiumCondition = "Are you sure you want to delete?";
+                        confirmMessage = "Are you sure you want to delete?";
                     }
 
-                    yesNo = WpfMessageBox.Show(premiumCondition, caption, System.Windows.MessageBoxButton.YesNo);
+                    var yesNo = WpfMessageBox.Show(confirmMessage, caption, System.Windows.MessageBoxButton.YesNo);
                     if (yesNo == MessageBoxResult.Yes)
                     {
                         var folderName = "";
@@ -1088,7 +1083,7 @@ namespace CaldaBex
         }
         private async void Window_Drop(object sender, DragEventArgs e)
         {
-            string picpath = null;
+            string filePath = null;
             var droppedFiles = e.Data.GetData(DataFormats.FileDrop) as string[];
             // Drops of anything but one file (text, or several files) are ignored; the one path is
             // passed to the same import as the dialog.
@@ -1097,11 +1092,11 @@ namespace CaldaBex
 
                 foreach (string f in droppedFiles)
                 {
-                    picpath = f;
+                    filePath = f;
                 }
 
-                if (picpath != null)
-                    await onOpenFile(picpath);
+                if (filePath != null)
+                    await onOpenFile(filePath);
             }
         }
 
@@ -1205,9 +1200,9 @@ namespace CaldaBex
             LoadingPanelText.Text = "Checking for Updates...";
             LoadingPanel.Visibility = Visibility.Visible;
             examFilesListView.IsEnabled = false;
-            var getLatestVersion = "";
+            var currentVersion = "";
             string result = null;
-            getLatestVersion = global_cls.Get_Current_Version();
+            currentVersion = global_cls.Get_Current_Version();
 
 
             // The request runs on the thread pool, so the panel stays on screen until the reply
@@ -1219,19 +1214,17 @@ namespace CaldaBex
             // A null reply hides the panel and shows nothing, not even the up-to-date message.
             if (result != null)
             {
-                var foundVersion = result;
-                Version latestVersion = new Version(getLatestVersion);
-                Version versionCheck = new Version(result);
+                Version installedVersion = new Version(currentVersion);
+                Version availableVersion = new Version(result);
 
                 // Same part-by-part compare as the launch check: installed "2.1.5" against found
                 // "2.1.5" is not greater, so the up-to-date box is shown.
-                if (versionCheck > latestVersion)
+                if (availableVersion > installedVersion)
                 {
                     // Update
                     string caption = "New Update Available";
-                    var yesNo = MessageBoxResult.Yes;
-                    string newMessage = "New update version " + foundVersion + " is available, Do you want to update?";
-                    yesNo = WpfMessageBox.Show(newMessage, caption, System.Windows.MessageBoxButton.YesNo);
+                    string newMessage = "New update version " + result + " is available, Do you want to update?";
+                    var yesNo = WpfMessageBox.Show(newMessage, caption, System.Windows.MessageBoxButton.YesNo);
                     if (yesNo == MessageBoxResult.Yes)
                     {
                         var appPath = Process.GetCurrentProcess().MainModule.FileName;

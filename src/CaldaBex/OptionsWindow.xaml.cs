@@ -105,21 +105,14 @@ namespace CaldaBex
 				comboBoxProxyProtocol.IsEnabled = true;
 				textBoxProxyAddress.Text = allOptions.option_proxy_address;
 				textBoxProxyPort.Text = allOptions.option_proxy_port;
-				long? option_proxy_protocol = allOptions.option_proxy_protocol;
-				long num = 1L;
 				// The protocol is nullable: null matches neither branch and leaves HTTP selected.
-				if (option_proxy_protocol.GetValueOrDefault() == num && option_proxy_protocol.HasValue)
+				if (allOptions.option_proxy_protocol == 1)
 				{
 					comboBoxProxyProtocol.SelectedIndex = 0;
 				}
-				else
+				else if (allOptions.option_proxy_protocol == 2)
 				{
-					option_proxy_protocol = allOptions.option_proxy_protocol;
-					num = 2L;
-					if (option_proxy_protocol.GetValueOrDefault() == num && option_proxy_protocol.HasValue)
-					{
-						comboBoxProxyProtocol.SelectedIndex = 1;
-					}
+					comboBoxProxyProtocol.SelectedIndex = 1;
 				}
 				// Authentication is shown as on only when a username is stored; no separate flag
 				// is read.
@@ -146,67 +139,67 @@ namespace CaldaBex
 		{
 			// Each checkbox becomes 0 or 1 here, and the string fields start as null so that
 			// anything not collected is saved as null.
-			long num = 0L;
-			long num2 = 0L;
-			long num3 = 0L;
-			long num4 = 0L;
-			long num5 = 0L;
-			long num6 = 0L;
-			string text = null;
-			long num7 = 0L;
-			string text2 = null;
-			string text3 = null;
-			string text4 = null;
-			string text5 = null;
+			long shuffleQuestions = 0L;
+			long shuffleOptions = 0L;
+			long reviewBtn = 0L;
+			long showAnswerBtn = 0L;
+			long pauseBtn = 0L;
+			long prevBtn = 0L;
+			string defaultName = null;
+			long useProxy = 0L;
+			string proxyAddress = null;
+			string proxyPort = null;
+			string proxyUsername = null;
+			string proxyPassword = null;
 			if (checkBoxShuffleQuestions.IsChecked == true)
 			{
-				num = 1L;
+				shuffleQuestions = 1L;
 			}
 			if (checkBoxShuffleChoices.IsChecked == true)
 			{
-				num2 = 1L;
+				shuffleOptions = 1L;
 			}
 			if (checkBoxReviewBtn.IsChecked == true)
 			{
-				num3 = 1L;
+				reviewBtn = 1L;
 			}
 			if (checkBoxShowAnwerBtn.IsChecked == true)
 			{
-				num4 = 1L;
+				showAnswerBtn = 1L;
 			}
 			if (checkBoxPauseBtn.IsChecked == true)
 			{
-				num5 = 1L;
+				pauseBtn = 1L;
 			}
 			if (checkBoxPreviousBtn.IsChecked == true)
 			{
-				num6 = 1L;
+				prevBtn = 1L;
 			}
 			// The fallback name is used only when Text is null; a blank field is trimmed and saved
 			// as an empty string.
 			if (textBoxCandidateName.Text != null)
 			{
-				text = textBoxCandidateName.Text.Trim();
+				defaultName = textBoxCandidateName.Text.Trim();
 			}
 			else
 			{
-				text = "Candidate Name";
+				defaultName = "Candidate Name";
 			}
 			// Address, port, username and password stay null unless their checkboxes are ticked,
 			// so unticking clears them in the database.
 			if (checkBoxUseProxy.IsChecked == true)
 			{
-				num7 = 1L;
-				text2 = textBoxProxyAddress.Text.Trim();
-				text3 = textBoxProxyPort.Text.Trim();
+				useProxy = 1L;
+				proxyAddress = textBoxProxyAddress.Text.Trim();
+				proxyPort = textBoxProxyPort.Text.Trim();
 				if (checkBoxProxyAuthentication.IsChecked == true)
 				{
-					text4 = textBoxProxyUsername.Text.Trim();
+					proxyUsername = textBoxProxyUsername.Text.Trim();
 					if (textBoxProxyPassword.Text != null)
 					{
 						// The password is trimmed before it is encrypted, so surrounding spaces
 						// are never stored.
-						text5 = datalayer.Encrypted(textBoxProxyPassword.Text.Trim());
+						proxyPassword = datalayer.Encrypted(textBoxProxyPassword.Text.Trim());
 					}
 				}
 			}
@@ -257,22 +250,22 @@ namespace CaldaBex
 				// otherwise, and the assignments below would throw.
 				MainOption mainOption = myDBContext.MainOption.Where((MainOption p) => p.option_id == 1).SingleOrDefault();
 				mainOption.option_id = 1;
-				mainOption.option_default_name = text;
+				mainOption.option_default_name = defaultName;
 				// The casts to int keep every value, because each one is 0, 1 or 2, or a size of
 				// at most 150.
-				mainOption.option_review_btn = (int)num3;
-				mainOption.option_prev_btn = (int)num6;
-				mainOption.option_show_answer_btn = (int)num4;
-				mainOption.option_pause_btn = (int)num5;
-				mainOption.option_shuffle_question = (int)num;
-				mainOption.option_shuffle_options = (int)num2;
+				mainOption.option_review_btn = (int)reviewBtn;
+				mainOption.option_prev_btn = (int)prevBtn;
+				mainOption.option_show_answer_btn = (int)showAnswerBtn;
+				mainOption.option_pause_btn = (int)pauseBtn;
+				mainOption.option_shuffle_question = (int)shuffleQuestions;
+				mainOption.option_shuffle_options = (int)shuffleOptions;
 				mainOption.option_text_size = (int)textSize;
-				mainOption.option_use_proxy = (int)num7;
-				mainOption.option_proxy_address = text2;
-				mainOption.option_proxy_port = text3;
+				mainOption.option_use_proxy = (int)useProxy;
+				mainOption.option_proxy_address = proxyAddress;
+				mainOption.option_proxy_port = proxyPort;
 				mainOption.option_proxy_protocol = (int)proxyProtocol;
-				mainOption.option_username = text4;
-				mainOption.option_password = text5;
+				mainOption.option_username = proxyUsername;
+				mainOption.option_password = proxyPassword;
 				myDBContext.SaveChanges();
 			}
 			// The window is hidden, not closed, so it can be shown again with its fields kept.

@@ -20,6 +20,7 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Documents;
 using System.Windows.Input;
+using static CaldaBex.MyEnums;
 
 namespace CaldaBex
 {
@@ -142,7 +143,7 @@ namespace CaldaBex
                 if (my_file_json_obj["sections"] != null)
                 {
                     radioButtonTakeQeustionsFromSectionsOnly.IsEnabled = true;
-                    List<SectionsListViewModel> items = new List<SectionsListViewModel>(); ;
+                    List<SectionsListViewModel> items = new List<SectionsListViewModel>();
 
                     // Every child of "sections" must carry sec_u_id, sec_name and sec_total_q. A
                     // missing key makes the indexer return null, and the ToString call on it then
@@ -183,7 +184,7 @@ namespace CaldaBex
                 var fill_count = 0;
                 var sim_count = 0;
 
-                List<SectionsListViewModel> items1 = new List<SectionsListViewModel>();
+                List<SectionsListViewModel> type_items = new List<SectionsListViewModel>();
 
                 // The JSON value is converted through its string form, so Convert.ToInt32 throws
                 // FormatException for a value that is not a whole number.
@@ -233,7 +234,7 @@ namespace CaldaBex
                     ds.sec_title = section_title;
                     ds.sec_questions = section_question_count;
 
-                    items1.Add(ds);
+                    type_items.Add(ds);
 
                 }
 
@@ -249,7 +250,7 @@ namespace CaldaBex
                     ds.sec_title = section_title;
                     ds.sec_questions = section_question_count;
 
-                    items1.Add(ds);
+                    type_items.Add(ds);
 
                 }
 
@@ -264,7 +265,7 @@ namespace CaldaBex
                     ds.sec_title = section_title;
                     ds.sec_questions = section_question_count;
 
-                    items1.Add(ds);
+                    type_items.Add(ds);
 
                 }
 
@@ -279,7 +280,7 @@ namespace CaldaBex
                     ds.sec_title = section_title;
                     ds.sec_questions = section_question_count;
 
-                    items1.Add(ds);
+                    type_items.Add(ds);
                 }
 
                 if (fill_count > 0)
@@ -293,7 +294,7 @@ namespace CaldaBex
                     ds.sec_title = section_title;
                     ds.sec_questions = section_question_count;
 
-                    items1.Add(ds);
+                    type_items.Add(ds);
                 }
 
                 if (sim_count > 0)
@@ -307,7 +308,7 @@ namespace CaldaBex
                     ds.sec_title = section_title;
                     ds.sec_questions = section_question_count;
 
-                    items1.Add(ds);
+                    type_items.Add(ds);
                 }
 
                 // When every type count is 0, the type radio button stays disabled and the type
@@ -319,7 +320,7 @@ namespace CaldaBex
                 }
                 else
                 {
-                    fastObjectListViewTypes.ItemsSource = items1;
+                    fastObjectListViewTypes.ItemsSource = type_items;
                     radioButtonTakeQeustionsFromTypesOnly.IsEnabled = true;
                 }
 
@@ -480,12 +481,12 @@ namespace CaldaBex
                     // Every application window is hidden, this one included, before the exam
                     // window is created and shown.
                     HideAllWindows();
-                    GlobalVar.start_detail.from_window_global = 0;
-                    GlobalVar.start_detail.review_type_global = 0;
+                    GlobalVar.start_detail.from_window_global = (int)Scratch.Yes;
+                    GlobalVar.start_detail.review_type_global = (int)ReviewType.Full;
                     // from_window_global and review_type_global are set to 0 just before the
                     // window is constructed.
-                    ExamWindow main_window = new ExamWindow();
-                    main_window.Show();
+                    ExamWindow exam_window = new ExamWindow();
+                    exam_window.Show();
                 }
                 else if ((bool)radioButtonTakeQuestionsRange.IsChecked)
                 {
@@ -544,10 +545,9 @@ namespace CaldaBex
                     var range_end = Convert.ToInt32(take_questions_range_end_count_text_box.Text);
                     session_take_questions = range_end - range_start + 1;
 
-                    string session_range = null;
                     // The range is kept as text in the form "start|end", for example "5|20". It
                     // goes into the global detail but not into the saved SessionExam row.
-                    session_range = range_start.ToString() + "|" + range_end.ToString();
+                    string session_range = range_start.ToString() + "|" + range_end.ToString();
 
                     using (var context = new MyDBContext())
                     {
@@ -593,10 +593,10 @@ namespace CaldaBex
                     GlobalVar.session_detail.session_range = session_range;
 
                     HideAllWindows();
-                    GlobalVar.start_detail.from_window_global = 0;
-                    GlobalVar.start_detail.review_type_global = 0;
-                    ExamWindow main_window = new ExamWindow();
-                    main_window.Show();
+                    GlobalVar.start_detail.from_window_global = (int)Scratch.Yes;
+                    GlobalVar.start_detail.review_type_global = (int)ReviewType.Full;
+                    ExamWindow exam_window = new ExamWindow();
+                    exam_window.Show();
 
                 }
                 else if ((bool)radioButtonTakeQeustionsFromSectionsOnly.IsChecked)
@@ -722,10 +722,10 @@ namespace CaldaBex
                         GlobalVar.session_detail.session_index = 0;
 
                         HideAllWindows();
-                        GlobalVar.start_detail.from_window_global = 0;
-                        GlobalVar.start_detail.review_type_global = 0;
-                        ExamWindow main_window = new ExamWindow();
-                        main_window.Show();
+                        GlobalVar.start_detail.from_window_global = (int)Scratch.Yes;
+                        GlobalVar.start_detail.review_type_global = (int)ReviewType.Full;
+                        ExamWindow exam_window = new ExamWindow();
+                        exam_window.Show();
                     }
 
 
@@ -852,10 +852,10 @@ namespace CaldaBex
                         GlobalVar.session_detail.session_index = 0;
 
                         HideAllWindows();
-                        GlobalVar.start_detail.from_window_global = 0;
-                        GlobalVar.start_detail.review_type_global = 0;
-                        ExamWindow main_window = new ExamWindow();
-                        main_window.Show();
+                        GlobalVar.start_detail.from_window_global = (int)Scratch.Yes;
+                        GlobalVar.start_detail.review_type_global = (int)ReviewType.Full;
+                        ExamWindow exam_window = new ExamWindow();
+                        exam_window.Show();
                     }
 
 
