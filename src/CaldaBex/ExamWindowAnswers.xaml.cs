@@ -26,6 +26,7 @@ using ImageResources;
 using ExamImport;
 using QuestionRendering;
 using GlobalVar = CaldaBex.GlobalVar;
+using static CaldaBex.MyEnums;
 
 namespace CaldaBex
 {
@@ -67,7 +68,7 @@ namespace CaldaBex
         /// noted, 4 incorrect. It is static, so the value is shared by all instances and survives
         /// between windows until loadQuestions sets it again.
         /// </summary>
-        public static long review_mode = 0;
+        public static long review_mode = (long)ReviewMode.Full;
         /// <summary>
         /// Builds the question, answer and explanation fragments that the render code concatenates,
         /// in that order, inside one HTML page for the question browser.
@@ -86,12 +87,12 @@ namespace CaldaBex
         /// are selected with this value minus one, and Previous and Next compute the next value
         /// from the selected row.
         /// </summary>
-        private int myComboBoxValueSelectedIndex = 1;
+        private int selectedQuestionId = 1;
         /// <summary>
         /// Total number of questions at load time, used only for the "Question x of y" text set in
         /// loadQuestions.
         /// </summary>
-        private int database_file_count;
+        private int question_count;
         /// <summary>
         /// Page of size one that holds the question on screen; its HasPreviousPage and HasNextPage
         /// flags enable Previous and Next. It is rebuilt on every selection change, and the
@@ -249,7 +250,7 @@ p =>
         {
             // Count shown as the total in the opening "Question x of y" text; the selection
             // handler later uses the live Questions_List count instead.
-            database_file_count = GlobalVar.Questions_List.Count;
+            question_count = GlobalVar.Questions_List.Count;
             // Builds one list row per question in Questions_List order, which keeps row position
             // and question_id aligned for the index arithmetic used throughout the window.
             foreach (XMLQuestionsListViewModel item in GlobalVar.Questions_List)
@@ -290,7 +291,7 @@ p =>
                     {
 
                         var nextMapObj = JObject.Parse(item.question_map_user);
-                        int index123 = 0;
+                        int answerIndex = 0;
                         foreach (var value in nextMapObj["answers"].Children())
                         {
                             // The position counter advances for every entry, chosen or not, so
@@ -298,11 +299,9 @@ p =>
                             // answers were picked.
                             if (Convert.ToBoolean(value["answer_by_user"].ToString()) == true)
                             {
-                                string alphabet = null;
-                                alphabet = _DatalayerClass.getAlphabet(index123);
-                                question_answered_icon = question_answered_icon + alphabet;
+                                question_answered_icon = question_answered_icon + _DatalayerClass.getAlphabet(answerIndex);
                             }
-                            index123 += 1;
+                            answerIndex += 1;
                         }
                     }
                     else if (item.question_type == 3)
@@ -420,11 +419,11 @@ p =>
             }
 
             // Retake All is enabled whenever the session has any question.
-            int CountCompletedQuestions = GlobalVar.Questions_List.Count();
-            if (CountCompletedQuestions > 0)
+            int allQuestionsCount = GlobalVar.Questions_List.Count();
+            if (allQuestionsCount > 0)
             {
                 retakeAllToolStripMenuItem.IsEnabled = true;
-                retakeAllToolStripMenuItem.Header = "Retake All Questions (" + Convert.ToString(CountCompletedQuestions) + ")";
+                retakeAllToolStripMenuItem.Header = "Retake All Questions (" + Convert.ToString(allQuestionsCount) + ")";
             }
             else
             {
@@ -486,14 +485,14 @@ p =>
             // start_detail.review_type_global selects the opening filter and is copied into
             // review_mode. For modes 1 to 4, nothing is set up when the filter would be empty, and
             // review_mode, the paging state and the selection stay as they were.
-            if (GlobalVar.start_detail.review_type_global == 0)
+            if (GlobalVar.start_detail.review_type_global == (long)ReviewType.Full)
             {
-                review_mode = 0;
+                review_mode = (long)ReviewMode.Full;
                 pagedListmylistitems = null;
                 // With page size one, page 1 is the first question in list order.
                 pagedListmylistitems = getQuestionsList(1);
-                this.buttonPrev.IsEnabled = pagedListmylistitems.HasPreviousPage ? true : false;
-                this.buttonNext.IsEnabled = pagedListmylistitems.HasNextPage ? true : false;
+                this.buttonPrev.IsEnabled = pagedListmylistitems.HasPreviousPage;
+                this.buttonNext.IsEnabled = pagedListmylistitems.HasNextPage;
 
 
                 // Mode 0 shows every question, so every row is enabled explicitly, undoing any
@@ -506,8 +505,8 @@ p =>
 
                 // The lowest question_id becomes the current question; ordering by id makes this
                 // independent of list order.
-                var getLIFirstSelectedQuestion = GlobalVar.Questions_List.OrderBy(p => p.question_id).Take(1).SingleOrDefault();
-                this.myComboBoxValueSelectedIndex = Convert.ToInt32(getLIFirstSelectedQuestion.question_id);
+                var firstQuestion = GlobalVar.Questions_List.OrderBy(p => p.question_id).Take(1).SingleOrDefault();
+                this.selectedQuestionId = Convert.ToInt32(firstQuestion.question_id);
                 // The page holds exactly one item, so SingleOrDefault yields the first question.
                 // It is rendered here directly, and selecting its row below runs the selection
                 // handler, which renders it again together with its comment and case-study tab.
@@ -548,28 +547,28 @@ p =>
                 // head and the closing tags and loaded as one document.
                 _Browser1.MainFrame?.LoadHtml(head123 + qQHtml + qAHtml + qEHtml + end123);
 
-                questionsNumbers.Text = $"Question {myComboBoxValueSelectedIndex} of {database_file_count}";
+                questionsNumbers.Text = $"Question {selectedQuestionId} of {question_count}";
                 // Selecting row id-1 fires SelectionChanged, which rebuilds the page for this id
                 // and refreshes the buttons, comment text and case-study tab.
-                questionsfastObjectListView1.SelectedIndex = (Int32)myComboBoxValueSelectedIndex - 1;
+                questionsfastObjectListView1.SelectedIndex = selectedQuestionId - 1;
                 questionsfastObjectListView1.ScrollIntoView(questionsfastObjectListView1.SelectedItem);
                 // Makes the list re-read its rows so that changed IsEnabled values show.
                 questionsfastObjectListView1.Items.Refresh();
             }
-            else if (GlobalVar.start_detail.review_type_global == 1)
+            else if (GlobalVar.start_detail.review_type_global == (long)ReviewType.Incomplete)
             {
                 // The unanswered filter uses question_answered == false; the count guard keeps the
                 // FirstOrDefault further down from meeting an empty result.
                 var IncompleteQuestionsCount = GlobalVar.Questions_List.Where(p => p.question_answered == false).Count();
                 if (IncompleteQuestionsCount > 0)
                 {
-                    review_mode = 1;
+                    review_mode = (long)ReviewMode.Incomplete;
                     pagedListmylistitems = null;
                     // Page 1 of the unanswered subset is its first entry in list order; the
                     // Previous and Next buttons follow that subset's bounds.
                     pagedListmylistitems = getQuestionsListIncomplete(1);
-                    this.buttonPrev.IsEnabled = pagedListmylistitems.HasPreviousPage ? true : false;
-                    this.buttonNext.IsEnabled = pagedListmylistitems.HasNextPage ? true : false;
+                    this.buttonPrev.IsEnabled = pagedListmylistitems.HasPreviousPage;
+                    this.buttonNext.IsEnabled = pagedListmylistitems.HasNextPage;
 
                     // This list is only checked for being non-empty before rows are enabled or
                     // disabled.
@@ -595,19 +594,18 @@ p =>
                     }
                     // FirstOrDefault cannot be null here because the count check above found at
                     // least one unanswered question; the lowest such id is selected first.
-                    var GetLIFirstSelectedQuestion = GlobalVar.Questions_List.OrderBy(p => p.question_id).Where(p => p.question_answered == false).Take(1).FirstOrDefault().question_id;
-                    this.myComboBoxValueSelectedIndex = Convert.ToInt32(GetLIFirstSelectedQuestion);
+                    this.selectedQuestionId = Convert.ToInt32(GlobalVar.Questions_List.OrderBy(p => p.question_id).Where(p => p.question_answered == false).Take(1).FirstOrDefault().question_id);
 
 
 
                     // Setting the selection hands rendering to the selection handler, which pages
                     // the unanswered subset with this id.
-                    questionsfastObjectListView1.SelectedIndex = (Int32)myComboBoxValueSelectedIndex - 1;
+                    questionsfastObjectListView1.SelectedIndex = selectedQuestionId - 1;
                     questionsfastObjectListView1.ScrollIntoView(questionsfastObjectListView1.SelectedItem);
                     questionsfastObjectListView1.Items.Refresh();
                 }
             }
-            else if (GlobalVar.start_detail.review_type_global == 2)
+            else if (GlobalVar.start_detail.review_type_global == (long)ReviewType.Marked)
             {
                 // Marked mode repeats the unanswered pattern with the question_marked flag: guard
                 // on a non-empty subset, page 1, disable rows outside, select the lowest marked
@@ -616,12 +614,12 @@ p =>
                 if (MarkedQuestionsCount > 0)
                 {
 
-                    review_mode = 2;
+                    review_mode = (long)ReviewMode.Marked;
 
                     pagedListmylistitems = null;
                     pagedListmylistitems = getQuestionsListMarked(1);
-                    this.buttonPrev.IsEnabled = pagedListmylistitems.HasPreviousPage ? true : false;
-                    this.buttonNext.IsEnabled = pagedListmylistitems.HasNextPage ? true : false;
+                    this.buttonPrev.IsEnabled = pagedListmylistitems.HasPreviousPage;
+                    this.buttonNext.IsEnabled = pagedListmylistitems.HasNextPage;
 
                     var LVAnyData = GlobalVar.Questions_List.OrderBy(p => p.question_id).ToList();
                     if (LVAnyData.Count > 0)
@@ -645,26 +643,25 @@ p =>
 
                     // The count guard above ensures a marked question exists, so question_id is
                     // read from a real item.
-                    var GetLIFirstSelectedQuestion = GlobalVar.Questions_List.OrderBy(p => p.question_id).Where(p => p.question_marked == true).Take(1).FirstOrDefault().question_id;
-                    this.myComboBoxValueSelectedIndex = Convert.ToInt32(GetLIFirstSelectedQuestion);
+                    this.selectedQuestionId = Convert.ToInt32(GlobalVar.Questions_List.OrderBy(p => p.question_id).Where(p => p.question_marked == true).Take(1).FirstOrDefault().question_id);
 
 
-                    questionsfastObjectListView1.SelectedIndex = (Int32)myComboBoxValueSelectedIndex - 1;
+                    questionsfastObjectListView1.SelectedIndex = selectedQuestionId - 1;
                     questionsfastObjectListView1.ScrollIntoView(questionsfastObjectListView1.SelectedItem);
                     questionsfastObjectListView1.Items.Refresh();
                 }
             }
-            else if (GlobalVar.start_detail.review_type_global == 3)
+            else if (GlobalVar.start_detail.review_type_global == (long)ReviewType.Reviewed)
             {
                 // Noted mode follows the same pattern, filtering on question_noted.
                 var ReviewedQuestionsCount = GlobalVar.Questions_List.Where(p => p.question_noted == true).Count();
                 if (ReviewedQuestionsCount > 0)
                 {
-                    review_mode = 3;
+                    review_mode = (long)ReviewMode.Reviewed;
                     pagedListmylistitems = null;
                     pagedListmylistitems = getQuestionsListReviewed(1);
-                    this.buttonPrev.IsEnabled = pagedListmylistitems.HasPreviousPage ? true : false;
-                    this.buttonNext.IsEnabled = pagedListmylistitems.HasNextPage ? true : false;
+                    this.buttonPrev.IsEnabled = pagedListmylistitems.HasPreviousPage;
+                    this.buttonNext.IsEnabled = pagedListmylistitems.HasNextPage;
 
                     var LVAnyData = GlobalVar.Questions_List.OrderBy(p => p.question_id).ToList();
                     if (LVAnyData.Count > 0)
@@ -685,26 +682,25 @@ p =>
                         }
                     }
 
-                    var GetLIFirstSelectedQuestion = GlobalVar.Questions_List.OrderBy(p => p.question_id).Where(p => p.question_noted == true).Take(1).FirstOrDefault().question_id;
-                    this.myComboBoxValueSelectedIndex = Convert.ToInt32(GetLIFirstSelectedQuestion);
+                    this.selectedQuestionId = Convert.ToInt32(GlobalVar.Questions_List.OrderBy(p => p.question_id).Where(p => p.question_noted == true).Take(1).FirstOrDefault().question_id);
 
-                    questionsfastObjectListView1.SelectedIndex = (Int32)myComboBoxValueSelectedIndex - 1;
+                    questionsfastObjectListView1.SelectedIndex = selectedQuestionId - 1;
                     questionsfastObjectListView1.ScrollIntoView(questionsfastObjectListView1.SelectedItem);
                     questionsfastObjectListView1.Items.Refresh();
                 }
             }
-            else if (GlobalVar.start_detail.review_type_global == 4)
+            else if (GlobalVar.start_detail.review_type_global == (long)ReviewType.Incorrect)
             {
                 // Incorrect mode follows the same pattern, filtering on a correctness flag equal
                 // to false.
                 var IncorrectCount = GlobalVar.Questions_List.Where(p => p.question_user_answer_correct == false).Count();
                 if (IncorrectCount > 0)
                 {
-                    review_mode = 4;
+                    review_mode = (long)ReviewMode.Incorrect;
                     pagedListmylistitems = null;
                     pagedListmylistitems = getQuestionsListIncorrect(1);
-                    this.buttonPrev.IsEnabled = pagedListmylistitems.HasPreviousPage ? true : false;
-                    this.buttonNext.IsEnabled = pagedListmylistitems.HasNextPage ? true : false;
+                    this.buttonPrev.IsEnabled = pagedListmylistitems.HasPreviousPage;
+                    this.buttonNext.IsEnabled = pagedListmylistitems.HasNextPage;
 
                     var LVAnyData = GlobalVar.Questions_List.OrderBy(p => p.question_id).ToList();
                     if (LVAnyData.Count > 0)
@@ -726,10 +722,9 @@ p =>
                         }
                     }
 
-                    var GetLIFirstSelectedQuestion = GlobalVar.Questions_List.OrderBy(p => p.question_id).Where(p => p.question_user_answer_correct == false).Take(1).FirstOrDefault().question_id;
-                    this.myComboBoxValueSelectedIndex = Convert.ToInt32(GetLIFirstSelectedQuestion);
+                    this.selectedQuestionId = Convert.ToInt32(GlobalVar.Questions_List.OrderBy(p => p.question_id).Where(p => p.question_user_answer_correct == false).Take(1).FirstOrDefault().question_id);
 
-                    questionsfastObjectListView1.SelectedIndex = (Int32)myComboBoxValueSelectedIndex - 1;
+                    questionsfastObjectListView1.SelectedIndex = selectedQuestionId - 1;
                     questionsfastObjectListView1.ScrollIntoView(questionsfastObjectListView1.SelectedItem);
                     questionsfastObjectListView1.Items.Refresh();
                 }
@@ -904,45 +899,45 @@ p =>
             // Does nothing when the shown question is already the first page of the active subset.
             if (pagedListmylistitems.HasPreviousPage == true)
             {
-                int getSelectedIndex = Convert.ToInt32(questionsfastObjectListView1.SelectedIndex);
+                int getSelectedIndex = questionsfastObjectListView1.SelectedIndex;
                 if (getSelectedIndex != -1)
                 {
                     // The current id is read from the selected row rather than from
-                    // myComboBoxValueSelectedIndex.
-                    int currentQuestion = Convert.ToInt32((questionsfastObjectListView1.Items[getSelectedIndex] as Questions).question);
-                    if (review_mode == 0)
+                    // selectedQuestionId.
+                    int currentQuestion = (questionsfastObjectListView1.Items[getSelectedIndex] as Questions).question;
+                    if (review_mode == (long)ReviewMode.Full)
                     {
                         // Example: question 7 shown in mode 0 leads to id 6, and row 5 is
                         // selected.
-                        myComboBoxValueSelectedIndex = currentQuestion - 1;
+                        selectedQuestionId = currentQuestion - 1;
                     }
-                    else if (review_mode == 1)
+                    else if (review_mode == (long)ReviewMode.Incomplete)
                     {
                         // In unanswered mode, a descending sort makes the first match the nearest
                         // lower unanswered id.
                         XMLQuestionsListViewModel one_review_question = GlobalVar.Questions_List.OrderByDescending(p => p.question_id).Where(p => p.question_answered == false && p.question_id < currentQuestion).Take(1).SingleOrDefault();
-                        myComboBoxValueSelectedIndex = (Int32)one_review_question.question_id;
+                        selectedQuestionId = (Int32)one_review_question.question_id;
 
                     }
-                    else if (review_mode == 2)
+                    else if (review_mode == (long)ReviewMode.Marked)
                     {
                         // In marked mode, the nearest lower id among marked questions is chosen
                         // the same way.
                         XMLQuestionsListViewModel one_review_question = GlobalVar.Questions_List.OrderByDescending(p => p.question_id).Where(p => p.question_marked == true && p.question_id < currentQuestion).Take(1).SingleOrDefault();
-                        myComboBoxValueSelectedIndex = (Int32)one_review_question.question_id;
+                        selectedQuestionId = (Int32)one_review_question.question_id;
                     }
-                    else if (review_mode == 3)
+                    else if (review_mode == (long)ReviewMode.Reviewed)
                     {
                         XMLQuestionsListViewModel one_review_question = GlobalVar.Questions_List.OrderByDescending(p => p.question_id).Where(p => p.question_noted == true && p.question_id < currentQuestion).Take(1).SingleOrDefault();
-                        myComboBoxValueSelectedIndex = (Int32)one_review_question.question_id;
+                        selectedQuestionId = (Int32)one_review_question.question_id;
                     }
-                    else if (review_mode == 4)
+                    else if (review_mode == (long)ReviewMode.Incorrect)
                     {
                         XMLQuestionsListViewModel one_review_question = GlobalVar.Questions_List.OrderByDescending(p => p.question_id).Where(p => p.question_user_answer_correct == false && p.question_id < currentQuestion).Take(1).SingleOrDefault();
-                        myComboBoxValueSelectedIndex = (Int32)one_review_question.question_id;
+                        selectedQuestionId = (Int32)one_review_question.question_id;
                     }
                     buttonPrev.Focus();
-                    questionsfastObjectListView1.SelectedIndex = myComboBoxValueSelectedIndex - 1;
+                    questionsfastObjectListView1.SelectedIndex = selectedQuestionId - 1;
                     questionsfastObjectListView1.ScrollIntoView(questionsfastObjectListView1.SelectedItem);
                 }
             }
@@ -965,46 +960,46 @@ p =>
             if (pagedListmylistitems.HasNextPage == true)
             {
 
-                int getSelectedIndex = Convert.ToInt32(questionsfastObjectListView1.SelectedIndex);
+                int getSelectedIndex = questionsfastObjectListView1.SelectedIndex;
                 if (getSelectedIndex != -1)
                 {
-                    int currentQuestion = Convert.ToInt32((questionsfastObjectListView1.Items[getSelectedIndex] as Questions).question);
-                    this.myComboBoxValueSelectedIndex = Convert.ToInt32(currentQuestion);
+                    int currentQuestion = (questionsfastObjectListView1.Items[getSelectedIndex] as Questions).question;
+                    this.selectedQuestionId = currentQuestion;
 
-                    if (review_mode == 0)
+                    if (review_mode == (long)ReviewMode.Full)
                     {
                         // Example: question 7 shown in mode 0 leads to id 8, and row 7 is
                         // selected.
-                        myComboBoxValueSelectedIndex = currentQuestion + 1;
+                        selectedQuestionId = currentQuestion + 1;
                     }
-                    else if (review_mode == 1)
+                    else if (review_mode == (long)ReviewMode.Incomplete)
                     {
                         // An ascending sort makes the first match the nearest higher unanswered
                         // id.
                         XMLQuestionsListViewModel one_review_question = GlobalVar.Questions_List.OrderBy(p => p.question_id).Where(p => p.question_answered == false && p.question_id > currentQuestion).Take(1).SingleOrDefault();
-                        myComboBoxValueSelectedIndex = (Int32)one_review_question.question_id;
+                        selectedQuestionId = (Int32)one_review_question.question_id;
                     }
 
-                    else if (review_mode == 2)
+                    else if (review_mode == (long)ReviewMode.Marked)
                     {
                         // In marked mode, the nearest higher id among marked questions is chosen.
                         XMLQuestionsListViewModel one_review_question = GlobalVar.Questions_List.OrderBy(p => p.question_id).Where(p => p.question_marked == true && p.question_id > currentQuestion).Take(1).SingleOrDefault();
-                        myComboBoxValueSelectedIndex = (Int32)one_review_question.question_id;
+                        selectedQuestionId = (Int32)one_review_question.question_id;
                     }
-                    else if (review_mode == 3)
+                    else if (review_mode == (long)ReviewMode.Reviewed)
                     {
                         XMLQuestionsListViewModel one_review_question = GlobalVar.Questions_List.OrderBy(p => p.question_id).Where(p => p.question_noted == true && p.question_id > currentQuestion).Take(1).SingleOrDefault();
-                        myComboBoxValueSelectedIndex = (Int32)one_review_question.question_id;
+                        selectedQuestionId = (Int32)one_review_question.question_id;
                     }
-                    else if (review_mode == 4)
+                    else if (review_mode == (long)ReviewMode.Incorrect)
                     {
                         XMLQuestionsListViewModel one_review_question = GlobalVar.Questions_List.OrderBy(p => p.question_id).Where(p => p.question_user_answer_correct == false && p.question_id > currentQuestion).Take(1).SingleOrDefault();
-                        myComboBoxValueSelectedIndex = (Int32)one_review_question.question_id;
+                        selectedQuestionId = (Int32)one_review_question.question_id;
                     }
 
                     buttonNext.Focus();
 
-                    questionsfastObjectListView1.SelectedIndex = myComboBoxValueSelectedIndex - 1;
+                    questionsfastObjectListView1.SelectedIndex = selectedQuestionId - 1;
                     questionsfastObjectListView1.ScrollIntoView(questionsfastObjectListView1.SelectedItem);
                 }
             }
@@ -1065,9 +1060,8 @@ p =>
                     _Browser2.Dispose();
                 }
             }
-            catch (Exception ex)
+            catch (Exception)
             {
-                var temmp = ex.Message;
             }
 
             HistoryWindow frm = new HistoryWindow();
@@ -1110,11 +1104,11 @@ p =>
         /// </summary>
         private void questionsfastObjectListView1_SelectionChanged(object sender, EventArgs e)
         {
-            int getSelectedIndex = Convert.ToInt32(questionsfastObjectListView1.SelectedIndex);
+            int getSelectedIndex = questionsfastObjectListView1.SelectedIndex;
             if (getSelectedIndex != -1)
             {
                 Questions targetQuestion = questionsfastObjectListView1.SelectedItem as Questions;
-                this.myComboBoxValueSelectedIndex = Convert.ToInt32(targetQuestion.question);
+                this.selectedQuestionId = targetQuestion.question;
                 // Picking a new question always returns from the comment panel to the question
                 // tabs.
                 if (panel_comment.Visibility == Visibility.Visible)
@@ -1127,51 +1121,51 @@ p =>
                 // The selected id is passed as the page number. getQuestionsList uses it directly,
                 // while the filtered helpers convert it into a position within their subset. The
                 // null branch covers a selection made before any page was built.
-                if (review_mode == 0)
+                if (review_mode == (long)ReviewMode.Full)
                 {
                     if (pagedListmylistitems == null)
                     {
                         pagedListmylistitems = getQuestionsList(1);
                     }
-                    else { pagedListmylistitems = getQuestionsList( myComboBoxValueSelectedIndex); }
+                    else { pagedListmylistitems = getQuestionsList( selectedQuestionId); }
                 }
-                else if (review_mode == 1)
+                else if (review_mode == (long)ReviewMode.Incomplete)
                 {
                     if (pagedListmylistitems == null)
                     {
                         pagedListmylistitems = getQuestionsListIncomplete(1);
                     }
-                    else { pagedListmylistitems = getQuestionsListIncomplete(myComboBoxValueSelectedIndex); }
+                    else { pagedListmylistitems = getQuestionsListIncomplete(selectedQuestionId); }
                 }
-                else if (review_mode == 2)
+                else if (review_mode == (long)ReviewMode.Marked)
                 {
                     if (pagedListmylistitems == null)
                     {
                         pagedListmylistitems = getQuestionsListMarked(1);
                     }
-                    else { pagedListmylistitems = getQuestionsListMarked(myComboBoxValueSelectedIndex); }
+                    else { pagedListmylistitems = getQuestionsListMarked(selectedQuestionId); }
                 }
-                else if (review_mode == 3)
+                else if (review_mode == (long)ReviewMode.Reviewed)
                 {
                     if (pagedListmylistitems == null)
                     {
                         pagedListmylistitems = getQuestionsListReviewed(1);
                     }
-                    else { pagedListmylistitems = getQuestionsListReviewed(myComboBoxValueSelectedIndex); }
+                    else { pagedListmylistitems = getQuestionsListReviewed(selectedQuestionId); }
                 }
-                else if (review_mode == 4)
+                else if (review_mode == (long)ReviewMode.Incorrect)
                 {
                     if (pagedListmylistitems == null)
                     {
                         pagedListmylistitems = getQuestionsListIncorrect(1);
                     }
-                    else { pagedListmylistitems = getQuestionsListIncorrect(myComboBoxValueSelectedIndex); }
+                    else { pagedListmylistitems = getQuestionsListIncorrect(selectedQuestionId); }
                 }
 
                 // With one item per page, these flags say whether another question exists before
                 // or after the current one within the active filter.
-                buttonPrev.IsEnabled = pagedListmylistitems.HasPreviousPage ? true : false;
-                buttonNext.IsEnabled = pagedListmylistitems.HasNextPage ? true : false;
+                buttonPrev.IsEnabled = pagedListmylistitems.HasPreviousPage;
+                buttonNext.IsEnabled = pagedListmylistitems.HasNextPage;
 
 
                 XMLQuestionsListViewModel one_single_question = pagedListmylistitems.SingleOrDefault();
@@ -1231,9 +1225,8 @@ p =>
                                 _Browser2.MainFrame?.LoadHtml(string_to_set);
                             }
                         }
-                        catch (Exception ex)
+                        catch (Exception)
                         {
-                            var temmp = ex.Message;
                         }
                     }
                     else
@@ -1269,9 +1262,8 @@ p =>
                         _Browser1.MainFrame?.LoadHtml(string_to_set1);
                     }
                 }
-                catch (Exception ex)
+                catch (Exception)
                 {
-                    var temmp = ex.Message;
                 }
 
 
@@ -1290,44 +1282,44 @@ p =>
                 {
 
 
-                    if (review_mode == 0)
+                    if (review_mode == (long)ReviewMode.Full)
                     {
                         // Mode 0 has no filter, so the first row is taken.
                         questionsfastObjectListView1.SelectedIndex = 0;
                         questionsfastObjectListView1.ScrollIntoView(questionsfastObjectListView1.SelectedItem);
                     }
-                    else if (review_mode == 1)
+                    else if (review_mode == (long)ReviewMode.Incomplete)
                     {
                         // Modes 1 to 4 pick the lowest id that matches their filter and select row
                         // id-1.
                         XMLQuestionsListViewModel one_review_question = GlobalVar.Questions_List.OrderBy(p => p.question_id).Where(p => p.question_answered == false).Take(1).SingleOrDefault();
-                        myComboBoxValueSelectedIndex = (Int32)one_review_question.question_id;
+                        selectedQuestionId = (Int32)one_review_question.question_id;
 
-                        questionsfastObjectListView1.SelectedIndex = myComboBoxValueSelectedIndex - 1;
+                        questionsfastObjectListView1.SelectedIndex = selectedQuestionId - 1;
                         questionsfastObjectListView1.ScrollIntoView(questionsfastObjectListView1.SelectedItem);
                     }
-                    else if (review_mode == 2)
+                    else if (review_mode == (long)ReviewMode.Marked)
                     {
                         XMLQuestionsListViewModel one_review_question = GlobalVar.Questions_List.OrderBy(p => p.question_id).Where(p => p.question_marked == true).Take(1).SingleOrDefault();
-                        myComboBoxValueSelectedIndex = (Int32)one_review_question.question_id;
+                        selectedQuestionId = (Int32)one_review_question.question_id;
 
-                        questionsfastObjectListView1.SelectedIndex = myComboBoxValueSelectedIndex - 1;
+                        questionsfastObjectListView1.SelectedIndex = selectedQuestionId - 1;
                         questionsfastObjectListView1.ScrollIntoView(questionsfastObjectListView1.SelectedItem);
                     }
-                    else if (review_mode == 3)
+                    else if (review_mode == (long)ReviewMode.Reviewed)
                     {
                         XMLQuestionsListViewModel one_review_question = GlobalVar.Questions_List.OrderBy(p => p.question_id).Where(p => p.question_noted == true).Take(1).SingleOrDefault();
-                        myComboBoxValueSelectedIndex = (Int32)one_review_question.question_id;
+                        selectedQuestionId = (Int32)one_review_question.question_id;
 
-                        questionsfastObjectListView1.SelectedIndex = myComboBoxValueSelectedIndex - 1;
+                        questionsfastObjectListView1.SelectedIndex = selectedQuestionId - 1;
                         questionsfastObjectListView1.ScrollIntoView(questionsfastObjectListView1.SelectedItem);
                     }
-                    else if (review_mode == 4)
+                    else if (review_mode == (long)ReviewMode.Incorrect)
                     {
                         XMLQuestionsListViewModel one_review_question = GlobalVar.Questions_List.OrderBy(p => p.question_id).Where(p => p.question_user_answer_correct == false).Take(1).SingleOrDefault();
-                        myComboBoxValueSelectedIndex = (Int32)one_review_question.question_id;
+                        selectedQuestionId = (Int32)one_review_question.question_id;
 
-                        questionsfastObjectListView1.SelectedIndex = myComboBoxValueSelectedIndex - 1;
+                        questionsfastObjectListView1.SelectedIndex = selectedQuestionId - 1;
                         questionsfastObjectListView1.ScrollIntoView(questionsfastObjectListView1.SelectedItem);
                     }
                 }
@@ -1373,7 +1365,7 @@ p =>
 
                 using (var app_current_db_disposable = new MyDBContext())
                 {
-                    SessionExam temmpa1 = new SessionExam
+                    SessionExam newSession = new SessionExam
                     {
                         file_id = (int)GlobalVar.exam_file_detail.file_id,
                         session_exam_start_time = exam_session_date,
@@ -1388,15 +1380,14 @@ p =>
                         session_enable_show_answer_btn = (int)GlobalVar.session_detail.session_enable_show_answer_btn,
                         session_index = 0
                     };
-                    app_current_db_disposable.SessionExam.Add(temmpa1);
+                    app_current_db_disposable.SessionExam.Add(newSession);
                     // SaveChanges has the database assign the new row's key, which is read back
-                    // from temmpa1 right after.
+                    // from newSession right after.
                     app_current_db_disposable.SaveChanges();
 
-                    int lastInsertedSessionExamID = temmpa1.session_exam_id;
                     // From here on, session_detail describes the new session rather than the one
                     // under review.
-                    GlobalVar.session_detail.session_exam_id = lastInsertedSessionExamID;
+                    GlobalVar.session_detail.session_exam_id = newSession.session_exam_id;
                     GlobalVar.session_detail.file_id = (int)GlobalVar.exam_file_detail.file_id;                                        
                     GlobalVar.session_detail.session_exam_start_time = exam_session_date;                   
                     GlobalVar.session_detail.session_candidate_name = GlobalVar.session_detail.session_candidate_name;                    
@@ -1421,22 +1412,22 @@ p =>
                     // this subset for the exam window.
                     System.Collections.Generic.List<XMLQuestionsListViewModel> MyNewList_Questions_1 = new System.Collections.Generic.List<XMLQuestionsListViewModel>();
                     int x = 1;
-                    foreach (XMLQuestionsListViewModel item22 in LVAnyData)
+                    foreach (XMLQuestionsListViewModel question in LVAnyData)
                     {
-                        item22.question_noted = null;
-                        item22.question_marked = null;
-                        item22.question_answered = false;
-                        item22.question_map_user =  null;
-                        item22.question_comment = null;
-                        item22.question_user_answer_correct = false;
-                        item22.question_id = x;
+                        question.question_noted = null;
+                        question.question_marked = null;
+                        question.question_answered = false;
+                        question.question_map_user =  null;
+                        question.question_comment = null;
+                        question.question_user_answer_correct = false;
+                        question.question_id = x;
 
-                        foreach (XMLAnswerViewModel item33 in item22.XMLAnswer)
+                        foreach (XMLAnswerViewModel item33 in question.XMLAnswer)
                         {
                             item33.answer_user_correct = null;
                             item33.answer_user_map = null;
                         }
-                        MyNewList_Questions_1.Add(item22);
+                        MyNewList_Questions_1.Add(question);
                         x += 1;
                     }
                     GlobalVar.Questions_List = MyNewList_Questions_1;
@@ -1457,7 +1448,7 @@ p =>
                 // The exam window is opened with from_window_global 1 and review type 0, so a
                 // later review of the new session starts in all-questions mode.
                 GlobalVar.start_detail.from_window_global = 1;
-                GlobalVar.start_detail.review_type_global = 0;
+                GlobalVar.start_detail.review_type_global = (int)ReviewType.Full;
 
                 new ExamWindow().Show();
                 this.Hide();
@@ -1478,7 +1469,7 @@ p =>
 
                 using (var app_current_db_disposable = new MyDBContext())
                 {
-                    SessionExam temmpa1 = new SessionExam
+                    SessionExam newSession = new SessionExam
                     {
                         file_id = (int)GlobalVar.exam_file_detail.file_id,
                         session_exam_start_time = exam_session_date,
@@ -1493,13 +1484,12 @@ p =>
                         session_enable_show_answer_btn = (int)GlobalVar.session_detail.session_enable_show_answer_btn,
                         session_index = 0
                     };
-                    app_current_db_disposable.SessionExam.Add(temmpa1);
+                    app_current_db_disposable.SessionExam.Add(newSession);
                     app_current_db_disposable.SaveChanges();
 
                     // The generated key becomes the current session id for the exam window that
                     // opens next.
-                    int lastInsertedSessionExamID = temmpa1.session_exam_id;
-                    GlobalVar.session_detail.session_exam_id = lastInsertedSessionExamID;
+                    GlobalVar.session_detail.session_exam_id = newSession.session_exam_id;
                     GlobalVar.session_detail.file_id = (int)GlobalVar.exam_file_detail.file_id;                    
                     GlobalVar.session_detail.session_exam_start_time = exam_session_date;
                     GlobalVar.session_detail.session_candidate_name = GlobalVar.session_detail.session_candidate_name;
@@ -1520,22 +1510,22 @@ p =>
                     // exactly like the noted subset.
                     System.Collections.Generic.List<XMLQuestionsListViewModel> MyNewList_Questions_1 = new System.Collections.Generic.List<XMLQuestionsListViewModel>();
                     int x = 1;
-                    foreach (XMLQuestionsListViewModel item22 in LVAnyData)
+                    foreach (XMLQuestionsListViewModel question in LVAnyData)
                     {
-                        item22.question_noted = null;
-                        item22.question_marked = null;
-                        item22.question_answered = false;
-                        item22.question_map_user = null;
-                        item22.question_comment = null;
-                        item22.question_user_answer_correct = false;
-                        item22.question_id = x;
+                        question.question_noted = null;
+                        question.question_marked = null;
+                        question.question_answered = false;
+                        question.question_map_user = null;
+                        question.question_comment = null;
+                        question.question_user_answer_correct = false;
+                        question.question_id = x;
 
-                        foreach (XMLAnswerViewModel item33 in item22.XMLAnswer)
+                        foreach (XMLAnswerViewModel item33 in question.XMLAnswer)
                         {
                             item33.answer_user_correct = null;
                             item33.answer_user_map = null;
                         }
-                        MyNewList_Questions_1.Add(item22);
+                        MyNewList_Questions_1.Add(question);
                         x += 1;
                     }
                     GlobalVar.Questions_List = MyNewList_Questions_1;
@@ -1552,7 +1542,7 @@ p =>
                 }
 
                 GlobalVar.start_detail.from_window_global = 1;
-                GlobalVar.start_detail.review_type_global = 0;
+                GlobalVar.start_detail.review_type_global = (int)ReviewType.Full;
 
                 new ExamWindow().Show();
                 this.Hide();
@@ -1573,7 +1563,7 @@ p =>
 
                 using (var app_current_db_disposable = new MyDBContext())
                 {
-                    SessionExam temmpa1 = new SessionExam
+                    SessionExam newSession = new SessionExam
                     {
                         file_id = (int)GlobalVar.exam_file_detail.file_id,
                         session_exam_start_time = exam_session_date,
@@ -1588,11 +1578,10 @@ p =>
                         session_enable_show_answer_btn = (int)GlobalVar.session_detail.session_enable_show_answer_btn,
                         session_index = 0
                     };
-                    app_current_db_disposable.SessionExam.Add(temmpa1);
+                    app_current_db_disposable.SessionExam.Add(newSession);
                     app_current_db_disposable.SaveChanges();
 
-                    int lastInsertedSessionExamID = temmpa1.session_exam_id;
-                    GlobalVar.session_detail.session_exam_id = lastInsertedSessionExamID;
+                    GlobalVar.session_detail.session_exam_id = newSession.session_exam_id;
                     GlobalVar.session_detail.file_id = (int)GlobalVar.exam_file_detail.file_id;                    
                     GlobalVar.session_detail.session_exam_start_time = exam_session_date;
                     GlobalVar.session_detail.session_candidate_name = GlobalVar.session_detail.session_candidate_name;
@@ -1613,22 +1602,22 @@ p =>
                     int x = 1;
                     // Each incorrect question is reset and renumbered, so the new session starts
                     // with none answered.
-                    foreach (XMLQuestionsListViewModel item22 in LVAnyData)
+                    foreach (XMLQuestionsListViewModel question in LVAnyData)
                     {
-                        item22.question_noted = null;
-                        item22.question_marked = null;
-                        item22.question_answered = false;
-                        item22.question_map_user = null;
-                        item22.question_comment = null;
-                        item22.question_user_answer_correct = false;
-                        item22.question_id = x;
+                        question.question_noted = null;
+                        question.question_marked = null;
+                        question.question_answered = false;
+                        question.question_map_user = null;
+                        question.question_comment = null;
+                        question.question_user_answer_correct = false;
+                        question.question_id = x;
 
-                        foreach (XMLAnswerViewModel item33 in item22.XMLAnswer)
+                        foreach (XMLAnswerViewModel item33 in question.XMLAnswer)
                         {
                             item33.answer_user_correct = null;
                             item33.answer_user_map = null;
                         }
-                        MyNewList_Questions_1.Add(item22);
+                        MyNewList_Questions_1.Add(question);
                         x += 1;
                     }
                     GlobalVar.Questions_List = MyNewList_Questions_1;
@@ -1645,7 +1634,7 @@ p =>
                 }
 
                 GlobalVar.start_detail.from_window_global = 1;
-                GlobalVar.start_detail.review_type_global = 0;
+                GlobalVar.start_detail.review_type_global = (int)ReviewType.Full;
 
                 new ExamWindow().Show();
                 this.Hide();
@@ -1665,7 +1654,7 @@ p =>
 
                 using (var app_current_db_disposable = new MyDBContext())
                 {
-                    SessionExam temmpa1 = new SessionExam
+                    SessionExam newSession = new SessionExam
                     {
                         file_id = (int)GlobalVar.exam_file_detail.file_id,
                         session_exam_start_time = exam_session_date,
@@ -1680,11 +1669,10 @@ p =>
                         session_enable_show_answer_btn = (int)GlobalVar.session_detail.session_enable_show_answer_btn,
                         session_index = 0
                     };
-                    app_current_db_disposable.SessionExam.Add(temmpa1);
+                    app_current_db_disposable.SessionExam.Add(newSession);
                     app_current_db_disposable.SaveChanges();
 
-                    int lastInsertedSessionExamID = temmpa1.session_exam_id;
-                    GlobalVar.session_detail.session_exam_id = lastInsertedSessionExamID;
+                    GlobalVar.session_detail.session_exam_id = newSession.session_exam_id;
                     GlobalVar.session_detail.file_id = (int)GlobalVar.exam_file_detail.file_id;                    
                     GlobalVar.session_detail.session_exam_start_time = exam_session_date;
                     GlobalVar.session_detail.session_candidate_name = GlobalVar.session_detail.session_candidate_name;
@@ -1705,22 +1693,22 @@ p =>
                     int x = 1;
                     // Each correct question loses its recorded answer and takes the next number
                     // from 1.
-                    foreach (XMLQuestionsListViewModel item22 in LVAnyData)
+                    foreach (XMLQuestionsListViewModel question in LVAnyData)
                     {
-                        item22.question_noted = null;
-                        item22.question_marked = null;
-                        item22.question_answered = false;
-                        item22.question_map_user = null;
-                        item22.question_comment = null;
-                        item22.question_user_answer_correct = false;
-                        item22.question_id = x;
+                        question.question_noted = null;
+                        question.question_marked = null;
+                        question.question_answered = false;
+                        question.question_map_user = null;
+                        question.question_comment = null;
+                        question.question_user_answer_correct = false;
+                        question.question_id = x;
 
-                        foreach (XMLAnswerViewModel item33 in item22.XMLAnswer)
+                        foreach (XMLAnswerViewModel item33 in question.XMLAnswer)
                         {
                             item33.answer_user_correct = null;
                             item33.answer_user_map = null;
                         }
-                        MyNewList_Questions_1.Add(item22);
+                        MyNewList_Questions_1.Add(question);
                         x += 1;
                     }
                     GlobalVar.Questions_List = MyNewList_Questions_1;
@@ -1736,7 +1724,7 @@ p =>
                 }
 
                 GlobalVar.start_detail.from_window_global = 1;
-                GlobalVar.start_detail.review_type_global = 0;
+                GlobalVar.start_detail.review_type_global = (int)ReviewType.Full;
 
                 new ExamWindow().Show();
                 this.Hide();
@@ -1757,7 +1745,7 @@ p =>
 
                 using (var app_current_db_disposable = new MyDBContext())
                 {
-                    SessionExam temmpa1 = new SessionExam
+                    SessionExam newSession = new SessionExam
                     {
                         file_id = (int)GlobalVar.exam_file_detail.file_id,
                         session_exam_start_time = exam_session_date,
@@ -1772,11 +1760,10 @@ p =>
                         session_enable_show_answer_btn = (int)GlobalVar.session_detail.session_enable_show_answer_btn,
                         session_index = 0
                     };
-                    app_current_db_disposable.SessionExam.Add(temmpa1);
+                    app_current_db_disposable.SessionExam.Add(newSession);
                     app_current_db_disposable.SaveChanges();
 
-                    int lastInsertedSessionExamID = temmpa1.session_exam_id;
-                    GlobalVar.session_detail.session_exam_id = lastInsertedSessionExamID;
+                    GlobalVar.session_detail.session_exam_id = newSession.session_exam_id;
                     GlobalVar.session_detail.file_id = (int)GlobalVar.exam_file_detail.file_id;                    
                     GlobalVar.session_detail.session_exam_start_time = exam_session_date;
                     GlobalVar.session_detail.session_candidate_name = GlobalVar.session_detail.session_candidate_name;
@@ -1796,22 +1783,22 @@ p =>
                     System.Collections.Generic.List<XMLQuestionsListViewModel> MyNewList_Questions_1 = new System.Collections.Generic.List<XMLQuestionsListViewModel>();
                     int x = 1;
                     // Every question, answered or not, is reset and numbered from 1 in id order.
-                    foreach (XMLQuestionsListViewModel item22 in LVAnyData)
+                    foreach (XMLQuestionsListViewModel question in LVAnyData)
                     {
-                        item22.question_noted = null;
-                        item22.question_marked = null;
-                        item22.question_answered = false;
-                        item22.question_map_user = null;
-                        item22.question_comment = null;
-                        item22.question_user_answer_correct = false;
-                        item22.question_id = x;
+                        question.question_noted = null;
+                        question.question_marked = null;
+                        question.question_answered = false;
+                        question.question_map_user = null;
+                        question.question_comment = null;
+                        question.question_user_answer_correct = false;
+                        question.question_id = x;
 
-                        foreach (XMLAnswerViewModel item33 in item22.XMLAnswer)
+                        foreach (XMLAnswerViewModel item33 in question.XMLAnswer)
                         {
                             item33.answer_user_correct = null;
                             item33.answer_user_map = null;
                         }
-                        MyNewList_Questions_1.Add(item22);
+                        MyNewList_Questions_1.Add(question);
                         x += 1;
                     }
                     GlobalVar.Questions_List = MyNewList_Questions_1;
@@ -1828,7 +1815,7 @@ p =>
                 }
 
                 GlobalVar.start_detail.from_window_global = 1;
-                GlobalVar.start_detail.review_type_global = 0;
+                GlobalVar.start_detail.review_type_global = (int)ReviewType.Full;
 
                 new ExamWindow().Show();
                 this.Hide();
@@ -1853,9 +1840,8 @@ p =>
                     _Browser2.Dispose();
                 }
             }
-            catch (Exception ex)
+            catch (Exception)
             {
-                var temmp = ex.Message;
             }
 
             HistoryWindow frm = new HistoryWindow();

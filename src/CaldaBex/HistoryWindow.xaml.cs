@@ -15,6 +15,7 @@ using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Controls;
 using Xceed.Wpf.Toolkit;
+using static CaldaBex.MyEnums;
 
 
 namespace CaldaBex;
@@ -81,11 +82,9 @@ namespace CaldaBex;
 					long? session_obtained_score = item.session_obtained_score;
 					if (session_obtained_score != 0)
 					{
-						session_obtained_score = item.session_obtained_score;
 						text3 = session_obtained_score.ToString() + "0";
 					}
 					string text4 = null;
-					session_obtained_score = item.session_obtained_score;
 					// Scores of 80 and above get Green and everything lower gets Red. A null score
 					// compares false and so is Red. The colour name is bound directly to the score
 					// cell's Foreground.
@@ -105,14 +104,10 @@ namespace CaldaBex;
 					historyListViewModel.history_code_desc = "(v" + item.file_version + ") " + item.file_desc;
 					historyListViewModel.history_score = text3;
 					historyListViewModel.history_grade = text4;
-					HistoryListViewModel historyListViewModel2 = historyListViewModel;
-					long session_exam_id = item.session_exam_id;
 					// The session id is kept as text only so the handlers can convert it back; no
 					// column shows it.
-					historyListViewModel2.history_session_id = session_exam_id.ToString();
-					HistoryListViewModel historyListViewModel3 = historyListViewModel;
-					session_exam_id = item.session_take_questions;
-					historyListViewModel3.history_questions = session_exam_id.ToString();
+					historyListViewModel.history_session_id = item.session_exam_id.ToString();
+					historyListViewModel.history_questions = item.session_take_questions.ToString();
 					list2.Add(historyListViewModel);
 				}
 				objectListViewHistory.ItemsSource = list2;
@@ -225,7 +220,7 @@ namespace CaldaBex;
 			{
 				// This window is hidden, not closed, before the review window opens on the full list.
 				Hide();
-				GlobalVar.start_detail.review_type_global = 0;
+				GlobalVar.start_detail.review_type_global = (int)ReviewType.Full;
 				new ExamWindowAnswers().Show();
 			}
 		}
@@ -260,7 +255,7 @@ namespace CaldaBex;
 						if (!text.StartsWith("Error:"))
 						{
 							// The fourth tuple item is not used.
-							var (questions_list, topics_list, exam_detail, text2) = await examXmlParser.ParseSessionQuestionsAsync(text, session_detail_temp);
+							var (questions_list, topics_list, exam_detail, _) = await examXmlParser.ParseSessionQuestionsAsync(text, session_detail_temp);
 							GlobalVar.Questions_List = questions_list;
 							GlobalVar.Topics_List = topics_list;
 							GlobalVar.exam_detail = exam_detail;

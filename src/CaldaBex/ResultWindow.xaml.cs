@@ -2,10 +2,10 @@
  * Fills the result window from shared GlobalVar state and handles its buttons. The constructor
  * records from_form: 0 means scoring a session just taken, from GlobalVar.Questions_List, and any
  * other value means showing a stored session whose score and section breakdown come from
- * session_detail. It then sets up the review buttons and calls InitializeChromium to fill the
+ * session_detail. It then sets up the review buttons and calls ShowResults to fill the
  * labels, score bar and section list. On exit from a live session, exit_result_btn_Click writes
  * the section breakdown and per-question answers as JSON into the SessionExam row, in the same
- * section format that InitializeChromium reads back for stored sessions. The review buttons pass a
+ * section format that ShowResults reads back for stored sessions. The review buttons pass a
  * review mode to ExamWindow only through GlobalVar.start_detail, and every navigation hides all
  * open windows rather than closing them.
  */
@@ -20,6 +20,7 @@ using System.Windows.Media;
 using Microsoft.EntityFrameworkCore;
 using Newtonsoft.Json.Linq;
 using ImageResources;
+using static CaldaBex.MyEnums;
 
 namespace CaldaBex
 {
@@ -42,7 +43,7 @@ namespace CaldaBex
         OptionsViewModel optionsResult = new OptionsViewModel();
         /// <summary>
         /// 0 means the window follows a session finished in this run; any other value means a
-        /// stored session is shown. It must be set before InitializeChromium runs, because both
+        /// stored session is shown. It must be set before ShowResults runs, because both
         /// that method and the exit handler branch on it.
         /// </summary>
         public int from_form = 0;
@@ -155,32 +156,31 @@ namespace CaldaBex
                 reviewIncorrect.Visibility = Visibility.Hidden;
             }
             // Runs last because it reads from_form and fills the controls created above.
-            InitializeChromium();
+            ShowResults();
         }
         /// <summary>
         /// Computes everything shown on the window and assigns it to the controls at the end. Both
-        /// branches produce the same outputs: qTotal, examcode, perc, mainTheGrade, precFinal, the
+        /// branches produce the same outputs: qTotal, examcode, perc, scoreBarValue, scoreText, the
         /// optional timer strings and the section rows.
         /// </summary>
-        public void InitializeChromium()
+        public void ShowResults()
         {
             string yourDuration = null;
             string yourElapsedDuration = null;
 
-            double mainTheGrade = 0;
+            double scoreBarValue = 0;
             string qTotal = null;
             string examcode = null;
             double correctGuess = 0;
             double perc = 0;
-            string precFinal = null;
+            string scoreText = null;
 
             var sections_list_new = new List<SectionsResultViewModel>();
 
             if (from_form == 0)
             {
                 
-                int Count = GlobalVar.Questions_List.Count;
-                qTotal = Count.ToString();
+                qTotal = GlobalVar.Questions_List.Count.ToString();
 
                 examcode = GlobalVar.exam_detail.exam_vendor + " " + GlobalVar.exam_detail.exam_code + " (" + GlobalVar.exam_detail.exam_desc + ")";
 
@@ -239,21 +239,21 @@ namespace CaldaBex
                 // the pass check still use perc itself.
                 if (perc <= 10)
                 {
-                    mainTheGrade = 5;        //THIS IS FOR MARGIN - as progress bar will overlap the right border text
+                    scoreBarValue = 5;        //THIS IS FOR MARGIN - as progress bar will overlap the right border text
                 }
                 else
                 {
-                    mainTheGrade = perc;
+                    scoreBarValue = perc;
                 }
                 // The displayed score appends a zero to the rounded percentage, so 75 appears as
                 // "750"; zero is kept as "0" rather than "00".
                 if (perc == 0)
                 {
-                    precFinal = "0";
+                    scoreText = "0";
                 }
                 else
                 {
-                    precFinal = perc.ToString() + "0";
+                    scoreText = perc.ToString() + "0";
                 }
 
                 // With the timer off, both time strings stay null and the two time labels are left
@@ -277,8 +277,7 @@ namespace CaldaBex
             {
                 // For a stored session, the question count, score and section breakdown all come
                 // from the saved session rather than being recomputed.
-                var sessionTakeQue = GlobalVar.session_detail.session_take_questions;
-                qTotal = sessionTakeQue.ToString();
+                qTotal = GlobalVar.session_detail.session_take_questions.ToString();
                 examcode = GlobalVar.exam_file_detail.file_vendor + " " + GlobalVar.exam_file_detail.file_code + " (" + GlobalVar.exam_file_detail.file_desc + ")";
                 // The saved score is used directly as the percentage and goes through the same bar
                 // and text rules as the live branch.
@@ -286,19 +285,19 @@ namespace CaldaBex
 
                 if (perc <= 10)
                 {
-                    mainTheGrade = 5;        //THIS IS FOR MARGIN - as progress bar will overlap the right border text
+                    scoreBarValue = 5;        //THIS IS FOR MARGIN - as progress bar will overlap the right border text
                 }
                 else
                 {
-                    mainTheGrade = perc;
+                    scoreBarValue = perc;
                 }
                 if (perc == 0)
                 {
-                    precFinal = "0";
+                    scoreText = "0";
                 }
                 else
                 {
-                    precFinal = perc.ToString() + "0";
+                    scoreText = perc.ToString() + "0";
                 }
 
                 if (GlobalVar.session_detail.session_timer_on == 1)
@@ -325,7 +324,7 @@ namespace CaldaBex
                         {
                             SectionsResultViewModel Sectionsdata = new SectionsResultViewModel();
                             Sectionsdata.sec_title = sectionCounterIndex.ToString() + ". " + item["sec_name"].ToString();
-                            Sectionsdata.sec_questions = item["sec_total_q"].ToString(); ;
+                            Sectionsdata.sec_questions = item["sec_total_q"].ToString();
                             Sectionsdata.sec_prec = item["sec_prec_correct"].ToString() + "%";
                             sections_list_new.Add(Sectionsdata);
 
@@ -362,18 +361,18 @@ namespace CaldaBex
             {
                 this.yourGrade.Text = "Grade: Pass";
                 this.yourGrade.Foreground = Brushes.Green;
-                this.yourScore.Text = precFinal;
+                this.yourScore.Text = scoreText;
                 this.yourScore.Foreground = Brushes.Green;
-                this.yourScorePrec.Value = mainTheGrade;
+                this.yourScorePrec.Value = scoreBarValue;
                 this.yourScorePrec.Foreground = Brushes.Green;
             }
             else
             {
                 this.yourGrade.Text = "Grade: Fail";
                 this.yourGrade.Foreground = Brushes.Red;
-                this.yourScore.Text = precFinal;
+                this.yourScore.Text = scoreText;
                 this.yourScore.Foreground = Brushes.Red;
-                this.yourScorePrec.Value = mainTheGrade;
+                this.yourScorePrec.Value = scoreBarValue;
                 this.yourScorePrec.Foreground = Brushes.Red;
             }
 
@@ -403,7 +402,7 @@ namespace CaldaBex
                 // Section JSON is built only when topics exist; otherwise jsonTopics stays null.
                 // Unlike the display code, every topic is written, including topics with no
                 // questions, and the reader skips those by their sec_total_q of 0.
-                // sec_prec_correct comes from outerPr, so 2 correct of 3 gives 67.
+                // sec_prec_correct comes from percentCorrect, so 2 correct of 3 gives 67.
                 if (GlobalVar.Topics_List.Count() > 0)
                 {
                     jsonTopics = new JObject(
@@ -414,7 +413,7 @@ namespace CaldaBex
                                     new JProperty("sec_id", x.section_unique_id),
                                     new JProperty("sec_name", x.section_text),
                                     new JProperty("sec_total_q", GlobalVar.Questions_List.Count(q => q.question_topic_unique_id == x.section_unique_id)),
-                                    new JProperty("sec_prec_correct", (outerPr(GlobalVar.Questions_List.Count(q => q.question_topic_unique_id == x.section_unique_id), GlobalVar.Questions_List.Count(q => q.question_user_answer_correct == true && q.question_topic_unique_id == x.section_unique_id)))))))).ToString();
+                                    new JProperty("sec_prec_correct", (percentCorrect(GlobalVar.Questions_List.Count(q => q.question_topic_unique_id == x.section_unique_id), GlobalVar.Questions_List.Count(q => q.question_user_answer_correct == true && q.question_topic_unique_id == x.section_unique_id)))))))).ToString();
                 }
 
                 // Notes are Base64-encoded from their UTF-8 bytes in place on the shared question
@@ -422,12 +421,10 @@ namespace CaldaBex
                 // never null and holds encoded text for every later reader.
                 foreach (var item in GlobalVar.Questions_List)
                 {
-                    string mainEncodeNote = null;
 
                     if (item.question_comment != "" && item.question_comment != null)
                     {
-                        mainEncodeNote = Convert.ToBase64String(Encoding.UTF8.GetBytes(item.question_comment));
-                        item.question_comment = mainEncodeNote;
+                        item.question_comment = Convert.ToBase64String(Encoding.UTF8.GetBytes(item.question_comment));
                     }
                     else
                     {
@@ -450,8 +447,8 @@ namespace CaldaBex
                             new JProperty("q_usr_corr", p.question_user_answer_correct),
                             new JProperty("q_usr_answered", p.question_answered),
                             new JProperty("q_usr_mark", p.question_marked),
-                            new JProperty("q_usr_note", p.question_comment == null ? null : p.question_comment),
-                            new JProperty("q_usr_map", (p.question_type == 3 || p.question_type == 4 || p.question_type == 5 ? (p.question_map_user == null ? null : p.question_map_user) : null)),
+                            new JProperty("q_usr_note", p.question_comment),
+                            new JProperty("q_usr_map", (p.question_type == 3 || p.question_type == 4 || p.question_type == 5 ? p.question_map_user : null)),
                             new JProperty("answers",
                                 new JArray(
                                     from x in p.XMLAnswer
@@ -468,7 +465,7 @@ namespace CaldaBex
                     // SingleOrDefault throws if more than one row has this session_exam_id.
                     SessionExam Session = _context.SessionExam.Where(p => p.session_exam_id == GlobalVar.session_detail.session_exam_id).SingleOrDefault();
                     // The score saved is the one already in session_detail, not the perc computed
-                    // in InitializeChromium, and the cast to int drops any fraction.
+                    // in ShowResults, and the cast to int drops any fraction.
                     Session.session_obtained_score = (int)GlobalVar.session_detail.session_obtained_score.Value;
                     // The end time is stored as a string of DateTime.Now.Ticks, a count of
                     // 100-nanosecond intervals.
@@ -491,7 +488,7 @@ namespace CaldaBex
                 }
 
                 // Resets the review mode to 0 before returning to the main window.
-                GlobalVar.start_detail.review_type_global = 0;
+                GlobalVar.start_detail.review_type_global = (int)ReviewType.Full;
                 hideAllWindows();
                 new MainWindow().Show();
             }
@@ -507,7 +504,7 @@ namespace CaldaBex
         /// Returns the percentage rounded with Math.Round's default banker's rounding and cast to
         /// long: 5 correct of 8 gives 62.5, which rounds to 62.
         /// </summary>
-        private long outerPr(double allQ, double allCorrect)
+        private long percentCorrect(double allQ, double allCorrect)
         {
             return (long)Math.Round(100 * allCorrect / allQ);
         }
@@ -532,8 +529,8 @@ namespace CaldaBex
         {
 
             hideAllWindows();
-            GlobalVar.start_detail.from_window_global = 1;
-            GlobalVar.start_detail.review_type_global = 3;
+            GlobalVar.start_detail.from_window_global = (int)Scratch.Review;
+            GlobalVar.start_detail.review_type_global = (int)ReviewType.Reviewed;
             new ExamWindow().Show();
             Hide();
         }
@@ -544,8 +541,8 @@ namespace CaldaBex
         private void reviewMarked_Click(object sender, RoutedEventArgs e)
         {
             hideAllWindows();
-            GlobalVar.start_detail.from_window_global = 1;
-            GlobalVar.start_detail.review_type_global = 2;
+            GlobalVar.start_detail.from_window_global = (int)Scratch.Review;
+            GlobalVar.start_detail.review_type_global = (int)ReviewType.Marked;
             new ExamWindow().Show();
             Hide();
         }
@@ -556,8 +553,8 @@ namespace CaldaBex
         private void reviewMIncomplete_Click(object sender, RoutedEventArgs e)
         {
             hideAllWindows();
-            GlobalVar.start_detail.from_window_global = 1;
-            GlobalVar.start_detail.review_type_global = 1;
+            GlobalVar.start_detail.from_window_global = (int)Scratch.Review;
+            GlobalVar.start_detail.review_type_global = (int)ReviewType.Incomplete;
             new ExamWindow().Show();
             Hide();
         }
@@ -568,8 +565,8 @@ namespace CaldaBex
         private void reviewAll_Click(object sender, RoutedEventArgs e)
         {
             hideAllWindows();
-            GlobalVar.start_detail.from_window_global = 1;
-            GlobalVar.start_detail.review_type_global = 0;
+            GlobalVar.start_detail.from_window_global = (int)Scratch.Review;
+            GlobalVar.start_detail.review_type_global = (int)ReviewType.Full;
             new ExamWindow().Show();
             Hide();
         }
@@ -580,8 +577,8 @@ namespace CaldaBex
         private void reviewIncorrect_Click(object sender, RoutedEventArgs e)
         {
             hideAllWindows();
-            GlobalVar.start_detail.from_window_global = 1;
-            GlobalVar.start_detail.review_type_global = 4;
+            GlobalVar.start_detail.from_window_global = (int)Scratch.Review;
+            GlobalVar.start_detail.review_type_global = (int)ReviewType.Incorrect;
             new ExamWindow().Show();
             Hide();
         }

@@ -25,6 +25,7 @@ using System.Runtime.ConstrainedExecution;
 using System.IO.Compression;
 using Microsoft.EntityFrameworkCore;
 using ExamImport;
+using static CaldaBex.MyEnums;
 
 namespace CaldaBex
 {
@@ -43,12 +44,12 @@ namespace CaldaBex
         /// One parser reused for every resume; its ParseSessionQuestionsAsync result signals
         /// failure through a non-null Item4.
         /// </summary>
-        ExamXmlParser engine = new ExamXmlParser();
+        ExamXmlParser examParser = new ExamXmlParser();
         /// <summary>
         /// Static initializer, so GlobalVar.MainFolder is read once when the class is first used,
         /// and later changes to it are not seen here.
         /// </summary>
-        static string engineFolder = GlobalVar.MainFolder;
+        static string mainFolder = GlobalVar.MainFolder;
 
 
         private DatalayerClass datalayerClass;
@@ -147,15 +148,15 @@ namespace CaldaBex
                     var history_session_id = Convert.ToInt32(lvItem.history_session_id);
                     LoadingPanel.Visibility = Visibility.Visible;
                     objectListViewHistory.IsEnabled = false;
-                    var bAns = await Task.Run(async () => await load_xml(history_session_id)).ConfigureAwait(true);
-                    if (bAns == true)
+                    var loaded = await Task.Run(async () => await load_xml(history_session_id)).ConfigureAwait(true);
+                    if (loaded == true)
                     {
                         LoadingPanel.Visibility = Visibility.Hidden;
                         objectListViewHistory.IsEnabled = true;
                         // Both start_detail flags are set before ExamWindow is constructed, and
                         // this window is hidden rather than closed.
-                        GlobalVar.start_detail.from_window_global = 2;
-                        GlobalVar.start_detail.review_type_global = 0;
+                        GlobalVar.start_detail.from_window_global = (int)Scratch.Revise;
+                        GlobalVar.start_detail.review_type_global = (int)ReviewType.Full;
                         ExamWindow window = new ExamWindow();
                         window.Show();
                         Hide();
@@ -197,29 +198,28 @@ namespace CaldaBex
                 if (file_detail != null)
                 {
                     GlobalVar.exam_file_detail = file_detail;
-                    // With engineFolder "E" and folder name "abc", the path is
+                    // With mainFolder "E" and folder name "abc", the path is
                     // AppData\E\files\abc, and File.Exists requires that to be a file.
-                    path = Path.Combine(AppData, engineFolder + "\\files\\" + file_detail.file_folder_name);
+                    path = Path.Combine(AppData, mainFolder + "\\files\\" + file_detail.file_folder_name);
 
                     if (File.Exists(path))
                     {
-                        string engine_file = null;
                         // Decryption failure is reported as a string starting with "Error:" rather
                         // than as an exception, hence the prefix check below.
-                        engine_file = await Task.Run(async () => await datalayerClass.decrpt_xml_file(path));
+                        string examXml = await Task.Run(async () => await datalayerClass.decrpt_xml_file(path));
 
-                        if (engine_file.StartsWith("Error:") == false)
+                        if (examXml.StartsWith("Error:") == false)
                         {
                             // The saved session detail is passed in so the parser builds questions
                             // for that session.
-                            var response_exam_engine = await engine.ParseSessionQuestionsAsync(engine_file, session_detail);
-                            if (response_exam_engine.Item4 == null)
+                            var parseResult = await examParser.ParseSessionQuestionsAsync(examXml, session_detail);
+                            if (parseResult.Item4 == null)
                             {
                                 // Questions, topics and exam detail are published only together,
                                 // and only after a successful parse.
-                                GlobalVar.Questions_List = response_exam_engine.Item1;
-                                GlobalVar.Topics_List = response_exam_engine.Item2;
-                                GlobalVar.exam_detail = response_exam_engine.Item3;
+                                GlobalVar.Questions_List = parseResult.Item1;
+                                GlobalVar.Topics_List = parseResult.Item2;
+                                GlobalVar.exam_detail = parseResult.Item3;
                                 response = true;
                             }
                             else
@@ -353,13 +353,13 @@ namespace CaldaBex
                     var history_session_id = Convert.ToInt32(lvItem.history_session_id);
                     LoadingPanel.Visibility = Visibility.Visible;
                     objectListViewHistory.IsEnabled = false;
-                    var bAns = await Task.Run(async () => await load_xml(history_session_id)).ConfigureAwait(true);
-                    if (bAns == true)
+                    var loaded = await Task.Run(async () => await load_xml(history_session_id)).ConfigureAwait(true);
+                    if (loaded == true)
                     {
                         LoadingPanel.Visibility = Visibility.Hidden;
                         objectListViewHistory.IsEnabled = true;
-                        GlobalVar.start_detail.from_window_global = 2;
-                        GlobalVar.start_detail.review_type_global = 0;
+                        GlobalVar.start_detail.from_window_global = (int)Scratch.Revise;
+                        GlobalVar.start_detail.review_type_global = (int)ReviewType.Full;
                         ExamWindow window = new ExamWindow();
                         window.Show();
                         Hide();
