@@ -35,24 +35,24 @@ namespace CaldaBex
     {
         /// <summary>
         /// Predicate form of the selection test: true when the question's nullable question_id
-        /// equals VLMGyIOner under C#'s lifted == rules, so a question without an id is compared
+        /// equals targetQuestionId under C#'s lifted == rules, so a question without an id is compared
         /// without throwing.
         /// </summary>
         private bool IsSelectedQuestion(XMLQuestionsListViewModel question)
         {
-            return question.question_id == VLMGyIOner;
+            return question.question_id == targetQuestionId;
         }
 
         /// <summary>
-        /// Spells out the same test: the id must have a value and that value must equal VLMGyIOner.
+        /// Spells out the same test: the id must have a value and that value must equal targetQuestionId.
         /// The single &amp; evaluates both sides, and neither side has side effects. Example: a
-        /// null id gives GetValueOrDefault() of 0, so with VLMGyIOner equal to 0 the left side is
+        /// null id gives GetValueOrDefault() of 0, so with targetQuestionId equal to 0 the left side is
         /// true, but HasValue is false and the result is false.
         /// </summary>
         private bool IsSelectedQuestionCopy(XMLQuestionsListViewModel question)
         {
             var b = question.question_id;
-            var c = VLMGyIOner;
+            var c = targetQuestionId;
             return (b.GetValueOrDefault() == c) & b.HasValue;
         }
 
@@ -926,7 +926,7 @@ namespace CaldaBex
 
         private sealed class AnsweredQuestionState : IncompleteQuestionState
         {
-            internal bool Ivom1TRXJZ(XMLQuestionsListViewModel p) { return IsUnansweredAfter(p); }
+            internal bool IsUnansweredFollowing(XMLQuestionsListViewModel p) { return IsUnansweredAfter(p); }
             internal bool IsMarkedFollowing(XMLQuestionsListViewModel p) { return IsMarkedAfter(p); }
             internal bool IsNotedFollowing(XMLQuestionsListViewModel p) { return IsNotedAfter(p); }
             internal bool IsIncorrectFollowing(XMLQuestionsListViewModel p) { return IsIncorrectAfter(p); }

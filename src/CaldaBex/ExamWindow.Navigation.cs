@@ -13,6 +13,7 @@ using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
 using X.PagedList;
+using static CaldaBex.MyEnums;
 
 namespace CaldaBex
 {
@@ -45,7 +46,7 @@ namespace CaldaBex
 						}
 						// The id is always found: KeepRowInFilter disables the row of a question
 						// that leaves the filter, so no such row can be selected.
-						var current_index = incompleteQuestionsIDList.FindIndex(item => item == (int) pageNumber);
+						var current_index = incompleteQuestionsIDList.FindIndex(item => item == pageNumber);
 						pageNumber = current_index + 1;
 						return (from x in GlobalVar.Questions_List where !x.question_answered select x).ToPagedList<XMLQuestionsListViewModel>(pageNumber, pageSize);
 					}
@@ -78,7 +79,7 @@ namespace CaldaBex
 					}
 					// pageNumber is a question_id here, so marked ids 2, 5 and 9 with pageNumber 9
 					// give page 3.
-					var current_index = markedQuestionsIDList.FindIndex(item => item == (int) pageNumber);
+					var current_index = markedQuestionsIDList.FindIndex(item => item == pageNumber);
 					pageNumber = current_index + 1;
           
 					return (from x in GlobalVar.Questions_List where x.question_marked == true select x).ToPagedList<XMLQuestionsListViewModel>(pageNumber, pageSize);
@@ -109,7 +110,7 @@ namespace CaldaBex
 					{
 						reviewedQuestionsIDList.Add((int) i.question_id);
 					}
-					var current_index = reviewedQuestionsIDList.FindIndex(item => item == (int) pageNumber);
+					var current_index = reviewedQuestionsIDList.FindIndex(item => item == pageNumber);
 					pageNumber = current_index + 1;
           
 					return (from x in GlobalVar.Questions_List where x.question_noted == true select x).ToPagedList<XMLQuestionsListViewModel>(pageNumber, pageSize);
@@ -141,7 +142,7 @@ namespace CaldaBex
 					{
 						incorrectQuestionsIDList.Add((int) i.question_id);
 					}
-					var current_index = incorrectQuestionsIDList.FindIndex(item => item == (int) pageNumber);
+					var current_index = incorrectQuestionsIDList.FindIndex(item => item == pageNumber);
 					pageNumber = current_index + 1;
           
 					return (from x in GlobalVar.Questions_List where !x.question_user_answer_correct select x).ToPagedList<XMLQuestionsListViewModel>(pageNumber, pageSize);
@@ -173,7 +174,7 @@ namespace CaldaBex
 					{
 						correctQuestionsIDList.Add((int) i.question_id);
 					}
-					var current_index = correctQuestionsIDList.FindIndex(item => item == (int) pageNumber);
+					var current_index = correctQuestionsIDList.FindIndex(item => item == pageNumber);
 					pageNumber = current_index + 1;
           
 					return (from x in GlobalVar.Questions_List where x.question_user_answer_correct select x).ToPagedList<XMLQuestionsListViewModel>(pageNumber, pageSize);
@@ -319,8 +320,8 @@ namespace CaldaBex
 		private void KeepRowInFilter(int selected_index)
 		{
 			XMLQuestionsListViewModel x = GlobalVar.Questions_List.Single(q => q.question_id == QuestionList[selected_index].question);
-			QuestionList[selected_index].IsEnabled = review_mode == 0 || (review_mode == 1 && !x.question_answered) || (review_mode == 2 && x.question_marked == true)
-				|| (review_mode == 3 && x.question_noted == true) || (review_mode == 4 && !x.question_user_answer_correct) || (review_mode == 5 && x.question_user_answer_correct);
+			QuestionList[selected_index].IsEnabled = review_mode == (long)ReviewMode.Full || (review_mode == (long)ReviewMode.Incomplete && !x.question_answered) || (review_mode == (long)ReviewMode.Marked && x.question_marked == true)
+				|| (review_mode == (long)ReviewMode.Reviewed && x.question_noted == true) || (review_mode == (long)ReviewMode.Incorrect && !x.question_user_answer_correct) || (review_mode == (long)ReviewMode.Correct && x.question_user_answer_correct);
 		}
 
 		private void PreviousQuestionClick(object sender, EventArgs e)
@@ -336,61 +337,61 @@ namespace CaldaBex
 		{
 			if (PagedQuestions.HasPreviousPage)
 			{
-				int sel_index = Convert.ToInt32(questionsfastObjectListView1.SelectedIndex);
+				int sel_index = questionsfastObjectListView1.SelectedIndex;
 
 				if (sel_index != -1)
 				{
 					// The selected row's question number is the starting point for the search.
 					object it = questionsfastObjectListView1.Items[sel_index];
 					int q = (it as Questions).question;
-					int qid = Convert.ToInt32(q);
+					int qid = q;
 					// Mode 0 steps through every question, so the previous one is simply the
 					// number before.
-					if (review_mode == 0)
+					if (review_mode == (long)ReviewMode.Full)
 					{
-						VLMGyIOner = qid - 1;
+						targetQuestionId = qid - 1;
 					}
-					else if (review_mode == 1)
+					else if (review_mode == (long)ReviewMode.Incomplete)
 					{
 						// Takes the nearest lower question_id not yet answered; for
 						// unanswered ids 2, 6 and 9 with current question 9, this picks 6.
-						var result_2 = GlobalVar.Questions_List.Where(x => !x.question_answered && x.question_id < qid).OrderByDescending(x => x.question_id).Take(1).SingleOrDefault();
+						var previousMatch = GlobalVar.Questions_List.Where(x => !x.question_answered && x.question_id < qid).OrderByDescending(x => x.question_id).Take(1).SingleOrDefault();
 
-						VLMGyIOner = result_2.question_id.Value;
+						targetQuestionId = previousMatch.question_id.Value;
 					}
-					else if (review_mode == 2)
+					else if (review_mode == (long)ReviewMode.Marked)
 					{
 						// Same search among marked questions.
-						var result_2 = GlobalVar.Questions_List.Where(x => x.question_marked == true && x.question_id < qid).OrderByDescending(x => x.question_id).Take(1).SingleOrDefault();
+						var previousMatch = GlobalVar.Questions_List.Where(x => x.question_marked == true && x.question_id < qid).OrderByDescending(x => x.question_id).Take(1).SingleOrDefault();
 
-						VLMGyIOner = result_2.question_id.Value;
+						targetQuestionId = previousMatch.question_id.Value;
 					}
-					else if (review_mode == 3)
+					else if (review_mode == (long)ReviewMode.Reviewed)
 					{
 						// Same search among noted questions.
-						var result_2 = GlobalVar.Questions_List.Where(x => x.question_noted == true && x.question_id < qid).OrderByDescending(x => x.question_id).Take(1).SingleOrDefault();
+						var previousMatch = GlobalVar.Questions_List.Where(x => x.question_noted == true && x.question_id < qid).OrderByDescending(x => x.question_id).Take(1).SingleOrDefault();
 
-						VLMGyIOner = result_2.question_id.Value;
+						targetQuestionId = previousMatch.question_id.Value;
 					}
-					else if (review_mode == 4)
+					else if (review_mode == (long)ReviewMode.Incorrect)
 					{
 						// Same search among questions answered incorrectly.
-						var result_2 = GlobalVar.Questions_List.Where(x => !x.question_user_answer_correct && x.question_id < qid).OrderByDescending(x => x.question_id).Take(1).SingleOrDefault();
+						var previousMatch = GlobalVar.Questions_List.Where(x => !x.question_user_answer_correct && x.question_id < qid).OrderByDescending(x => x.question_id).Take(1).SingleOrDefault();
 
-						VLMGyIOner = result_2.question_id.Value;
+						targetQuestionId = previousMatch.question_id.Value;
 					}
-					else if (review_mode == 5)
+					else if (review_mode == (long)ReviewMode.Correct)
 					{
 						// Same search among questions answered correctly.
-						var result_2 = GlobalVar.Questions_List.Where(x => x.question_user_answer_correct && x.question_id < qid).OrderByDescending(x => x.question_id).Take(1).SingleOrDefault();
+						var previousMatch = GlobalVar.Questions_List.Where(x => x.question_user_answer_correct && x.question_id < qid).OrderByDescending(x => x.question_id).Take(1).SingleOrDefault();
 
-						VLMGyIOner = result_2.question_id.Value;
+						targetQuestionId = previousMatch.question_id.Value;
 					}
 					this.buttonPrev.Focus();
 
 					// The row index is the question number minus 1, so question 6 selects row 5;
 					// ScrollIntoView then brings that row on screen.
-					questionsfastObjectListView1.SelectedIndex = VLMGyIOner - 1;
+					questionsfastObjectListView1.SelectedIndex = targetQuestionId - 1;
 					questionsfastObjectListView1.ScrollIntoView(questionsfastObjectListView1.SelectedItem);
       
 					// Leaving a question resets the answer toggle's label back to Show Answer.

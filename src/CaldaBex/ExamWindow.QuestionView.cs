@@ -14,6 +14,7 @@ using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
 using X.PagedList;
+using static CaldaBex.MyEnums;
 
 namespace CaldaBex
 {
@@ -31,7 +32,7 @@ namespace CaldaBex
         {
             // SelectedIndex is -1 when no row is selected; the else branch further down handles
             // that case.
-            int SelectedQuestionIndex = Convert.ToInt32(questionsfastObjectListView1.SelectedIndex);
+            int SelectedQuestionIndex = questionsfastObjectListView1.SelectedIndex;
             if (SelectedQuestionIndex != -1)
             {
 
@@ -41,7 +42,7 @@ namespace CaldaBex
 
                 // The row's question value becomes QuestionId, which is then used as the page
                 // number to fetch.
-                QuestionId = (Convert.ToInt32(questioni.question));
+                QuestionId = (questioni.question);
                 // Switching questions always returns from the comment panel to the tab view, so
                 // the new question is not left behind the panel.
                 if (panel_comment.Visibility == Visibility.Visible)
@@ -55,7 +56,7 @@ namespace CaldaBex
                 // means no page is loaded yet, so page 1 is fetched; otherwise page QuestionId is
                 // fetched with one item per page, e.g. question 12 asks for page 12. A review_mode
                 // outside 0 to 5 keeps the previous page.
-                if (review_mode == 0)
+                if (review_mode == (long)ReviewMode.Full)
                 {
                     if (PagedQuestions == null)
                     {
@@ -67,7 +68,7 @@ namespace CaldaBex
                     }
 
                 }
-                else if (review_mode == 1)
+                else if (review_mode == (long)ReviewMode.Incomplete)
                 {
                     if (PagedQuestions == null)
                     {
@@ -79,7 +80,7 @@ namespace CaldaBex
                     }
 
                 }
-                else if (review_mode == 2)
+                else if (review_mode == (long)ReviewMode.Marked)
                 {
                     if (PagedQuestions == null)
                     {
@@ -90,7 +91,7 @@ namespace CaldaBex
                         PagedQuestions = getQuestionsListMarked(QuestionId, 1);
                     }
                 }
-                else if (review_mode == 3)
+                else if (review_mode == (long)ReviewMode.Reviewed)
                 {
                     if (PagedQuestions == null)
                     {
@@ -102,7 +103,7 @@ namespace CaldaBex
                     }
 
                 }
-                else if (review_mode == 4)
+                else if (review_mode == (long)ReviewMode.Incorrect)
                 {
                     if (PagedQuestions == null)
                     {
@@ -113,7 +114,7 @@ namespace CaldaBex
                         PagedQuestions = getQuestionsListIncorrect(QuestionId, 1);
                     }
                 }
-                else if (review_mode == 5)
+                else if (review_mode == (long)ReviewMode.Correct)
                 {
                     if (PagedQuestions == null)
                     {
@@ -172,12 +173,12 @@ namespace CaldaBex
                         CaseStudyTabControl.Visibility = Visibility.Visible;
                         // The overview is wrapped in a full HTML page with the shared style and
                         // script tags and an 11pt body, the same wrapper the question page uses.
-                        var K_Head = "<!DOCTYPE html><html><head><meta charset=\"utf-8\">" + HtmlBuilder.GetStyleTag() + HtmlBuilder.GetScriptTag() + "</head><body style=\"font-size:11pt; \">";
+                        var K_Head = "<!DOCTYPE html><html><head><meta charset=\"utf-8\">" + PageAssets.GetStyleTag() + PageAssets.GetScriptTag() + "</head><body style=\"font-size:11pt; \">";
                         var K_Foot = @"</body></html>";
 
                         string page_to_show_ = K_Head + section_.section_overview + K_Foot;
                         // A failed load is caught so the question page below still renders; the
-                        // message is kept only in a local.
+                        // message is discarded.
                         try
                         {
                             if (CaseStudyBrowser != null)
@@ -185,9 +186,8 @@ namespace CaldaBex
                                 CaseStudyBrowser.MainFrame?.LoadHtml(page_to_show_);
                             }
                         }
-                        catch (Exception k)
+                        catch (Exception)
                         {
-                            var ms = k.Message;
                         }
 
                     }
@@ -207,11 +207,11 @@ namespace CaldaBex
 
 
                 // The question page holds the question text, the answer block and the explanation
-                // block in that order. SessionClock builds each block from the same question
+                // block in that order. PageRenderer builds each block from the same question
                 // fields, the selected row index and GlobalVar.session_detail.
-                var K_Head_ = "<!DOCTYPE html><html><head><meta charset=\"utf-8\">" + HtmlBuilder.GetStyleTag() + HtmlBuilder.GetScriptTag() + "</head><body style=\"font-size:11pt; \">";
+                var K_Head_ = "<!DOCTYPE html><html><head><meta charset=\"utf-8\">" + PageAssets.GetStyleTag() + PageAssets.GetScriptTag() + "</head><body style=\"font-size:11pt; \">";
                 var K_Foot_ = @"</body></html>";
-                var B_page_to_show = K_Head_ + SessionClock.BuildQuestionHtml(XMLQuestions.question_html, XMLQuestions.question_type, XMLQuestions.question_unique_id, XMLQuestions.question_map, SelectedQuestionIndex, GlobalVar.session_detail) + SessionClock.BuildAnswerHtml(XMLQuestions.question_type, XMLQuestions.question_unique_id, allAnswerS, XMLQuestions.question_map, XMLQuestions.question_map_user, GlobalVar.session_detail) + SessionClock.BuildExplanationHtml(XMLQuestions.question_explaination, XMLQuestions.question_type, XMLQuestions.question_unique_id, allAnswerS, GlobalVar.session_detail) + K_Foot_;
+                var B_page_to_show = K_Head_ + PageRenderer.BuildQuestionHtml(XMLQuestions.question_html, XMLQuestions.question_type, XMLQuestions.question_unique_id, XMLQuestions.question_map, SelectedQuestionIndex, GlobalVar.session_detail) + PageRenderer.BuildAnswerHtml(XMLQuestions.question_type, XMLQuestions.question_unique_id, allAnswerS, XMLQuestions.question_map, XMLQuestions.question_map_user, GlobalVar.session_detail) + PageRenderer.BuildExplanationHtml(XMLQuestions.question_explaination, XMLQuestions.question_type, XMLQuestions.question_unique_id, allAnswerS, GlobalVar.session_detail) + K_Foot_;
                 try
                 {
                     if (QuestionBrowser != null)
@@ -219,9 +219,8 @@ namespace CaldaBex
                         QuestionBrowser.MainFrame?.LoadHtml(B_page_to_show);
                     }
                 }
-                catch (Exception b)
+                catch (Exception)
                 {
-                    var message = b.Message;
                 }
 
                 // The counter divides question_id by the size of the whole question list, not the
@@ -253,47 +252,47 @@ namespace CaldaBex
                 // filter allows.
                 if (questionsfastObjectListView1.Items.Count > 0)
                 {
-                    if (review_mode == 0)
+                    if (review_mode == (long)ReviewMode.Full)
                     {
                         // In mode 0 the first row is taken directly.
                         questionsfastObjectListView1.SelectedIndex = 0;
                         questionsfastObjectListView1.ScrollIntoView(questionsfastObjectListView1.SelectedItem);
                     }
-                    else if (review_mode == 1)
+                    else if (review_mode == (long)ReviewMode.Incomplete)
                     {
                         // The filtered modes look up the lowest question_id that matches the
                         // filter and select row question_id - 1, e.g. question_id 7 selects index
                         // 6. Mode 1 takes the unanswered, mode 4 the incorrectly answered.
-                        var vvw = GlobalVar.Questions_List.Where(q => !q.question_answered).OrderBy(q => q.question_id).Take(1).SingleOrDefault();
-                        QuestionId = vvw.question_id.Value;
+                        var firstMatch = GlobalVar.Questions_List.Where(q => !q.question_answered).OrderBy(q => q.question_id).Take(1).SingleOrDefault();
+                        QuestionId = firstMatch.question_id.Value;
                         questionsfastObjectListView1.SelectedIndex = (QuestionId - 1);
                         questionsfastObjectListView1.ScrollIntoView(questionsfastObjectListView1.SelectedItem);
                     }
-                    else if (review_mode == 2)
+                    else if (review_mode == (long)ReviewMode.Marked)
                     {
-                        var vvw = GlobalVar.Questions_List.Where(q => q.question_marked == true).OrderBy(q => q.question_id).Take(1).SingleOrDefault();
-                        QuestionId = vvw.question_id.Value;
+                        var firstMatch = GlobalVar.Questions_List.Where(q => q.question_marked == true).OrderBy(q => q.question_id).Take(1).SingleOrDefault();
+                        QuestionId = firstMatch.question_id.Value;
                         questionsfastObjectListView1.SelectedIndex = (QuestionId - 1);
                         questionsfastObjectListView1.ScrollIntoView(questionsfastObjectListView1.SelectedItem);
                     }
-                    else if (review_mode == 3)
+                    else if (review_mode == (long)ReviewMode.Reviewed)
                     {
-                        var vvw = GlobalVar.Questions_List.Where(q => q.question_noted == true).OrderBy(q => q.question_id).Take(1).SingleOrDefault();
-                        QuestionId = vvw.question_id.Value;
+                        var firstMatch = GlobalVar.Questions_List.Where(q => q.question_noted == true).OrderBy(q => q.question_id).Take(1).SingleOrDefault();
+                        QuestionId = firstMatch.question_id.Value;
                         questionsfastObjectListView1.SelectedIndex = (QuestionId - 1);
                         questionsfastObjectListView1.ScrollIntoView(questionsfastObjectListView1.SelectedItem);
                     }
-                    else if (review_mode == 4)
+                    else if (review_mode == (long)ReviewMode.Incorrect)
                     {
-                        var vvw = GlobalVar.Questions_List.Where(q => !q.question_user_answer_correct).OrderBy(q => q.question_id).Take(1).SingleOrDefault();
-                        QuestionId = vvw.question_id.Value;
+                        var firstMatch = GlobalVar.Questions_List.Where(q => !q.question_user_answer_correct).OrderBy(q => q.question_id).Take(1).SingleOrDefault();
+                        QuestionId = firstMatch.question_id.Value;
                         questionsfastObjectListView1.SelectedIndex = (QuestionId - 1);
                         questionsfastObjectListView1.ScrollIntoView(questionsfastObjectListView1.SelectedItem);
                     }
-                    else if (review_mode == 5)
+                    else if (review_mode == (long)ReviewMode.Correct)
                     {
-                        var vvw = GlobalVar.Questions_List.Where(q => q.question_user_answer_correct).OrderBy(q => q.question_id).Take(1).SingleOrDefault();
-                        QuestionId = vvw.question_id.Value;
+                        var firstMatch = GlobalVar.Questions_List.Where(q => q.question_user_answer_correct).OrderBy(q => q.question_id).Take(1).SingleOrDefault();
+                        QuestionId = firstMatch.question_id.Value;
                         questionsfastObjectListView1.SelectedIndex = (QuestionId - 1);
                         questionsfastObjectListView1.ScrollIntoView(questionsfastObjectListView1.SelectedItem);
                     }
@@ -317,7 +316,7 @@ namespace CaldaBex
         private void OnShowAllClicked(object sender, EventArgs e)
         {
 
-            review_mode = 0;
+            review_mode = (long)ReviewMode.Full;
             PagedQuestions = null;
             PagedQuestions = getQuestionsList(1, 1);
             buttonPrev.IsEnabled = PagedQuestions.HasPreviousPage;
@@ -346,25 +345,25 @@ namespace CaldaBex
 
             if (GlobalVar.Questions_List.Count(s => !s.question_answered) > 0)
             {
-                review_mode = 1;
+                review_mode = (long)ReviewMode.Incomplete;
                 PagedQuestions = null;
                 PagedQuestions = getQuestionsListIncomplete(1, 1);
                 buttonPrev.IsEnabled = PagedQuestions.HasPreviousPage;
                 buttonNext.IsEnabled = PagedQuestions.HasNextPage;
 
-                // gg is the full question list in question_id order; it is used both for enabling
+                // questionsById is the full question list in question_id order; it is used both for enabling
                 // rows and for finding the first incomplete question.
-                var gg = GlobalVar.Questions_List.OrderBy(q => q.question_id).ToList();
+                var questionsById = GlobalVar.Questions_List.OrderBy(q => q.question_id).ToList();
 
 
-                if (gg.Count > 0)
+                if (questionsById.Count > 0)
                 {
                     foreach (var qs in questionsfastObjectListView1.Items)
                     {
                         Questions q = qs as Questions;
-                        // A row stays enabled when its question is in gg and incomplete and is
+                        // A row stays enabled when its question is in questionsById and incomplete and is
                         // disabled otherwise.
-                        var cnt = gg.Count(w => w.question_id == q.question && !w.question_answered);
+                        var cnt = questionsById.Count(w => w.question_id == q.question && !w.question_answered);
                         if (cnt == 0)
                         {
                             q.IsEnabled = false;
@@ -378,7 +377,7 @@ namespace CaldaBex
 
                 // The lowest-numbered incomplete question is selected by position, e.g.
                 // question_id 3 becomes index 2.
-                QuestionId = gg.FirstOrDefault(s => !s.question_answered).question_id.Value;
+                QuestionId = questionsById.FirstOrDefault(s => !s.question_answered).question_id.Value;
                 questionsfastObjectListView1.SelectedIndex = (QuestionId - 1);
                 questionsfastObjectListView1.ScrollIntoView(questionsfastObjectListView1.SelectedItem);
                 questionsfastObjectListView1.Items.Refresh();
@@ -392,21 +391,21 @@ namespace CaldaBex
         {
             if (GlobalVar.Questions_List.Count(s => s.question_marked == true) > 0)
             {
-                review_mode = 2;
+                review_mode = (long)ReviewMode.Marked;
                 PagedQuestions = null;
                 PagedQuestions = getQuestionsListMarked(1, 1);
                 buttonPrev.IsEnabled = PagedQuestions.HasPreviousPage;
                 buttonNext.IsEnabled = PagedQuestions.HasNextPage;
 
-                var gg = GlobalVar.Questions_List.OrderBy(q => q.question_id).ToList();
+                var questionsById = GlobalVar.Questions_List.OrderBy(q => q.question_id).ToList();
 
 
-                if (gg.Count > 0)
+                if (questionsById.Count > 0)
                 {
                     foreach (var qs in questionsfastObjectListView1.Items)
                     {
                         Questions q = qs as Questions;
-                        var cnt = gg.Count(w => w.question_id == q.question && w.question_marked == true);
+                        var cnt = questionsById.Count(w => w.question_id == q.question && w.question_marked == true);
                         if (cnt == 0)
                         {
                             q.IsEnabled = false;
@@ -420,7 +419,7 @@ namespace CaldaBex
 
                 // For example, if questions 4 and 9 are marked, QuestionId is 4 and index 3 is
                 // selected.
-                QuestionId = gg.FirstOrDefault(q => q.question_marked == true).question_id.Value;
+                QuestionId = questionsById.FirstOrDefault(q => q.question_marked == true).question_id.Value;
                 questionsfastObjectListView1.SelectedIndex = (QuestionId - 1);
                 questionsfastObjectListView1.ScrollIntoView(questionsfastObjectListView1.SelectedItem);
 
@@ -435,21 +434,21 @@ namespace CaldaBex
         {
             if (GlobalVar.Questions_List.Count(s => s.question_noted == true) > 0)
             {
-                review_mode = 3;
+                review_mode = (long)ReviewMode.Reviewed;
                 PagedQuestions = null;
                 PagedQuestions = getQuestionsListReviewed(1, 1);
                 buttonPrev.IsEnabled = PagedQuestions.HasPreviousPage;
                 buttonNext.IsEnabled = PagedQuestions.HasNextPage;
 
-                var gg = GlobalVar.Questions_List.OrderBy(q => q.question_id).ToList();
+                var questionsById = GlobalVar.Questions_List.OrderBy(q => q.question_id).ToList();
 
 
-                if (gg.Count > 0)
+                if (questionsById.Count > 0)
                 {
                     foreach (var qs in questionsfastObjectListView1.Items)
                     {
                         Questions q = qs as Questions;
-                        var cnt = gg.Count(w => w.question_id == q.question && w.question_noted == true);
+                        var cnt = questionsById.Count(w => w.question_id == q.question && w.question_noted == true);
                         if (cnt == 0)
                         {
                             q.IsEnabled = false;
@@ -461,7 +460,7 @@ namespace CaldaBex
                     }
                 }
 
-                QuestionId = gg.FirstOrDefault(s => s.question_noted == true).question_id.Value;
+                QuestionId = questionsById.FirstOrDefault(s => s.question_noted == true).question_id.Value;
                 questionsfastObjectListView1.SelectedIndex = (QuestionId - 1);
                 questionsfastObjectListView1.ScrollIntoView(questionsfastObjectListView1.SelectedItem);
 

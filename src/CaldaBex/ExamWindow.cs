@@ -21,6 +21,7 @@ using DotNetBrowser.Zoom;
 using ExamImport;
 using ImageResources;
 using QuestionRendering;
+using static CaldaBex.MyEnums;
 
 namespace CaldaBex
 {
@@ -31,7 +32,7 @@ namespace CaldaBex
         private static string ProductFolderName = GlobalVar.MainFolder;
 
         MainModel ExamModel = new MainModel();
-        EmbeddedImageProvider HtmlBuilder = new EmbeddedImageProvider();
+        EmbeddedImageProvider PageAssets = new EmbeddedImageProvider();
 
         long SessionExamId;
         ExamXmlParser ExamParser = new ExamXmlParser();
@@ -48,7 +49,7 @@ namespace CaldaBex
         public DispatcherTimer timer_session = new DispatcherTimer();
         public bool exam_began = false;
 
-        QuestionHtmlRenderer SessionClock = new QuestionHtmlRenderer();
+        QuestionHtmlRenderer PageRenderer = new QuestionHtmlRenderer();
         System.Drawing.Color PanelColor;
         System.Drawing.Color NoteColor;
         internal DatalayerClass DataLayer = new DatalayerClass();
@@ -56,9 +57,9 @@ namespace CaldaBex
         public int default_font_size = 11;
 
         private int current_question_index = 1;
-        private int PageIndex;
+        private int QuestionCount;
         private static IPagedList<XMLQuestionsListViewModel> PagedQuestions;
-        private int VLMGyIOner;
+        private int targetQuestionId;
         private int QuestionId;
         private int selectedQuestionId;
 
@@ -210,7 +211,7 @@ namespace CaldaBex
             loading_panel.Visibility = Visibility.Visible;
             Begin_stackpanel.Visibility = Visibility.Hidden;
 
-            if (GlobalVar.start_detail.from_window_global == 0)
+            if (GlobalVar.start_detail.from_window_global == (long)Scratch.Yes)
             {
                 result = await Task.Run(() => LoadXmlAsync()); //use the defined background task loader
             }
@@ -222,14 +223,14 @@ namespace CaldaBex
             if (result == true) //if loaded correctly - display layout
             {
                 string html = "<!DOCTYPE html><html><head><meta charset=\"utf-8\">" +
-                       HtmlBuilder.GetStyleTag() +
-                       HtmlBuilder.GetScriptTag() +
+                       PageAssets.GetStyleTag() +
+                       PageAssets.GetScriptTag() +
                        "</head><body style=\"font-family:Arial;font-size:11pt; padding:0 15px 0 15px\">";
                 
                 string endhtml = "</body></html>";
                 string bodyStart = "";
 
-                bodyStart += "<center><p></p><img src='" + HtmlBuilder.GetPngDataUri() + "' /><p><b>" +
+                bodyStart += "<center><p></p><img src='" + PageAssets.GetPngDataUri() + "' /><p><b>" +
                              System.Net.WebUtility.HtmlEncode(GlobalVar.exam_detail.exam_vendor + " " + GlobalVar.exam_detail.exam_code) + 
                              "</b></p><p><b>" + System.Net.WebUtility.HtmlEncode(GlobalVar.exam_detail.exam_desc) +
                              "</b></p><p><b>Version " + System.Net.WebUtility.HtmlEncode(Convert.ToString(GlobalVar.exam_file_detail.file_version)) + "</b></p></center>";
@@ -289,28 +290,27 @@ namespace CaldaBex
                         Begin_stackpanel.Visibility = Visibility.Visible;
                     }
                 }
-                catch (Exception ex)
+                catch (Exception)
                 {
-                    string err = ex.Message;
                     //show begin button
                     Begin_stackpanel.Visibility = Visibility.Visible;
                 }
 
                 //set some display (title, buttons and others)
-                string certType = null;
+                string modeText = null;
                 string exam_type = null;
 
                 if (GlobalVar.session_detail.session_type == 1)
                 {
-                    certType = "Training Mode";
+                    modeText = "Training Mode";
                 }
                 else if (GlobalVar.session_detail.session_type == 2)
                 {
-                    certType = "Test Mode";
+                    modeText = "Test Mode";
                 }
                 else if (GlobalVar.session_detail.session_type == 3)
                 {
-                    certType = "Rapid Mode";
+                    modeText = "Rapid Mode";
                 }
 
                 if(GlobalVar.exam_file_detail.file_type == 2)
@@ -318,7 +318,7 @@ namespace CaldaBex
                     exam_type = " - Demo";
                 }
                 
-                this.Title = GlobalVar.exam_detail.exam_vendor + " " + GlobalVar.exam_detail.exam_code + " (" + GlobalVar.exam_detail.exam_desc + ") - " + certType + " - " + GlobalVar.Questions_List.Count().ToString() + " Questions" + exam_type;
+                this.Title = GlobalVar.exam_detail.exam_vendor + " " + GlobalVar.exam_detail.exam_code + " (" + GlobalVar.exam_detail.exam_desc + ") - " + modeText + " - " + GlobalVar.Questions_List.Count().ToString() + " Questions" + exam_type;
             }
             else
             {
@@ -333,7 +333,7 @@ namespace CaldaBex
         #region Load XML file - (async task load xml using Task.Run)
         public async Task<bool> LoadXmlAsync()
         {
-            bool copyresult = false;
+            bool loaded = false;
             string filepath = null;
             string contents = null;
 
@@ -342,7 +342,7 @@ namespace CaldaBex
 
             //check if file exists
             if (File.Exists(filepath)){
-                contents = await Task.Run(() => load_xml_using_linq_raw_contents(filepath)); //use the defined background task loader
+                contents = await Task.Run(() => decrypt_exam_file(filepath)); //use the defined background task loader
 
                 //load from raw
                 if (contents.StartsWith("Error:") == false)
@@ -355,28 +355,28 @@ namespace CaldaBex
                         GlobalVar.Questions_List = result.Item1;
                         GlobalVar.Topics_List = result.Item2;
                         GlobalVar.exam_detail = result.Item3;
-                        copyresult = true;
+                        loaded = true;
                     }
                     else
                     {
-                        copyresult = false;
+                        loaded = false;
                     }
                 }
                 else
                 {
-                    copyresult = false;
+                    loaded = false;
                 }
             }
             else
             {
-                copyresult = false;
+                loaded = false;
             }
 
-            return copyresult;
+            return loaded;
         }
 
         //decrypted XML of the exam file, or a text starting "Error:"
-        private Task<string> load_xml_using_linq_raw_contents(string path)
+        private Task<string> decrypt_exam_file(string path)
         {
             return new XmlDecryptionContext { Owner = this, EncryptedFilePath = path }.DecryptXmlFile();
         }

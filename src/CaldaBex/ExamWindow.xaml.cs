@@ -167,18 +167,18 @@ namespace CaldaBex
                 }
 
                 // session_timer_min holds whole minutes and is converted to seconds below.
-                long totalSeconds = (long)GlobalVar.session_detail.session_timer_min;
+                long timerMinutes = (long)GlobalVar.session_detail.session_timer_min;
                 // A session started from scratch gets the full allowance; otherwise the stored
                 // session_timer_elapsed_min value is subtracted directly from the seconds total.
                 // Example: 90 minutes fresh gives 5400 seconds; with a stored value of 600 it
                 // gives 4800.
                 if (GlobalVar.start_detail.from_window_global == (long)Scratch.Yes)
                 {
-                    total_session_seconds = totalSeconds * 60;
+                    total_session_seconds = timerMinutes * 60;
                 }
                 else
                 {
-                    total_session_seconds = (totalSeconds * 60) - (long)GlobalVar.session_detail.session_timer_elapsed_min;
+                    total_session_seconds = (timerMinutes * 60) - (long)GlobalVar.session_detail.session_timer_elapsed_min;
                 }
                 // ten_prec_time is ten percent of the allowance, rounded to whole seconds.
                 // Example: 5400 seconds gives 540; 125 seconds gives 12.5, which Math.Round's
@@ -203,8 +203,8 @@ namespace CaldaBex
                 
             }
             
-            // PageIndex is given the total question count, not a position.
-            PageIndex = GlobalVar.Questions_List.Count;
+            // QuestionCount is given the total question count, not a position.
+            QuestionCount = GlobalVar.Questions_List.Count;
 
 
          
@@ -259,9 +259,7 @@ namespace CaldaBex
                         {
                             if (Convert.ToBoolean(item["answer_by_user"].ToString()))
                             {
-                                string myChar = null;
-                                myChar = DataLayer.getAlphabet(alpha_index);
-                                answer_string += myChar;
+                                answer_string += DataLayer.getAlphabet(alpha_index);
                             }
                             alpha_index++;
                         }
@@ -310,11 +308,11 @@ namespace CaldaBex
 
             // A zero count disables the menu item and drops the number from its header. Example: 3
             // marked questions give "Review Marked ✔ (3)".
-            var c1 = GlobalVar.Questions_List.Count(thing => thing.question_marked == true);
-            if (c1 > 0)
+            var markedCount = GlobalVar.Questions_List.Count(thing => thing.question_marked == true);
+            if (markedCount > 0)
             {
                 reviewMarkedToolStripMenuItem.IsEnabled = true;
-                reviewMarkedToolStripMenuItem.Header = "Review Marked ✔ (" + c1.ToString() + ")";
+                reviewMarkedToolStripMenuItem.Header = "Review Marked ✔ (" + markedCount.ToString() + ")";
             }
             else
             {
@@ -323,11 +321,11 @@ namespace CaldaBex
             }
 
             // Counts the same noted flag that the Reviewed filter below uses to pick rows.
-            var c = GlobalVar.Questions_List.Count(thing => thing.question_noted == true);
-            if (c > 0)
+            var notedCount = GlobalVar.Questions_List.Count(thing => thing.question_noted == true);
+            if (notedCount > 0)
             {
                 reviewCommentedToolStripMenuItem.IsEnabled = true;
-                reviewCommentedToolStripMenuItem.Header = "Review Noted ✐ (" + c.ToString() + ")";
+                reviewCommentedToolStripMenuItem.Header = "Review Noted ✐ (" + notedCount.ToString() + ")";
             }
             else
             {
@@ -358,8 +356,7 @@ namespace CaldaBex
                 // lowest id is selected, with id 1 mapping to row 0.
                 if (GlobalVar.start_detail.from_window_global == (long)Scratch.Revise)
                 {
-                    var qNumber1 = (int)GlobalVar.session_detail.session_index;
-                    questionsfastObjectListView1.SelectedIndex = qNumber1;
+                    questionsfastObjectListView1.SelectedIndex = (int)GlobalVar.session_detail.session_index;
                     questionsfastObjectListView1.ScrollIntoView(questionsfastObjectListView1.SelectedItem);
                     // Refresh redraws the rows so the selection and the enabled flags changed
                     // above are shown.
@@ -386,8 +383,8 @@ namespace CaldaBex
                     buttonPrev.IsEnabled = PagedQuestions.HasPreviousPage;
                     buttonNext.IsEnabled = PagedQuestions.HasNextPage;
                     // Sorted by id so that FirstOrDefault below finds the lowest matching id.
-                    List<XMLQuestionsListViewModel> questions_list_item = GlobalVar.Questions_List.OrderBy(item => item.question_id).ToList();
-                    if (questions_list_item.Count > 0)
+                    List<XMLQuestionsListViewModel> questions_by_id = GlobalVar.Questions_List.OrderBy(item => item.question_id).ToList();
+                    if (questions_by_id.Count > 0)
                     {
                         // A row stays enabled only when the question with its id matches the
                         // filter. Example: if only ids 2 and 5 are incomplete, those two rows stay
@@ -395,7 +392,7 @@ namespace CaldaBex
                         foreach (Questions q_item in questionsfastObjectListView1.Items)
                         {
                             var q_id = q_item.question;
-                            if (questions_list_item.Count(thing => !thing.question_answered && thing.question_id == q_id) == 0)
+                            if (questions_by_id.Count(thing => !thing.question_answered && thing.question_id == q_id) == 0)
                             {
                                 q_item.IsEnabled = false;
                             }
@@ -406,7 +403,7 @@ namespace CaldaBex
                         }
                     }
                     // Selects the row for the first matching id, again treating id n as row n-1.
-                    selectedQuestionId = (int)questions_list_item.FirstOrDefault(obj => !obj.question_answered).question_id;
+                    selectedQuestionId = (int)questions_by_id.FirstOrDefault(obj => !obj.question_answered).question_id;
                     questionsfastObjectListView1.SelectedIndex = selectedQuestionId - 1;
                     questionsfastObjectListView1.ScrollIntoView(questionsfastObjectListView1.SelectedItem);
                     questionsfastObjectListView1.Items.Refresh();
@@ -424,13 +421,13 @@ namespace CaldaBex
                     PagedQuestions = getQuestionsListMarked(pageNumber: 1, pageSize: 1);
                     buttonPrev.IsEnabled = PagedQuestions.HasPreviousPage;
                     buttonNext.IsEnabled = PagedQuestions.HasNextPage;
-                    List<XMLQuestionsListViewModel> questions_list_item = GlobalVar.Questions_List.OrderBy(item => item.question_id).ToList();
-                    if (questions_list_item.Count > 0)
+                    List<XMLQuestionsListViewModel> questions_by_id = GlobalVar.Questions_List.OrderBy(item => item.question_id).ToList();
+                    if (questions_by_id.Count > 0)
                     {
                         foreach (Questions q_item in questionsfastObjectListView1.Items)
                         {
                             var q_id = q_item.question;
-                            if (questions_list_item.Count(thing => thing.question_marked == true && thing.question_id == q_id) == 0)
+                            if (questions_by_id.Count(thing => thing.question_marked == true && thing.question_id == q_id) == 0)
                             {
                                 q_item.IsEnabled = false;
                             }
@@ -440,7 +437,7 @@ namespace CaldaBex
                             }
                         }
                     }
-                    selectedQuestionId = (int)questions_list_item.FirstOrDefault(obj => obj.question_marked == true).question_id;
+                    selectedQuestionId = (int)questions_by_id.FirstOrDefault(obj => obj.question_marked == true).question_id;
                     questionsfastObjectListView1.SelectedIndex = selectedQuestionId - 1;
                     questionsfastObjectListView1.ScrollIntoView(questionsfastObjectListView1.SelectedItem);
                     questionsfastObjectListView1.Items.Refresh();
@@ -458,13 +455,13 @@ namespace CaldaBex
                     PagedQuestions = getQuestionsListReviewed(pageNumber: 1, pageSize: 1);
                     buttonPrev.IsEnabled = PagedQuestions.HasPreviousPage;
                     buttonNext.IsEnabled = PagedQuestions.HasNextPage;
-                    List<XMLQuestionsListViewModel> questions_list_item = GlobalVar.Questions_List.OrderBy(item => item.question_id).ToList();
-                    if (questions_list_item.Count > 0)
+                    List<XMLQuestionsListViewModel> questions_by_id = GlobalVar.Questions_List.OrderBy(item => item.question_id).ToList();
+                    if (questions_by_id.Count > 0)
                     {
                         foreach (Questions q_item in questionsfastObjectListView1.Items)
                         {
                             var q_id = q_item.question;
-                            if (questions_list_item.Count(thing => thing.question_noted == true && thing.question_id == q_id) == 0)
+                            if (questions_by_id.Count(thing => thing.question_noted == true && thing.question_id == q_id) == 0)
                             {
                                 q_item.IsEnabled = false;
                             }
@@ -474,7 +471,7 @@ namespace CaldaBex
                             }
                         }
                     }
-                    selectedQuestionId = (int)questions_list_item.FirstOrDefault(obj => obj.question_noted == true).question_id;
+                    selectedQuestionId = (int)questions_by_id.FirstOrDefault(obj => obj.question_noted == true).question_id;
                     questionsfastObjectListView1.SelectedIndex = selectedQuestionId - 1;
                     questionsfastObjectListView1.ScrollIntoView(questionsfastObjectListView1.SelectedItem);
                     questionsfastObjectListView1.Items.Refresh();
@@ -492,13 +489,13 @@ namespace CaldaBex
                     PagedQuestions = getQuestionsListIncorrect(pageNumber: 1, pageSize: 1);
                     buttonPrev.IsEnabled = PagedQuestions.HasPreviousPage;
                     buttonNext.IsEnabled = PagedQuestions.HasNextPage;
-                    List<XMLQuestionsListViewModel> questions_list_item = GlobalVar.Questions_List.OrderBy(item => item.question_id).ToList();
-                    if (questions_list_item.Count > 0)
+                    List<XMLQuestionsListViewModel> questions_by_id = GlobalVar.Questions_List.OrderBy(item => item.question_id).ToList();
+                    if (questions_by_id.Count > 0)
                     {
                         foreach (Questions q_item in questionsfastObjectListView1.Items)
                         {
                             var q_id = q_item.question;
-                            if (questions_list_item.Count(thing => !thing.question_user_answer_correct && thing.question_id == q_id) == 0)
+                            if (questions_by_id.Count(thing => !thing.question_user_answer_correct && thing.question_id == q_id) == 0)
                             {
                                 q_item.IsEnabled = false;
                             }
@@ -508,7 +505,7 @@ namespace CaldaBex
                             }
                         }
                     }
-                    selectedQuestionId = (int)questions_list_item.FirstOrDefault(obj => !obj.question_user_answer_correct).question_id;
+                    selectedQuestionId = (int)questions_by_id.FirstOrDefault(obj => !obj.question_user_answer_correct).question_id;
                     questionsfastObjectListView1.SelectedIndex = selectedQuestionId - 1;
                     questionsfastObjectListView1.ScrollIntoView(questionsfastObjectListView1.SelectedItem);
                     questionsfastObjectListView1.Items.Refresh();
@@ -526,13 +523,13 @@ namespace CaldaBex
                     PagedQuestions = getQuestionsListCorrect(pageNumber: 1, pageSize: 1);
                     buttonPrev.IsEnabled = PagedQuestions.HasPreviousPage;
                     buttonNext.IsEnabled = PagedQuestions.HasNextPage;
-                    List<XMLQuestionsListViewModel> questions_list_item = GlobalVar.Questions_List.OrderBy(item => item.question_id).ToList();
-                    if (questions_list_item.Count > 0)
+                    List<XMLQuestionsListViewModel> questions_by_id = GlobalVar.Questions_List.OrderBy(item => item.question_id).ToList();
+                    if (questions_by_id.Count > 0)
                     {
                         foreach (Questions q_item in questionsfastObjectListView1.Items)
                         {
                             var q_id = q_item.question;
-                            if (questions_list_item.Count(thing => thing.question_user_answer_correct && thing.question_id == q_id) == 0)
+                            if (questions_by_id.Count(thing => thing.question_user_answer_correct && thing.question_id == q_id) == 0)
                             {
                                 q_item.IsEnabled = false;
                             }
@@ -542,7 +539,7 @@ namespace CaldaBex
                             }
                         }
                     }
-                    selectedQuestionId = (int)questions_list_item.FirstOrDefault(obj => obj.question_user_answer_correct).question_id;
+                    selectedQuestionId = (int)questions_by_id.FirstOrDefault(obj => obj.question_user_answer_correct).question_id;
                     questionsfastObjectListView1.SelectedIndex = selectedQuestionId - 1;
                     questionsfastObjectListView1.ScrollIntoView(questionsfastObjectListView1.SelectedItem);
                     questionsfastObjectListView1.Items.Refresh();
@@ -575,9 +572,9 @@ namespace CaldaBex
                 Mark_q_obl_val(questionsfastObjectListView1.SelectedIndex, question.question_marked == true);
                 mmarkQuestionBtnText.Text = question.question_marked == true ? "Marked" : "Mark";
                 mmarkQuestionBtnIcon.Icon = question.question_marked == true ? FontAwesome5.EFontAwesomeIcon.Solid_Star : FontAwesome5.EFontAwesomeIcon.Regular_StarHalf;
-                var c1 = GlobalVar.Questions_List.Count(thing => thing.question_marked == true);
-                reviewMarkedToolStripMenuItem.IsEnabled = c1 > 0;
-                reviewMarkedToolStripMenuItem.Header = c1 > 0 ? "Review Marked ✔ (" + c1.ToString() + ")" : "Review Marked ✔";
+                var markedCount = GlobalVar.Questions_List.Count(thing => thing.question_marked == true);
+                reviewMarkedToolStripMenuItem.IsEnabled = markedCount > 0;
+                reviewMarkedToolStripMenuItem.Header = markedCount > 0 ? "Review Marked ✔ (" + markedCount.ToString() + ")" : "Review Marked ✔";
             }
         }
 
@@ -615,9 +612,9 @@ namespace CaldaBex
                 {
                     question.question_noted = noted;
                     Note_q_obl_val(questionsfastObjectListView1.SelectedIndex, noted);
-                    var c = GlobalVar.Questions_List.Count(thing => thing.question_noted == true);
-                    reviewCommentedToolStripMenuItem.IsEnabled = c > 0;
-                    reviewCommentedToolStripMenuItem.Header = c > 0 ? "Review Noted ✐ (" + c.ToString() + ")" : "Review Noted ✐";
+                    var notedCount = GlobalVar.Questions_List.Count(thing => thing.question_noted == true);
+                    reviewCommentedToolStripMenuItem.IsEnabled = notedCount > 0;
+                    reviewCommentedToolStripMenuItem.Header = notedCount > 0 ? "Review Noted ✐ (" + notedCount.ToString() + ")" : "Review Noted ✐";
                 }
             }
         }
@@ -704,9 +701,8 @@ namespace CaldaBex
                     CaseStudyBrowser.Dispose();
                 }
             }
-            catch (Exception ex)
+            catch (Exception)
             {
-                var temmp = ex.Message;
             }
             _ExamForm = null;
 
