@@ -77,7 +77,7 @@ namespace CaldaBex
             _ExamForm = this;
 
             //maximize application
-            if(GlobalVar.GlobalBoolean == true) WindowState = WindowState.Maximized;
+            if(GlobalVar.WindowMaximized == true) WindowState = WindowState.Maximized;
             else WindowState = WindowState.Normal;
 
             QuestionBrowser = MainWindow.engine.CreateBrowser();
@@ -145,9 +145,9 @@ namespace CaldaBex
         private void OnWindowStateChanged(object sender, RoutedEventArgs e)
         {
             if (WindowState == WindowState.Normal)
-                GlobalVar.GlobalBoolean = false;
+                GlobalVar.WindowMaximized = false;
             else
-                GlobalVar.GlobalBoolean = true;
+                GlobalVar.WindowMaximized = true;
         }
         #endregion
 

@@ -121,9 +121,9 @@ namespace CaldaBex
         {
             _ExamForm = this;
 
-            // GlobalVar.GlobalBoolean carries the maximized state from window to window;
+            // GlobalVar.WindowMaximized carries the maximized state from window to window;
             // MyWindow_StateChanged writes it back whenever this window is resized.
-            if (GlobalVar.GlobalBoolean == true)
+            if (GlobalVar.WindowMaximized == true)
             {
                 this.WindowState = WindowState.Maximized;
             }
@@ -236,11 +236,11 @@ p =>
         {
             if (WindowState == WindowState.Normal)
             {
-                GlobalVar.GlobalBoolean = false;
+                GlobalVar.WindowMaximized = false;
             }
             else
             {
-                GlobalVar.GlobalBoolean = true;
+                GlobalVar.WindowMaximized = true;
             }
         }
 

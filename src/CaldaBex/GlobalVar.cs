@@ -10,7 +10,7 @@ namespace CaldaBex;
 
 public static class GlobalVar
 {
-	public static bool GlobalBoolean;
+	public static bool WindowMaximized;
 
 	public static bool CheckedLaunchUpdates;
 
@@ -42,7 +42,7 @@ public static class GlobalVar
 	/// </summary>
 	static GlobalVar()
 	{
-		GlobalBoolean = false;
+		WindowMaximized = false;
 		CheckedLaunchUpdates = false;
 		MainFolder = "CalmeVel";
 		FirstLaunch = false;
