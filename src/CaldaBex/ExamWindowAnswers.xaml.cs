@@ -499,8 +499,8 @@ p =>
                 // disabling left by an earlier filtered review.
                 foreach (var item2 in questionsfastObjectListView1.Items)
                 {
-                    Questions courseDE = item2 as Questions;
-                    courseDE.IsEnabled = true;
+                    Questions row = item2 as Questions;
+                    row.IsEnabled = true;
                 }
 
                 // The lowest question_id becomes the current question; ordering by id makes this
@@ -533,8 +533,8 @@ p =>
 
                 // Every page starts with the shared style and script and a fixed 11pt body font;
                 // browser zoom scales on top of that size.
-                string head123 = "<!DOCTYPE html><html><head><meta charset=\"utf-8\">" + _DefaultHtml.GetStyleTag() + _DefaultHtml.GetScriptTag() + "</head><body style=\"font-size:11pt; \">";
-                string end123 = "</body></html>";                
+                string pageHead = "<!DOCTYPE html><html><head><meta charset=\"utf-8\">" + _DefaultHtml.GetStyleTag() + _DefaultHtml.GetScriptTag() + "</head><body style=\"font-size:11pt; \">";
+                string pageEnd = "</body></html>";                
 
 
                 // 0 is passed as the position argument, where the selection handler passes the
@@ -545,7 +545,7 @@ p =>
 
                 // Question, answers and explanation are joined in that order between the shared
                 // head and the closing tags and loaded as one document.
-                _Browser1.MainFrame?.LoadHtml(head123 + qQHtml + qAHtml + qEHtml + end123);
+                _Browser1.MainFrame?.LoadHtml(pageHead + qQHtml + qAHtml + qEHtml + pageEnd);
 
                 questionsNumbers.Text = $"Question {selectedQuestionId} of {question_count}";
                 // Selecting row id-1 fires SelectionChanged, which rebuilds the page for this id
@@ -578,17 +578,17 @@ p =>
                         // Rows outside the filter are disabled through the IsEnabled binding, so
                         // the user can only click questions in the subset; the Refresh call below
                         // makes the list apply the new values.
-                        foreach (var item123 in questionsfastObjectListView1.Items)
+                        foreach (var listItem in questionsfastObjectListView1.Items)
                         {
-                            Questions courseDE = item123 as Questions;
-                            int lvqid = courseDE.question;
+                            Questions row = listItem as Questions;
+                            int lvqid = row.question;
                             if (GlobalVar.Questions_List.Where(p => p.question_id == lvqid && p.question_answered == false).Count() == 0)
                             {
-                                courseDE.IsEnabled = false;
+                                row.IsEnabled = false;
                             }
                             else
                             {
-                                courseDE.IsEnabled = true;
+                                row.IsEnabled = true;
                             }
                         }
                     }
@@ -624,19 +624,19 @@ p =>
                     var LVAnyData = GlobalVar.Questions_List.OrderBy(p => p.question_id).ToList();
                     if (LVAnyData.Count > 0)
                     {
-                        foreach (var item123 in questionsfastObjectListView1.Items)
+                        foreach (var listItem in questionsfastObjectListView1.Items)
                         {
-                            Questions courseDE = item123 as Questions;
-                            int lvqid = courseDE.question;
+                            Questions row = listItem as Questions;
+                            int lvqid = row.question;
                             // A row stays enabled only when its question_id belongs to a marked
                             // question.
                             if (GlobalVar.Questions_List.Where(p => p.question_id == lvqid && p.question_marked == true).Count() == 0)
                             {
-                                courseDE.IsEnabled = false;
+                                row.IsEnabled = false;
                             }
                             else
                             {
-                                courseDE.IsEnabled = true;
+                                row.IsEnabled = true;
                             }
                         }
                     }
@@ -666,18 +666,18 @@ p =>
                     var LVAnyData = GlobalVar.Questions_List.OrderBy(p => p.question_id).ToList();
                     if (LVAnyData.Count > 0)
                     {
-                        foreach (var item123 in questionsfastObjectListView1.Items)
+                        foreach (var listItem in questionsfastObjectListView1.Items)
                         {
-                            Questions courseDE = item123 as Questions;
-                            int lvqid = courseDE.question;
+                            Questions row = listItem as Questions;
+                            int lvqid = row.question;
                             // A row stays enabled only when its question carries a note.
                             if (GlobalVar.Questions_List.Where(p => p.question_id == lvqid && p.question_noted == true).Count() == 0)
                             {
-                                courseDE.IsEnabled = false;
+                                row.IsEnabled = false;
                             }
                             else
                             {
-                                courseDE.IsEnabled = true;
+                                row.IsEnabled = true;
                             }
                         }
                     }
@@ -705,19 +705,19 @@ p =>
                     var LVAnyData = GlobalVar.Questions_List.OrderBy(p => p.question_id).ToList();
                     if (LVAnyData.Count > 0)
                     {
-                        foreach (var item123 in questionsfastObjectListView1.Items)
+                        foreach (var listItem in questionsfastObjectListView1.Items)
                         {
-                            Questions courseDE = item123 as Questions;
-                            int lvqid = courseDE.question;
+                            Questions row = listItem as Questions;
+                            int lvqid = row.question;
                             // A row stays enabled only when its question was answered incorrectly;
                             // correct questions are disabled.
                             if (GlobalVar.Questions_List.Where(p => p.question_id == lvqid && p.question_user_answer_correct == false).Count() == 0)
                             {
-                                courseDE.IsEnabled = false;
+                                row.IsEnabled = false;
                             }
                             else
                             {
-                                courseDE.IsEnabled = true;
+                                row.IsEnabled = true;
                             }
                         }
                     }
@@ -1213,16 +1213,16 @@ p =>
                     {
                         QuestionTabControl.Visibility = Visibility.Visible;
                         CaseStudyTabControl.Visibility = Visibility.Visible;
-                        string head12311 = "<!DOCTYPE html><html><head><meta charset=\"utf-8\">" + _DefaultHtml.GetStyleTag() + _DefaultHtml.GetScriptTag() + "</head><body style=\"font-size:11pt; \">";
-                        string end123 = "</body></html>";
-                        var string_to_set = head12311 + temTopicRow.section_overview + end123;
+                        string caseStudyHead = "<!DOCTYPE html><html><head><meta charset=\"utf-8\">" + _DefaultHtml.GetStyleTag() + _DefaultHtml.GetScriptTag() + "</head><body style=\"font-size:11pt; \">";
+                        string caseStudyEnd = "</body></html>";
+                        var caseStudyPage = caseStudyHead + temTopicRow.section_overview + caseStudyEnd;
                         // Load errors are caught and discarded so that a failing case-study page
                         // does not stop the question itself from rendering below.
                         try
                         {
                             if (_Browser2 != null)
                             {
-                                _Browser2.MainFrame?.LoadHtml(string_to_set);
+                                _Browser2.MainFrame?.LoadHtml(caseStudyPage);
                             }
                         }
                         catch (Exception)
@@ -1243,8 +1243,8 @@ p =>
 
 
 
-                string head12 = "<!DOCTYPE html><html><head><meta charset=\"utf-8\">" + _DefaultHtml.GetStyleTag() + _DefaultHtml.GetScriptTag() + "</head><body style=\"font-size:11pt; \">";
-                string end = "</body></html>";
+                string pageHead = "<!DOCTYPE html><html><head><meta charset=\"utf-8\">" + _DefaultHtml.GetStyleTag() + _DefaultHtml.GetScriptTag() + "</head><body style=\"font-size:11pt; \">";
+                string pageEnd = "</body></html>";
 
 
                 // Here the position argument is the selected list index, where start-up passed 0.
@@ -1252,14 +1252,14 @@ p =>
                 string AnswerHtml = _HtmlWrap.BuildAnswerHtml(one_single_question.question_type, one_single_question.question_unique_id, questionAnswerObjects, one_single_question.question_map, one_single_question.question_map_user, GlobalVar.session_detail);                
                 string QuestionExplanationHtml = _HtmlWrap.BuildExplanationHtml(one_single_question.question_explaination, one_single_question.question_type, one_single_question.question_unique_id, questionAnswerObjects, GlobalVar.session_detail);
                                 
-                string string_to_set1 = head12 + QuestionHtml + AnswerHtml + QuestionExplanationHtml + end;
+                string questionPage = pageHead + QuestionHtml + AnswerHtml + QuestionExplanationHtml + pageEnd;
                 // Same handling as the case-study load: a load failure is swallowed and the rest
                 // of the handler still runs.
                 try
                 {
                     if (_Browser1 != null)
                     {
-                        _Browser1.MainFrame?.LoadHtml(string_to_set1);
+                        _Browser1.MainFrame?.LoadHtml(questionPage);
                     }
                 }
                 catch (Exception)
@@ -1422,10 +1422,10 @@ p =>
                         question.question_user_answer_correct = false;
                         question.question_id = x;
 
-                        foreach (XMLAnswerViewModel item33 in question.XMLAnswer)
+                        foreach (XMLAnswerViewModel answer in question.XMLAnswer)
                         {
-                            item33.answer_user_correct = null;
-                            item33.answer_user_map = null;
+                            answer.answer_user_correct = null;
+                            answer.answer_user_map = null;
                         }
                         MyNewList_Questions_1.Add(question);
                         x += 1;
@@ -1520,10 +1520,10 @@ p =>
                         question.question_user_answer_correct = false;
                         question.question_id = x;
 
-                        foreach (XMLAnswerViewModel item33 in question.XMLAnswer)
+                        foreach (XMLAnswerViewModel answer in question.XMLAnswer)
                         {
-                            item33.answer_user_correct = null;
-                            item33.answer_user_map = null;
+                            answer.answer_user_correct = null;
+                            answer.answer_user_map = null;
                         }
                         MyNewList_Questions_1.Add(question);
                         x += 1;
@@ -1612,10 +1612,10 @@ p =>
                         question.question_user_answer_correct = false;
                         question.question_id = x;
 
-                        foreach (XMLAnswerViewModel item33 in question.XMLAnswer)
+                        foreach (XMLAnswerViewModel answer in question.XMLAnswer)
                         {
-                            item33.answer_user_correct = null;
-                            item33.answer_user_map = null;
+                            answer.answer_user_correct = null;
+                            answer.answer_user_map = null;
                         }
                         MyNewList_Questions_1.Add(question);
                         x += 1;
@@ -1703,10 +1703,10 @@ p =>
                         question.question_user_answer_correct = false;
                         question.question_id = x;
 
-                        foreach (XMLAnswerViewModel item33 in question.XMLAnswer)
+                        foreach (XMLAnswerViewModel answer in question.XMLAnswer)
                         {
-                            item33.answer_user_correct = null;
-                            item33.answer_user_map = null;
+                            answer.answer_user_correct = null;
+                            answer.answer_user_map = null;
                         }
                         MyNewList_Questions_1.Add(question);
                         x += 1;
@@ -1793,10 +1793,10 @@ p =>
                         question.question_user_answer_correct = false;
                         question.question_id = x;
 
-                        foreach (XMLAnswerViewModel item33 in question.XMLAnswer)
+                        foreach (XMLAnswerViewModel answer in question.XMLAnswer)
                         {
-                            item33.answer_user_correct = null;
-                            item33.answer_user_map = null;
+                            answer.answer_user_correct = null;
+                            answer.answer_user_map = null;
                         }
                         MyNewList_Questions_1.Add(question);
                         x += 1;

@@ -55,62 +55,62 @@ namespace CaldaBex;
 		/// </summary>
 		private void LoadHistory()
 		{
-			List<SessionExamViewModel> list = mainModel.GetAllHistory();
-			if (list.Count > 0)
+			List<SessionExamViewModel> sessions = mainModel.GetAllHistory();
+			if (sessions.Count > 0)
 			{
 				score_report_btn.IsEnabled = true;
 				exam_answers_btn.IsEnabled = true;
 				del_btn.IsEnabled = true;
 				del_all_btn.IsEnabled = true;
-				List<HistoryListViewModel> list2 = new List<HistoryListViewModel>();
-				foreach (SessionExamViewModel item in list)
+				List<HistoryListViewModel> rows = new List<HistoryListViewModel>();
+				foreach (SessionExamViewModel item in sessions)
 				{
-					string text = null;
-					string text2 = null;
+					string sessionDate = null;
+					string sessionTime = null;
 					// A null start time leaves date and time null, so those cells show empty.
 					if (item.session_exam_start_time != null)
 					{
 						DateTime dateTime = datalayer.UnixTimeStampToDateTime(Convert.ToInt64(item.session_exam_start_time));
-						text = dateTime.ToString("MMM dd, yyyy");
+						sessionDate = dateTime.ToString("MMM dd, yyyy");
 						// hh with tt gives a 12-hour clock, so 14:05 shows as 02:05 PM.
-						text2 = dateTime.ToString("hh:mm tt");
+						sessionTime = dateTime.ToString("hh:mm tt");
 					}
-					// The display text appends a zero to any non-zero score, so a stored 85
+					// The display sessionDate appends a zero to any non-zero score, so a stored 85
 					// becomes 850. A null score also passes the != 0 test, and a null long? prints
 					// as empty, so it shows as 0, the same as a real zero.
-					string text3 = "0";
+					string scoreText = "0";
 					long? session_obtained_score = item.session_obtained_score;
 					if (session_obtained_score != 0)
 					{
-						text3 = session_obtained_score.ToString() + "0";
+						scoreText = session_obtained_score.ToString() + "0";
 					}
-					string text4 = null;
+					string scoreColor = null;
 					// Scores of 80 and above get Green and everything lower gets Red. A null score
 					// compares false and so is Red. The colour name is bound directly to the score
 					// cell's Foreground.
 					if (session_obtained_score >= 80)
 					{
-						text4 = "Green";
+						scoreColor = "Green";
 					}
 					else
 					{
-						text4 = "Red";
+						scoreColor = "Red";
 					}
 					HistoryListViewModel historyListViewModel = new HistoryListViewModel();
 					historyListViewModel.history_candidate = item.session_candidate_name;
-					historyListViewModel.history_date = text;
-					historyListViewModel.history_time = text2;
+					historyListViewModel.history_date = sessionDate;
+					historyListViewModel.history_time = sessionTime;
 					historyListViewModel.history_code = item.file_vendor + " " + item.file_code;
 					historyListViewModel.history_code_desc = "(v" + item.file_version + ") " + item.file_desc;
-					historyListViewModel.history_score = text3;
-					historyListViewModel.history_grade = text4;
-					// The session id is kept as text only so the handlers can convert it back; no
+					historyListViewModel.history_score = scoreText;
+					historyListViewModel.history_grade = scoreColor;
+					// The session id is kept as sessionDate only so the handlers can convert it back; no
 					// column shows it.
 					historyListViewModel.history_session_id = item.session_exam_id.ToString();
 					historyListViewModel.history_questions = item.session_take_questions.ToString();
-					list2.Add(historyListViewModel);
+					rows.Add(historyListViewModel);
 				}
-				objectListViewHistory.ItemsSource = list2;
+				objectListViewHistory.ItemsSource = rows;
 				// Selecting the first row lets the buttons act at once without the user picking a
 				// row.
 				objectListViewHistory.SelectedIndex = 0;
@@ -251,11 +251,11 @@ namespace CaldaBex;
 						// session_type is set to 3 on the shared session before decryption, so it
 						// stays 3 even if decryption then fails.
 						GlobalVar.session_detail.session_type = 3L;
-						string text = await Task.Run(() => datalayer.decrpt_xml_file(xml_path));
-						if (!text.StartsWith("Error:"))
+						string examXml = await Task.Run(() => datalayer.decrpt_xml_file(xml_path));
+						if (!examXml.StartsWith("Error:"))
 						{
 							// The fourth tuple item is not used.
-							var (questions_list, topics_list, exam_detail, _) = await examXmlParser.ParseSessionQuestionsAsync(text, session_detail_temp);
+							var (questions_list, topics_list, exam_detail, _) = await examXmlParser.ParseSessionQuestionsAsync(examXml, session_detail_temp);
 							GlobalVar.Questions_List = questions_list;
 							GlobalVar.Topics_List = topics_list;
 							GlobalVar.exam_detail = exam_detail;
@@ -286,10 +286,10 @@ namespace CaldaBex;
 		private void DeleteButton_Click(object sender, RoutedEventArgs e)
 		{
 			string message = "Are you sure you want to delete this history information?";
-			string text = "Delete Score History";
+			string title = "Delete Score History";
 			// The confirmation comes first; answering No, or having no selected row, returns
 			// without touching the database.
-			if (Xceed.Wpf.Toolkit.MessageBox.Show(message, text, MessageBoxButton.YesNo) != MessageBoxResult.Yes || !(objectListViewHistory.SelectedItem is HistoryListViewModel historyListViewModel))
+			if (Xceed.Wpf.Toolkit.MessageBox.Show(message, title, MessageBoxButton.YesNo) != MessageBoxResult.Yes || !(objectListViewHistory.SelectedItem is HistoryListViewModel historyListViewModel))
 			{
 				return;
 			}
@@ -310,8 +310,8 @@ namespace CaldaBex;
 		private void DeleteAllButton_Click(object sender, RoutedEventArgs e)
 		{
 			string message = "Are you sure you want to permanently delete all score history information from previous exams you have taken?";
-			string text = "Delete Score History";
-			if (Xceed.Wpf.Toolkit.MessageBox.Show(message, text, MessageBoxButton.YesNo) == MessageBoxResult.Yes)
+			string title = "Delete Score History";
+			if (Xceed.Wpf.Toolkit.MessageBox.Show(message, title, MessageBoxButton.YesNo) == MessageBoxResult.Yes)
 			{
 				DeleteAllHistory();
 			}

@@ -160,7 +160,7 @@ namespace CaldaBex
         }
         /// <summary>
         /// Computes everything shown on the window and assigns it to the controls at the end. Both
-        /// branches produce the same outputs: qTotal, examcode, perc, scoreBarValue, scoreText, the
+        /// branches produce the same outputs: qTotal, examTitleText, perc, scoreBarValue, scoreText, the
         /// optional timer strings and the section rows.
         /// </summary>
         public void ShowResults()
@@ -170,7 +170,7 @@ namespace CaldaBex
 
             double scoreBarValue = 0;
             string qTotal = null;
-            string examcode = null;
+            string examTitleText = null;
             double correctGuess = 0;
             double perc = 0;
             string scoreText = null;
@@ -182,7 +182,7 @@ namespace CaldaBex
                 
                 qTotal = GlobalVar.Questions_List.Count.ToString();
 
-                examcode = GlobalVar.exam_detail.exam_vendor + " " + GlobalVar.exam_detail.exam_code + " (" + GlobalVar.exam_detail.exam_desc + ")";
+                examTitleText = GlobalVar.exam_detail.exam_vendor + " " + GlobalVar.exam_detail.exam_code + " (" + GlobalVar.exam_detail.exam_desc + ")";
 
                 correctGuess = GlobalVar.Questions_List.Count(p => p.question_user_answer_correct == true);
                 // Math.Round uses banker's rounding by default, so a midpoint goes to the even
@@ -203,20 +203,20 @@ namespace CaldaBex
 
                         // Questions are matched to a topic by section_unique_id and counted as
                         // double, so the percentage below uses floating-point division.
-                        double Atopics = GlobalVar.Questions_List.Count(p => p.question_topic_unique_id == topicsUnique);
+                        double topicQuestions = GlobalVar.Questions_List.Count(p => p.question_topic_unique_id == topicsUnique);
 
                         // Topics with no questions are skipped, and the counter only advances for
                         // listed rows, so the numbering has no gaps: topics A with 3 questions, B
                         // with 0 and C with 2 become "1. A" and "2. C".
-                        if (Atopics != 0)
+                        if (topicQuestions != 0)
                         {
-                            double AScoetopics = GlobalVar.Questions_List.Count(p => p.question_user_answer_correct == true && p.question_topic_unique_id == topicsUnique);
-                            double AtopicsPerc = Math.Round(100 * AScoetopics / Atopics);
+                            double topicCorrect = GlobalVar.Questions_List.Count(p => p.question_user_answer_correct == true && p.question_topic_unique_id == topicsUnique);
+                            double topicPercent = Math.Round(100 * topicCorrect / topicQuestions);
 
                             SectionsResultViewModel Sectionsdata = new SectionsResultViewModel();
                             Sectionsdata.sec_title = sectionCounterIndex.ToString() + ". " + topicsName;
-                            Sectionsdata.sec_questions = Atopics.ToString();
-                            Sectionsdata.sec_prec = AtopicsPerc.ToString() + "%";
+                            Sectionsdata.sec_questions = topicQuestions.ToString();
+                            Sectionsdata.sec_prec = topicPercent.ToString() + "%";
                             sections_list_new.Add(Sectionsdata);
 
                             sectionCounterIndex++;
@@ -278,7 +278,7 @@ namespace CaldaBex
                 // For a stored session, the question count, score and section breakdown all come
                 // from the saved session rather than being recomputed.
                 qTotal = GlobalVar.session_detail.session_take_questions.ToString();
-                examcode = GlobalVar.exam_file_detail.file_vendor + " " + GlobalVar.exam_file_detail.file_code + " (" + GlobalVar.exam_file_detail.file_desc + ")";
+                examTitleText = GlobalVar.exam_file_detail.file_vendor + " " + GlobalVar.exam_file_detail.file_code + " (" + GlobalVar.exam_file_detail.file_desc + ")";
                 // The saved score is used directly as the percentage and goes through the same bar
                 // and text rules as the live branch.
                 perc = Convert.ToDouble(GlobalVar.session_detail.session_obtained_score);
@@ -351,8 +351,8 @@ namespace CaldaBex
             if (GlobalVar.session_detail.session_exam_start_time != null)
             {
 
-                DateTime test = dataLayer.UnixTimeStampToDateTime(Convert.ToInt64(GlobalVar.session_detail.session_exam_start_time));
-                examDateTime = test.ToString("MMM dd, yyyy") + " " + test.ToString("hh:mm tt");
+                DateTime startTime = dataLayer.UnixTimeStampToDateTime(Convert.ToInt64(GlobalVar.session_detail.session_exam_start_time));
+                examDateTime = startTime.ToString("MMM dd, yyyy") + " " + startTime.ToString("hh:mm tt");
             }
 
             // The pass threshold is 80 percent inclusive; both outcomes set the same three
@@ -376,7 +376,7 @@ namespace CaldaBex
                 this.yourScorePrec.Foreground = Brushes.Red;
             }
 
-            this.examTitle.Text = examcode;
+            this.examTitle.Text = examTitleText;
             this.candidateName.Text = GlobalVar.session_detail.session_candidate_name;
             this.examDateTime.Text = examDateTime;
             this.totalQuestions.Text = qTotal;

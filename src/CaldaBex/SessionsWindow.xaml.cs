@@ -276,10 +276,10 @@ namespace CaldaBex
             {
                 // Only rows with session_ended equal to 0 are removed, so ended sessions survive
                 // "Delete All"; SaveChanges is skipped when nothing matches.
-                var filess = db.SessionExam.Where(p => p.session_ended == 0).ToList();
-                if (filess.Count > 0)
+                var openSessions = db.SessionExam.Where(p => p.session_ended == 0).ToList();
+                if (openSessions.Count > 0)
                 {
-                    db.SessionExam.RemoveRange(filess);
+                    db.SessionExam.RemoveRange(openSessions);
                     db.SaveChanges();
                 }
             }
