@@ -173,17 +173,17 @@ namespace CaldaBex
                         CaseStudyTabControl.Visibility = Visibility.Visible;
                         // The overview is wrapped in a full HTML page with the shared style and
                         // script tags and an 11pt body, the same wrapper the question page uses.
-                        var K_Head = "<!DOCTYPE html><html><head><meta charset=\"utf-8\">" + PageAssets.GetStyleTag() + PageAssets.GetScriptTag() + "</head><body style=\"font-size:11pt; \">";
-                        var K_Foot = @"</body></html>";
+                        var caseStudyHead = "<!DOCTYPE html><html><head><meta charset=\"utf-8\">" + PageAssets.GetStyleTag() + PageAssets.GetScriptTag() + "</head><body style=\"font-size:11pt; \">";
+                        var caseStudyFoot = @"</body></html>";
 
-                        string page_to_show_ = K_Head + section_.section_overview + K_Foot;
+                        string caseStudyPage = caseStudyHead + section_.section_overview + caseStudyFoot;
                         // A failed load is caught so the question page below still renders; the
                         // message is discarded.
                         try
                         {
                             if (CaseStudyBrowser != null)
                             {
-                                CaseStudyBrowser.MainFrame?.LoadHtml(page_to_show_);
+                                CaseStudyBrowser.MainFrame?.LoadHtml(caseStudyPage);
                             }
                         }
                         catch (Exception)
@@ -209,14 +209,14 @@ namespace CaldaBex
                 // The question page holds the question text, the answer block and the explanation
                 // block in that order. PageRenderer builds each block from the same question
                 // fields, the selected row index and GlobalVar.session_detail.
-                var K_Head_ = "<!DOCTYPE html><html><head><meta charset=\"utf-8\">" + PageAssets.GetStyleTag() + PageAssets.GetScriptTag() + "</head><body style=\"font-size:11pt; \">";
-                var K_Foot_ = @"</body></html>";
-                var B_page_to_show = K_Head_ + PageRenderer.BuildQuestionHtml(XMLQuestions.question_html, XMLQuestions.question_type, XMLQuestions.question_unique_id, XMLQuestions.question_map, SelectedQuestionIndex, GlobalVar.session_detail) + PageRenderer.BuildAnswerHtml(XMLQuestions.question_type, XMLQuestions.question_unique_id, allAnswerS, XMLQuestions.question_map, XMLQuestions.question_map_user, GlobalVar.session_detail) + PageRenderer.BuildExplanationHtml(XMLQuestions.question_explaination, XMLQuestions.question_type, XMLQuestions.question_unique_id, allAnswerS, GlobalVar.session_detail) + K_Foot_;
+                var pageHead = "<!DOCTYPE html><html><head><meta charset=\"utf-8\">" + PageAssets.GetStyleTag() + PageAssets.GetScriptTag() + "</head><body style=\"font-size:11pt; \">";
+                var pageFoot = @"</body></html>";
+                var questionPage = pageHead + PageRenderer.BuildQuestionHtml(XMLQuestions.question_html, XMLQuestions.question_type, XMLQuestions.question_unique_id, XMLQuestions.question_map, SelectedQuestionIndex, GlobalVar.session_detail) + PageRenderer.BuildAnswerHtml(XMLQuestions.question_type, XMLQuestions.question_unique_id, allAnswerS, XMLQuestions.question_map, XMLQuestions.question_map_user, GlobalVar.session_detail) + PageRenderer.BuildExplanationHtml(XMLQuestions.question_explaination, XMLQuestions.question_type, XMLQuestions.question_unique_id, allAnswerS, GlobalVar.session_detail) + pageFoot;
                 try
                 {
                     if (QuestionBrowser != null)
                     {
-                        QuestionBrowser.MainFrame?.LoadHtml(B_page_to_show);
+                        QuestionBrowser.MainFrame?.LoadHtml(questionPage);
                     }
                 }
                 catch (Exception)

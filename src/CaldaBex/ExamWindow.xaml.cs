@@ -374,8 +374,8 @@ namespace CaldaBex
             {
                 // Incomplete means not answered. With no such question the branch does nothing,
                 // leaving review_mode, paging and selection as they were.
-                var c_count = GlobalVar.Questions_List.Count(thing => !thing.question_answered);
-                if (c_count > 0)
+                var matchCount = GlobalVar.Questions_List.Count(thing => !thing.question_answered);
+                if (matchCount > 0)
                 {
                     review_mode = (long)ReviewMode.Incomplete;
                     PagedQuestions = null;
@@ -413,8 +413,8 @@ namespace CaldaBex
             {
                 // Uses the same steps as the incomplete filter but matches question_marked ==
                 // true; with nothing marked, nothing changes.
-                var c_count = GlobalVar.Questions_List.Count(thing => thing.question_marked == true);
-                if (c_count > 0)
+                var matchCount = GlobalVar.Questions_List.Count(thing => thing.question_marked == true);
+                if (matchCount > 0)
                 {
                     review_mode = (long)ReviewMode.Marked;
                     PagedQuestions = null;
@@ -447,8 +447,8 @@ namespace CaldaBex
             {
                 // Reviewed mode filters on the noted flag, the same set counted for the noted menu
                 // item; with no noted questions the branch is skipped.
-                var c_count = GlobalVar.Questions_List.Count(thing => thing.question_noted == true);
-                if (c_count > 0)
+                var matchCount = GlobalVar.Questions_List.Count(thing => thing.question_noted == true);
+                if (matchCount > 0)
                 {
                     review_mode = (long)ReviewMode.Reviewed;
                     PagedQuestions = null;
@@ -481,8 +481,8 @@ namespace CaldaBex
             {
                 // Incorrect mode matches question_user_answer_correct false and follows the same
                 // paging, row-enabling and selection steps; with no match nothing changes.
-                var c_count = GlobalVar.Questions_List.Count(thing => !thing.question_user_answer_correct);
-                if (c_count > 0)
+                var matchCount = GlobalVar.Questions_List.Count(thing => !thing.question_user_answer_correct);
+                if (matchCount > 0)
                 {
                     review_mode = (long)ReviewMode.Incorrect;
                     PagedQuestions = null;
@@ -515,8 +515,8 @@ namespace CaldaBex
             {
                 // Correct mode matches question_user_answer_correct true with the same steps; with
                 // no match nothing changes.
-                var c_count = GlobalVar.Questions_List.Count(thing => thing.question_user_answer_correct);
-                if (c_count > 0)
+                var matchCount = GlobalVar.Questions_List.Count(thing => thing.question_user_answer_correct);
+                if (matchCount > 0)
                 {
                     review_mode = (long)ReviewMode.Correct;
                     PagedQuestions = null;
