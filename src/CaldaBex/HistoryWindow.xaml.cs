@@ -75,7 +75,7 @@ namespace CaldaBex;
 						// hh with tt gives a 12-hour clock, so 14:05 shows as 02:05 PM.
 						sessionTime = dateTime.ToString("hh:mm tt");
 					}
-					// The display sessionDate appends a zero to any non-zero score, so a stored 85
+					// The display text appends a zero to any non-zero score, so a stored 85
 					// becomes 850. A null score also passes the != 0 test, and a null long? prints
 					// as empty, so it shows as 0, the same as a real zero.
 					string scoreText = "0";
@@ -104,7 +104,7 @@ namespace CaldaBex;
 					historyListViewModel.history_code_desc = "(v" + item.file_version + ") " + item.file_desc;
 					historyListViewModel.history_score = scoreText;
 					historyListViewModel.history_grade = scoreColor;
-					// The session id is kept as sessionDate only so the handlers can convert it back; no
+					// The session id is kept as text only so the handlers can convert it back; no
 					// column shows it.
 					historyListViewModel.history_session_id = item.session_exam_id.ToString();
 					historyListViewModel.history_questions = item.session_take_questions.ToString();
