@@ -138,9 +138,8 @@ namespace CaldaBex
                                 UserDataDirectory = userDir,
                                 LicenseKey = obj_serial_no
                             }.Build());
-                            // The handler is empty and does not reset
-                            // engine, so after disposal the field still holds the disposed
-                            // instance.
+                            // The handler is empty and does not reset engine, so after disposal
+                            // the field still holds the disposed instance.
                             engine.Disposed += (s, e) =>
                             {
                             };
